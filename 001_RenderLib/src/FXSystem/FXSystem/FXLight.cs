@@ -1,0 +1,8 @@
+using Microsoft.Xna.Framework;
+
+namespace RenderLib.FXSystem
+{
+    public partial class FXLight : FXSystem
+    {
+    }
+}

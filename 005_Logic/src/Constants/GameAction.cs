@@ -1,0 +1,16 @@
+namespace Matchem
+{
+    internal enum GameAction
+    {        
+        Menu,
+        Select,
+        Back,
+        Up,
+        Down,
+        Left,
+        Right,
+        Fireplace,
+        Buy,
+        Count
+    }
+}

@@ -1,0 +1,10 @@
+namespace Matchem.Logic
+{
+    public enum GameMode
+    {
+        TimeAttack,
+        Challenge,
+        Survival,
+        Count
+    }
+}
