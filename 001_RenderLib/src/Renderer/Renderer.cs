@@ -44,27 +44,29 @@ namespace RenderLib
         }
 
         private RenderTarget2D mDefaulRenderTarget = null;
-        private DepthStencilBuffer mDefaultDepthStencilBuffer = null;
+        private DepthFormat mDefaultDepthStencilBuffer = DepthFormat.None;
         internal SpriteBatch SpriteBatch = null;
         private EffectParameterInfoManager mEffectParameterInfoManager = null;
 
         private Rectangle tempRectangle;
         private bool IsSpriteBatchActive;
 
-        private float[] Node2DCurrentDepth = new float[] { Settings.Node2DStartDepth[(int)Node2D.Layer.Foreground],
+        private float[] Node2DCurrentDepth = new float[] { Settings.Node2DStartDepth[(int)Node2D.Layer.Background],
                                                            Settings.Node2DStartDepth[(int)Node2D.Layer.Middle],
-                                                           Settings.Node2DStartDepth[(int)Node2D.Layer.Background]};
+                                                           Settings.Node2DStartDepth[(int)Node2D.Layer.Foreground]};
         private static readonly float Node2DSortKeyMultiplier = 16777216.0f;
         private static readonly float Node2DDepthToNextNode = -1.0f / Node2DSortKeyMultiplier;
 
-        private static readonly SpriteBlendMode[] SpriteBlendModes = new SpriteBlendMode[] { SpriteBlendMode.None,
-                                                                                             SpriteBlendMode.AlphaBlend };
-        private static readonly bool[] SpriteZWrites = new bool[] { true, false };
+        private static readonly BlendState[] SpriteBlendModes = new BlendState[] { BlendState.Opaque,
+                                                                                             BlendState.NonPremultiplied };
+        private static readonly DepthStencilState[] SpriteZWrites = new DepthStencilState[] { DepthStencilState.Default, DepthStencilState.DepthRead };
 
         public static void Create(Game game)
         {
             GraphicsDeviceManager graphicsDeviceManager = new GraphicsDeviceManager(game);
             graphicsDeviceManager.PreferMultiSampling = true;
+            // 4x, as on the Xbox 360 (MonoGame would ask for 32 samples, which GL drivers may refuse)
+            graphicsDeviceManager.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
 
             graphicsDeviceManager.PreferredBackBufferWidth = 1280;
             graphicsDeviceManager.PreferredBackBufferHeight = 720;
@@ -89,8 +91,8 @@ namespace RenderLib
         {
             GraphicsDevice = graphics_device;
             
-            mDefaulRenderTarget = (RenderTarget2D)GraphicsDevice.GetRenderTarget(0);
-            mDefaultDepthStencilBuffer = GraphicsDevice.DepthStencilBuffer;
+            mDefaulRenderTarget = GraphicsDevice.GetRenderTargets().Length > 0 ? (RenderTarget2D)GraphicsDevice.GetRenderTargets()[0].RenderTarget : null;
+            mDefaultDepthStencilBuffer = GraphicsDevice.PresentationParameters.DepthStencilFormat;
 
             int backbuffer_width = GraphicsDevice.PresentationParameters.BackBufferWidth;
             int backbuffer_height = GraphicsDevice.PresentationParameters.BackBufferHeight;
@@ -99,10 +101,13 @@ namespace RenderLib
             for (int i = 0; i < num_rendertargets; ++i)
             {
                 mRenderTargetInfos[i] = new RenderTargetInfo();                
+                mRenderTargetInfos[i].Init(1);
+                mRenderTargetInfos[i].ViewportInfos[0].Init(Settings.InitialSpriteNodeOpaqueQueueSize,
+                    Settings.InitialSpriteNodeBackgroundTransparencyQueueSize + Settings.InitialSpriteNodeForegroundTransparencyQueueSize, TEMP_LIGHTNODE_SIZE);
             }
 
             SpriteBatch = new SpriteBatch(GraphicsDevice);
-            WhiteImage = new Texture2D(GraphicsDevice, 2, 2, 1, TextureUsage.None, SurfaceFormat.Color);
+            WhiteImage = new Texture2D(GraphicsDevice, 2, 2, false, SurfaceFormat.Color);
             uint[] pixels = new uint[4];
             pixels[0] = pixels[1] = pixels[2] = pixels[3] = Color.White.PackedValue;
 
@@ -311,11 +316,9 @@ namespace RenderLib
                         {
                             if (nodeIsSprite == true)
                             {
-                                SpriteBatch.Begin(SpriteBlendModes[(int)drawGroup],
-                                                     SpriteSortMode.Deferred,
-                                                     SaveStateMode.None);
-                                GraphicsDevice.RenderState.DepthBufferEnable = true;
-                                GraphicsDevice.RenderState.DepthBufferWriteEnable = SpriteZWrites[(int)drawGroup];
+                                SpriteBatch.Begin(SpriteSortMode.Deferred,
+                                                     SpriteBlendModes[(int)drawGroup],
+                                                     null, SpriteZWrites[(int)drawGroup], null);
 
                                 IsSpriteBatchActive = true;
                             }
@@ -497,13 +500,15 @@ namespace RenderLib
 
         public Vector4 QuadControl;
 
-        private ResolveTexture2D renderTargetTexture = null;
+        private Texture2D renderTargetTexture = null;
         
-        public ResolveTexture2D getBackBuffer()
+        public Texture2D getBackBuffer()
         {            
-            renderTargetTexture = new ResolveTexture2D(GraphicsDevice, GraphicsDevice.PresentationParameters.BackBufferWidth, GraphicsDevice.PresentationParameters.BackBufferHeight, 1, GraphicsDevice.PresentationParameters.BackBufferFormat); 
+            renderTargetTexture = new Texture2D(GraphicsDevice, GraphicsDevice.PresentationParameters.BackBufferWidth, GraphicsDevice.PresentationParameters.BackBufferHeight, false, GraphicsDevice.PresentationParameters.BackBufferFormat); 
 
-            GraphicsDevice.ResolveBackBuffer(renderTargetTexture);
+            Color[] backBuffer = new Color[renderTargetTexture.Width * renderTargetTexture.Height];
+            GraphicsDevice.GetBackBufferData(backBuffer);
+            renderTargetTexture.SetData(backBuffer);
 
             return renderTargetTexture;
         }
@@ -547,7 +552,7 @@ namespace RenderLib
 
             foreach (EffectParameter xep in effect.Parameters)
             {
-                if (xep.Semantic != null && xep.Semantic.Length > 0 && drawTechnique.IsParameterUsed(xep))
+                if (xep.Semantic != null && xep.Semantic.Length > 0)
                 {
                     eparam_coll[xep.Semantic] = new EffectParameterInfo(xep);
                 }

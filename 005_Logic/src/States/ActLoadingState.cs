@@ -135,8 +135,8 @@ namespace Matchem.States
                     break;
             }
 
-            renderer.DrawSprite(Node2D.Layer.Index2, ref DestinationRect, BlackImage, ref BGMaskColor, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index2, ref TeddyPosition, TeddySprite, ref TeddyMaskColor, DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Foreground, ref DestinationRect, BlackImage, ref BGMaskColor, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Foreground, ref TeddyPosition, TeddySprite, ref TeddyMaskColor, DrawGroup.Transparent);
         }
 
         public override void Initialize() { }

@@ -181,19 +181,19 @@ namespace Matchem.States
 
             Renderer renderer = Renderer.Instance;
             // Base BG
-            renderer.DrawSprite(Node2D.Layer.Index1, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.MainMenuBG], ref NoTint, DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.MainMenuBG], ref NoTint, DrawGroup.Transparent);
 
             // Flame animation
-            renderer.DrawSprite(Node2D.Layer.Index1, ref FlamePosition, GetCurrentFlameSprite(), ref Trans80, DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref FlamePosition, GetCurrentFlameSprite(), ref Trans80, DrawGroup.Transparent);
 
             // Offset bg tints...
-            renderer.DrawSprite(Node2D.Layer.Index1, ref BGTiltOffset0, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[0], DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref BGTiltOffset1, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[1], DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref BGTiltOffset0, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[0], DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref BGTiltOffset1, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[1], DrawGroup.Transparent);
 
             // Same position bg tints...
-            renderer.DrawSprite(Node2D.Layer.Index1, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[2], DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt2], ref TiltColors[3], DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt3], ref TiltColors[4], DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt1], ref TiltColors[2], DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt2], ref TiltColors[3], DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref Zero, Sprites[(int)MainMenuBackgroundState.Sprite.BGTilt3], ref TiltColors[4], DrawGroup.Transparent);
 
 
             // Moving border lines
@@ -232,15 +232,15 @@ namespace Matchem.States
                 TrailingBottomBorderRect = SplashScreen.TrailingBottomBorderRect;
             }
 
-            renderer.DrawSprite(Node2D.Layer.Index1, ref TopBorderRect,                                         Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref LeftBorderRect,    null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref RightBorderRect,   null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.PiOver2, ref BorderOrigin, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref BottomBorderRect,  null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.Pi, ref BorderOrigin, DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref TopBorderRect,                                         Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref LeftBorderRect,    null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref RightBorderRect,   null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.PiOver2, ref BorderOrigin, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref BottomBorderRect,  null,            Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.Pi, ref BorderOrigin, DrawGroup.Transparent);
 
-            renderer.DrawSprite(Node2D.Layer.Index1, ref TrailingTopBorderRect,                                 Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref TrailingLeftBorderRect,        null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, -MathHelper.PiOver2,  ref BorderOrigin, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref TrailingRightBorderRect,       null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.PiOver2, ref BorderOrigin, DrawGroup.WhenLoadState);
-            renderer.DrawSprite(Node2D.Layer.Index1, ref TrailingBottomBorderRect,      null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.Pi, ref BorderOrigin, DrawGroup.WhenLoadState);
+            renderer.DrawSprite(Node2D.Layer.Background, ref TrailingTopBorderRect,                                 Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref TrailingLeftBorderRect,        null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, -MathHelper.PiOver2,  ref BorderOrigin, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref TrailingRightBorderRect,       null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.PiOver2, ref BorderOrigin, DrawGroup.Transparent);
+            renderer.DrawSprite(Node2D.Layer.Background, ref TrailingBottomBorderRect,      null,                   Sprites[(int)MainMenuBackgroundState.Sprite.BlackBorder], ref NoTint, MathHelper.Pi, ref BorderOrigin, DrawGroup.Transparent);
 
             
         }

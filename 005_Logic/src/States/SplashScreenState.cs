@@ -239,22 +239,22 @@ namespace Matchem.States
             {
                 case Transition.ZoomIn1:
                 {
-                    renderer.DrawSprite(Node2D.Layer.BaseBackground, ref zero,
-                        Sprites[(int)Sprite.MainMenuBGzoom01], ref notint, DrawGroup.MainMenu);
+                    renderer.DrawSprite(Node2D.Layer.Foreground, ref zero,
+                        Sprites[(int)Sprite.MainMenuBGzoom01], ref notint, DrawGroup.Transparent);
                 }break;
 
                 case Transition.ZoomIn2:
                 {
-                    renderer.DrawSprite(Node2D.Layer.BaseBackground, ref zero,
-                        Sprites[(int)Sprite.MainMenuBGzoom02], ref notint, DrawGroup.MainMenu);
+                    renderer.DrawSprite(Node2D.Layer.Foreground, ref zero,
+                        Sprites[(int)Sprite.MainMenuBGzoom02], ref notint, DrawGroup.Transparent);
                 }
                 break;
 
                 case Transition.ZoomIn3:
                 case Transition.End:
                 {
-                    renderer.DrawSprite(Node2D.Layer.BaseBackground, ref zero,
-                        Sprites[(int)Sprite.MainMenuBGzoom03], ref notint, DrawGroup.MainMenu);
+                    renderer.DrawSprite(Node2D.Layer.Foreground, ref zero,
+                        Sprites[(int)Sprite.MainMenuBGzoom03], ref notint, DrawGroup.Transparent);
                 }
                 break;
 
@@ -273,13 +273,13 @@ namespace Matchem.States
                     }
                     PressColour.A = (byte)newAlpha;
 
-                    renderer.DrawSprite(Node2D.Layer.BaseBackground, ref PressRec,
-                            SpritePress, ref PressColour, DrawGroup.MainMenu);
+                    renderer.DrawSprite(Node2D.Layer.Foreground, ref PressRec,
+                            SpritePress, ref PressColour, DrawGroup.Transparent);
                 }
                 break;
             }
-            renderer.DrawSprite(Node2D.Layer.BaseBackground, ref MatchemPosition,
-                            Sprites[(int)Sprite.AvatarHunter], ref notint, DrawGroup.MainMenu);
+            renderer.DrawSprite(Node2D.Layer.Foreground, ref MatchemPosition,
+                            Sprites[(int)Sprite.AvatarHunter], ref notint, DrawGroup.Transparent);
         }
 
         public override void Initialize()

@@ -23,10 +23,10 @@ namespace RenderLib.FXSystem
 
         public static readonly VertexElement[] VertexElements =
         {
-            new VertexElement(0,  0, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-            new VertexElement(0, 16, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal,   0),
-            new VertexElement(0, 28, VertexElementFormat.Color,   VertexElementMethod.Default, VertexElementUsage.Color,    0),
-            new VertexElement(0, 32, VertexElementFormat.Color,   VertexElementMethod.Default, VertexElementUsage.Color,    1),
+            new VertexElement( 0, VertexElementFormat.Vector4, VertexElementUsage.Position, 0),
+            new VertexElement(16, VertexElementFormat.Vector3, VertexElementUsage.Normal,   0),
+            new VertexElement(28, VertexElementFormat.Color,   VertexElementUsage.Color,    0),
+            new VertexElement(32, VertexElementFormat.Color,   VertexElementUsage.Color,    1),
         };
     }
 }

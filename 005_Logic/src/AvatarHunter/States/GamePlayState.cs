@@ -503,7 +503,7 @@ namespace Matchem.States
             Effect emitterEffect = game.Content.Load<Effect>("ParticleEffect");
 
             for (int i = 0; i < (int)ParticleSprite.Count; ++i)
-                Particles[i] = new FXEmitter(FXType.Fireworks, ref emitterEffect, ref ParticleSprites[i]);
+                Particles[i] = new FXEmitter(FXType.Spray, ref emitterEffect, ref ParticleSprites[i]);
 
             ScoreFontDigitSize = ScoreFont.MeasureString(Settings.Strings.ONEDIGIT[0]);
 
@@ -593,17 +593,17 @@ namespace Matchem.States
 
         private void DrawSprite(Sprite sprite, ref Rectangle drawRegision, ref Color tint, Node2D.Layer layer)
         {
-            Renderer.Instance.DrawSprite(layer, ref drawRegision, Sprites[(int)sprite], ref tint, DrawGroup.Scene);
+            Renderer.Instance.DrawSprite(layer, ref drawRegision, Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
         }
 
         private void DrawSprite(Sprite sprite, ref Vector2 position, ref Color tint, Node2D.Layer layer)
         {
-            Renderer.Instance.DrawSprite(layer, ref position, Sprites[(int)sprite], ref tint, DrawGroup.Scene);
+            Renderer.Instance.DrawSprite(layer, ref position, Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
         }
 
         private void DrawThemeSprite(ThemeSprite sprite, ref Rectangle drawRegision, ref Color tint, Node2D.Layer layer)
         {
-            Renderer.Instance.DrawSprite(layer, ref drawRegision, StageData.Sprites[(Int32)sprite], ref tint, DrawGroup.Scene);
+            Renderer.Instance.DrawSprite(layer, ref drawRegision, StageData.Sprites[(Int32)sprite], ref tint, DrawGroup.Transparent);
         }
 
         private void DrawText(String text, SpriteFont font, ref Vector2 position, ref Color tint, Node2D.Layer layer)
@@ -1294,20 +1294,20 @@ namespace Matchem.States
 
             Color YellowColour = Color.Yellow;
 
-            DrawBackground(255, Node2D.Layer.Back);
+            DrawBackground(255, Node2D.Layer.Background);
 
-            r.DrawSprite(Node2D.Layer.Back, ref StandPosition, Sprites[(int)Sprite.Stand], ref white, DrawGroup.Scene);
+            r.DrawSprite(Node2D.Layer.Background, ref StandPosition, Sprites[(int)Sprite.Stand], ref white, DrawGroup.Transparent);
 
             if (ScreenFading.A > 0)
             {
-                r.DrawSprite(Node2D.Layer.Back, ref StandPosition, Sprites[(int)Sprite.StandFlash], ref ScreenFading, DrawGroup.Scene);
+                r.DrawSprite(Node2D.Layer.Background, ref StandPosition, Sprites[(int)Sprite.StandFlash], ref ScreenFading, DrawGroup.Transparent);
             }
-            DrawSprite(CurrentTeddySprite, ref TeddyPosition, ref white, Node2D.Layer.Back);
+            DrawSprite(CurrentTeddySprite, ref TeddyPosition, ref white, Node2D.Layer.Background);
 
             CurrentTeddyFlash = (int)CurrentTeddySprite + 13;
             if (ScreenFading.A > 0)
             {
-                r.DrawSprite(Node2D.Layer.Back, ref TeddyPosition, Sprites[CurrentTeddyFlash], ref ScreenFading, DrawGroup.Scene);
+                r.DrawSprite(Node2D.Layer.Background, ref TeddyPosition, Sprites[CurrentTeddyFlash], ref ScreenFading, DrawGroup.Transparent);
             }
 
             Vector3 ambientColor = DefaultAvatarAmbientColor;
@@ -1345,7 +1345,7 @@ namespace Matchem.States
                 {
                     for (Int32 index_column = 0; index_column < Grids[CurrentGridIndex].X; ++index_column)
                     {
-                        r.DrawSprite(Node2D.Layer.Back, ref CellInfos[index_row * MaxColumn + index_column].DrawRegion, StageData.Sprites[(int)ThemeSprite.RevealTile], ref white, DrawGroup.Scene);
+                        r.DrawSprite(Node2D.Layer.Background, ref CellInfos[index_row * MaxColumn + index_column].DrawRegion, StageData.Sprites[(int)ThemeSprite.RevealTile], ref white, DrawGroup.Transparent);
                     }
                 }
             }
@@ -1427,7 +1427,7 @@ namespace Matchem.States
                 pos.Y -= FadePos.Y;
 
                 flashColor.A = FadeAlpha;
-                Renderer.Instance.DrawText(Node2D.Layer.Front, ref pos, ScoreFont, ref flashColor, FadingStr, FadeScale, 0f, ref zero);
+                Renderer.Instance.DrawText(Node2D.Layer.Foreground, ref pos, ScoreFont, ref flashColor, FadingStr, FadeScale, 0f, ref zero);
                 pos.X += FadePos.X;
                 pos.Y += FadePos.Y;
                 flashColor.A = 255;
@@ -1513,7 +1513,7 @@ namespace Matchem.States
                 {
                     flashColor.A = bonusInfo[index].alpha;
 
-                    Renderer.Instance.DrawText(Node2D.Layer.Front,
+                    Renderer.Instance.DrawText(Node2D.Layer.Foreground,
                                                ref bonusInfo[index].multiplier_position,
                                                ScoreFont,
                                                ref flashColor,
@@ -1547,7 +1547,7 @@ namespace Matchem.States
                         if (IntroColor.A != 0)
                             IntroColor.A -= 5;
                     }
-                    RenderLib.Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref intro_position, Sprites[(int)Sprite.IdenticalAvatars], ref IntroColor, RenderLib.DrawGroup.Scene);
+                    RenderLib.Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref intro_position, Sprites[(int)Sprite.IdenticalAvatars], ref IntroColor, RenderLib.DrawGroup.Transparent);
                 }
 
                 if (ChapterIntroTimer <= 0)
@@ -1563,7 +1563,7 @@ namespace Matchem.States
         {
             if (ScreenFading.A > 0 && GameStatus < GameStatus.EndingCurtainClosing)
             {
-                Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref GameAreaFlashPos, GameAreaFlash[CurrentChapterFlash], ref ScreenFading, DrawGroup.Scene);
+                Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref GameAreaFlashPos, GameAreaFlash[CurrentChapterFlash], ref ScreenFading, DrawGroup.Transparent);
             }
         }
 
@@ -1596,7 +1596,7 @@ namespace Matchem.States
                     if (FlashTimer < FlashDuration)
                     {
 
-                        Renderer.Instance.DrawSprite(Node2D.Layer.Back, ref StrikeLocations, Lightning[StrikeCount], ref Fading, DrawGroup.Scene);
+                        Renderer.Instance.DrawSprite(Node2D.Layer.Background, ref StrikeLocations, Lightning[StrikeCount], ref Fading, DrawGroup.Transparent);
                         Fading.A = (Byte)Math.Max(Fading.A - 15, 0);
 
                     }
@@ -2745,8 +2745,8 @@ namespace Matchem.States
 
             notint.A = transparency;
 
-            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.Sky], ref notint, DrawGroup.Background);
-            renderer.DrawSprite(layer, ref MoonPosition, Sprites[(int)Sprite.Moon], ref notint, DrawGroup.Scene);
+            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.Sky], ref notint, DrawGroup.Opaque);
+            renderer.DrawSprite(layer, ref MoonPosition, Sprites[(int)Sprite.Moon], ref notint, DrawGroup.Transparent);
 
             for (Int32 Index = CloudSprites.Length - 1; Index >= 0; Index--)
             {
@@ -2759,25 +2759,25 @@ namespace Matchem.States
                         Clouds[a].DestRect.X = (Int32)Clouds[a].Position.X;
                         Clouds[a].DestRect.Y = (Int32)Clouds[a].Position.Y;
                         if (Clouds[a].bFlipped)
-                            renderer.DrawSprite(layer, ref Clouds[a].DestRect, null, Clouds[a].Sprite, ref notint, SpriteEffects.FlipHorizontally, DrawGroup.Scene);
+                            renderer.DrawSprite(layer, ref Clouds[a].DestRect, null, Clouds[a].Sprite, ref notint, SpriteEffects.FlipHorizontally, DrawGroup.Transparent);
                         else
-                            renderer.DrawSprite(layer, ref Clouds[a].DestRect, Clouds[a].Sprite, ref notint, DrawGroup.Scene);
+                            renderer.DrawSprite(layer, ref Clouds[a].DestRect, Clouds[a].Sprite, ref notint, DrawGroup.Transparent);
                     }
                 }
             }
 
-            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.BGLayerCombined], ref notint, DrawGroup.Scene);
-            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.Grass], ref notint, DrawGroup.Scene);
-            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.TintAfterGround], ref notint, DrawGroup.Scene);
+            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.BGLayerCombined], ref notint, DrawGroup.Transparent);
+            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.Grass], ref notint, DrawGroup.Transparent);
+            renderer.DrawSprite(layer, ref position, Sprites[(int)Sprite.TintAfterGround], ref notint, DrawGroup.Transparent);
 
-            renderer.DrawSprite(layer, ref GlowPosition, Sprites[(int)Sprite.MoonGlow], ref notint, DrawGroup.Scene);
+            renderer.DrawSprite(layer, ref GlowPosition, Sprites[(int)Sprite.MoonGlow], ref notint, DrawGroup.Transparent);
 
             if (ScreenFading.A > 0)
             {
-                renderer.DrawSprite(Node2D.Layer.Back, ref GroundFlashPosition, Sprites[(int)Sprite.GroundFlash], ref ScreenFading, DrawGroup.Scene);
+                renderer.DrawSprite(Node2D.Layer.Background, ref GroundFlashPosition, Sprites[(int)Sprite.GroundFlash], ref ScreenFading, DrawGroup.Transparent);
             }
 
-            renderer.DrawSprite(layer, ref FogPosition, null, Sprites[(int)Sprite.Fog], ref notint, 0, ref position, DrawGroup.Scene);
+            renderer.DrawSprite(layer, ref FogPosition, null, Sprites[(int)Sprite.Fog], ref notint, 0, ref position, DrawGroup.Transparent);
 
 
 
@@ -2785,18 +2785,18 @@ namespace Matchem.States
 
             if (ScreenFading.A > 0)
             {
-                renderer.DrawSprite(Node2D.Layer.Front,
-    ref BushLeftPosition, null, Sprites[(int)Sprite.BushLeftFlash], ref ScreenFading, BushDrawRotation, ref BushLeftOrigin, DrawGroup.Scene);
+                renderer.DrawSprite(Node2D.Layer.Foreground,
+    ref BushLeftPosition, null, Sprites[(int)Sprite.BushLeftFlash], ref ScreenFading, BushDrawRotation, ref BushLeftOrigin, DrawGroup.Transparent);
 
-                renderer.DrawSprite(Node2D.Layer.Front,
-                    ref BushRightPosition, null, Sprites[(int)Sprite.BushRightFlash], ref ScreenFading, -BushDrawRotation, ref BushRightOrigin, DrawGroup.Scene);
+                renderer.DrawSprite(Node2D.Layer.Foreground,
+                    ref BushRightPosition, null, Sprites[(int)Sprite.BushRightFlash], ref ScreenFading, -BushDrawRotation, ref BushRightOrigin, DrawGroup.Transparent);
             }
 
-            renderer.DrawSprite(Node2D.Layer.Front,
-ref BushLeftPosition, null, Sprites[(int)Sprite.BushLeft], ref notint, BushDrawRotation, ref BushLeftOrigin, DrawGroup.Scene);
+            renderer.DrawSprite(Node2D.Layer.Foreground,
+ref BushLeftPosition, null, Sprites[(int)Sprite.BushLeft], ref notint, BushDrawRotation, ref BushLeftOrigin, DrawGroup.Transparent);
 
-            renderer.DrawSprite(Node2D.Layer.Front,
-                       ref BushRightPosition, null, Sprites[(int)Sprite.BushRight], ref notint, -BushDrawRotation, ref BushRightOrigin, DrawGroup.Scene);
+            renderer.DrawSprite(Node2D.Layer.Foreground,
+                       ref BushRightPosition, null, Sprites[(int)Sprite.BushRight], ref notint, -BushDrawRotation, ref BushRightOrigin, DrawGroup.Transparent);
         }
         #endregion
     }

@@ -469,7 +469,7 @@ namespace Matchem.States
 			Renderer renderer = Renderer.Instance;
 
 			// Draw the "OPTIONS" title
-			renderer.DrawSprite(Node2D.Layer.HUD, ref OptionsPosition, Sprites[(int)Sprite.Options], ref yellow, DrawGroup.CONTENT1);
+			renderer.DrawSprite(Node2D.Layer.Foreground, ref OptionsPosition, Sprites[(int)Sprite.Options], ref yellow, DrawGroup.Transparent);
 			
 			// Draw all the menu items
 			for(int i = 0; i < MenuItems.Length; ++i)
@@ -482,15 +482,15 @@ namespace Matchem.States
 				// Animate the flame, then draw it
 				FlameSprite = Matchem.Helper.BlueFlameAnimation.Instance.UpdateAndGetSprite();
 
-				renderer.DrawSprite(Node2D.Layer.HUD, ref FlamePosLeft, FlameSprite, ref c, DrawGroup.CONTENT1);
-				renderer.DrawSprite(Node2D.Layer.HUD, ref FlamePosRight, FlameSprite, ref c, DrawGroup.CONTENT1);
+				renderer.DrawSprite(Node2D.Layer.Foreground, ref FlamePosLeft, FlameSprite, ref c, DrawGroup.Transparent);
+				renderer.DrawSprite(Node2D.Layer.Foreground, ref FlamePosRight, FlameSprite, ref c, DrawGroup.Transparent);
 			}
 
 			// Draw the SOUND, MUSIC and VOICE FX and the LIGHTNING text
-			renderer.DrawSprite(Node2D.Layer.HUD, ref SoundFXRect, Sprites[(int)Sprite.SoundFX], ref c, DrawGroup.CONTENT1);
-			renderer.DrawSprite(Node2D.Layer.HUD, ref MusicFXRect, Sprites[(int)Sprite.MusicFX], ref c, DrawGroup.CONTENT1);
-			renderer.DrawSprite(Node2D.Layer.HUD, ref VoiceFXRect, Sprites[(int)Sprite.VoiceFX], ref c, DrawGroup.CONTENT1);
-			renderer.DrawSprite(Node2D.Layer.HUD, ref LightningRect, Sprites[(int)Sprite.Lightning], ref c, DrawGroup.CONTENT1);
+			renderer.DrawSprite(Node2D.Layer.Foreground, ref SoundFXRect, Sprites[(int)Sprite.SoundFX], ref c, DrawGroup.Transparent);
+			renderer.DrawSprite(Node2D.Layer.Foreground, ref MusicFXRect, Sprites[(int)Sprite.MusicFX], ref c, DrawGroup.Transparent);
+			renderer.DrawSprite(Node2D.Layer.Foreground, ref VoiceFXRect, Sprites[(int)Sprite.VoiceFX], ref c, DrawGroup.Transparent);
+			renderer.DrawSprite(Node2D.Layer.Foreground, ref LightningRect, Sprites[(int)Sprite.Lightning], ref c, DrawGroup.Transparent);
 		}
 
 		/// <summary>
@@ -524,31 +524,31 @@ namespace Matchem.States
 			}
 
 			MusicVolume = ((MatchemGame)game).optionsManager.Options.MusicVolume / 10;
-			MenuItems[0] = new MenuItem(PercentSprites[MusicVolume], Node2D.Layer.HUD, null);
+			MenuItems[0] = new MenuItem(PercentSprites[MusicVolume], Node2D.Layer.Foreground, null);
 			MenuItems[0].Initialize(0);
 			MenuItems[0].AdjustPosition(125, 3);
 			MenuItems[0].OverrideFlames = true;
 
 			SoundVolume = ((MatchemGame)game).optionsManager.Options.SoundVolume / 10;
-			MenuItems[1] = new MenuItem(PercentSprites[SoundVolume], Node2D.Layer.HUD, null);
+			MenuItems[1] = new MenuItem(PercentSprites[SoundVolume], Node2D.Layer.Foreground, null);
 			MenuItems[1].Initialize(1);
 			MenuItems[1].AdjustPosition(125, 3);
 			MenuItems[1].OverrideFlames = true;
 
 			VoiceVolume = ((MatchemGame)game).optionsManager.Options.VoiceVolume / 10;
-			MenuItems[2] = new MenuItem(PercentSprites[VoiceVolume], Node2D.Layer.HUD, null);
+			MenuItems[2] = new MenuItem(PercentSprites[VoiceVolume], Node2D.Layer.Foreground, null);
 			MenuItems[2].Initialize(2);
 			MenuItems[2].AdjustPosition(125,3);
 			MenuItems[2].OverrideFlames = true;
 
 			LightningEffect = ((MatchemGame)game).optionsManager.Options.LightningEffect;
-			MenuItems[3] = new MenuItem(ToggleSprites[System.Convert.ToInt32(LightningEffect)], Node2D.Layer.HUD, null);
+			MenuItems[3] = new MenuItem(ToggleSprites[System.Convert.ToInt32(LightningEffect)], Node2D.Layer.Foreground, null);
 			MenuItems[3].Initialize(3);
 			MenuItems[3].AdjustPosition(125, -10);
 			MenuItems[3].OverrideFlames = true;
 			
 			/// Credits menu item has a target
-            MenuItems[4] = new MenuItem(Sprites[(int)Sprite.Credits], Node2D.Layer.HUD, ((MatchemGame)game).StateCreditsScreen);
+            MenuItems[4] = new MenuItem(Sprites[(int)Sprite.Credits], Node2D.Layer.Foreground, ((MatchemGame)game).StateCreditsScreen);
 			MenuItems[4].Initialize(4);
 
 			GotFocus();

@@ -74,12 +74,12 @@ namespace Matchem.States
             TitlePos = Matchem.Settings.InGameMenuScreen.PausePositionCenter - origin / 2;
 
             MenuItems = new MenuItem[(int)Sprite.Count];
-            MenuItems[(int)Sprite.Yes] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/Yes"), RenderLib.Node2D.Layer.Front, null);
+            MenuItems[(int)Sprite.Yes] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/Yes"), RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[(int)Sprite.Yes].Initialize(0);
             MenuItems[(int)Sprite.Yes].ScaleXMultiplier = 1.5f;
             MenuItems[(int)Sprite.Yes].ScaleYMultiplier = .75f;
 
-            MenuItems[(int)Sprite.No] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/No"), RenderLib.Node2D.Layer.Front, null);
+            MenuItems[(int)Sprite.No] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/No"), RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[(int)Sprite.No].Initialize(1);
             MenuItems[(int)Sprite.No].ScaleXMultiplier = 1.5f;
             MenuItems[(int)Sprite.No].ScaleYMultiplier = .75f;
@@ -213,7 +213,7 @@ namespace Matchem.States
 
             //--Render the menu items--
 
-            Renderer.DrawSprite(Node2D.Layer.Front, ref TitlePos, SpriteAYS, ref stateColour, DrawGroup.DrawGroup_Default);
+            Renderer.DrawSprite(Node2D.Layer.Foreground, ref TitlePos, SpriteAYS, ref stateColour, DrawGroup.Transparent);
 
             for (int i = 0; i < MenuItems.Length; i++)
             {

@@ -148,23 +148,23 @@ namespace Matchem
             {
                 if (TintTrigger)
                 {
-                    Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref SelectColor, DrawGroup.DrawGroup_Default);
+                    Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref SelectColor, DrawGroup.Transparent);
                 }
                 else
                 {
-                    Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref NoTint, DrawGroup.DrawGroup_Default);
+                    Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref NoTint, DrawGroup.Transparent);
                 }
                 /// Cannot call in Update because we are sharing with all instances
                 if (OverrideFlames == false)
                 {
                     FlameSprite = BlueFlameAnimation.Instance.UpdateAndGetSprite();
-                    Renderer.DrawSprite(LayerToDraw, ref FlamePosLeft, FlameSprite, ref NoTint, DrawGroup.DrawGroup_Default);
-                    Renderer.DrawSprite(LayerToDraw, ref FlamePosRight, FlameSprite, ref NoTint, DrawGroup.DrawGroup_Default);
+                    Renderer.DrawSprite(LayerToDraw, ref FlamePosLeft, FlameSprite, ref NoTint, DrawGroup.Transparent);
+                    Renderer.DrawSprite(LayerToDraw, ref FlamePosRight, FlameSprite, ref NoTint, DrawGroup.Transparent);
                 }
             }
             else
             {
-                Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref NoTint, DrawGroup.DrawGroup_Default);
+                Renderer.DrawSprite(LayerToDraw, ref DestRect, null, Sprite, ref NoTint, DrawGroup.Transparent);
             }
         }
 

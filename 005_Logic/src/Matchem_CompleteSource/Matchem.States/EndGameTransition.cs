@@ -121,9 +121,9 @@ namespace Matchem.States
 
             //draw bg mask
             RenderLib.Renderer renderer = RenderLib.Renderer.Instance;
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Front, ref DestinationRect, BlackImage, ref BGMaskColor, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref DestinationRect, BlackImage, ref BGMaskColor, RenderLib.DrawGroup.Transparent);
             //draw teddy mask
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Front, ref TeddyPosition, TeddySprite, ref TeddyMaskColor, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref TeddyPosition, TeddySprite, ref TeddyMaskColor, RenderLib.DrawGroup.Transparent);
 
         }
 

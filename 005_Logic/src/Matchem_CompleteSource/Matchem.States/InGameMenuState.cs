@@ -207,14 +207,14 @@ namespace Matchem.States
         public override void Draw(GameTime gameTime)
         {
             RenderLib.Renderer renderer = RenderLib.Renderer.Instance;
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Front, ref DestinationRect, BlackImage, ref BGMaskColor, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref DestinationRect, BlackImage, ref BGMaskColor, RenderLib.DrawGroup.Transparent);
 
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Front, ref backdropPos, backdrop, ref white, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref backdropPos, backdrop, ref white, RenderLib.DrawGroup.Transparent);
 
             //Draw the stuff
             if (bSubMenuOpen == false)
             {//if submenu not open draw these items
-                RenderLib.Renderer.Instance.DrawSprite(RenderLib.Node2D.Layer.Front, ref PauseMenuPos, SpritePauseMenu, ref cYellow, RenderLib.DrawGroup.Group1);
+                RenderLib.Renderer.Instance.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref PauseMenuPos, SpritePauseMenu, ref cYellow, RenderLib.DrawGroup.Transparent);
                 for (int i = 0; i < MenuItems.Length; ++i)
                     MenuItems[i].Render(gameTime);
             }
@@ -244,13 +244,13 @@ namespace Matchem.States
             cm.GamePadMap = GameControllerActions.GamePadMapMainMenu;
             BGMaskColor.A = (byte)0;
             MenuItems = new MenuItem[MENU_ITEMS];
-            MenuItems[0] = new MenuItem(Sprites[(int)Sprite.Resume], RenderLib.Node2D.Layer.Front, null);
+            MenuItems[0] = new MenuItem(Sprites[(int)Sprite.Resume], RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[0].Initialize(0);
-            MenuItems[1] = new MenuItem(Sprites[(int)Sprite.NewGame], RenderLib.Node2D.Layer.Front, ((MatchemGame)game).StateConfirmScreen);
+            MenuItems[1] = new MenuItem(Sprites[(int)Sprite.NewGame], RenderLib.Node2D.Layer.Foreground, ((MatchemGame)game).StateConfirmScreen);
             MenuItems[1].Initialize(1);
-            MenuItems[2] = new MenuItem(Sprites[(int)Sprite.Options], RenderLib.Node2D.Layer.Front, ((MatchemGame)game).StateOptionsMenu);
+            MenuItems[2] = new MenuItem(Sprites[(int)Sprite.Options], RenderLib.Node2D.Layer.Foreground, ((MatchemGame)game).StateOptionsMenu);
             MenuItems[2].Initialize(2);
-            MenuItems[3] = new MenuItem(Sprites[(int)Sprite.Quit], RenderLib.Node2D.Layer.Front, ((MatchemGame)game).StateConfirmScreen);
+            MenuItems[3] = new MenuItem(Sprites[(int)Sprite.Quit], RenderLib.Node2D.Layer.Foreground, ((MatchemGame)game).StateConfirmScreen);
             MenuItems[3].Initialize(3);
             MenuItems[0].Selected = true;
             CurrentMenuItem = 0;

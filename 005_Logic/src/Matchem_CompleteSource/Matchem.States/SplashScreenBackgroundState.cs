@@ -178,28 +178,28 @@ namespace Matchem.States
 
             //now do the rendering...
             RenderLib.Renderer renderer = RenderLib.Renderer.Instance;
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref Zero, Sprites[(int)Sprite.MainMenuBG],
-            ref NoTint, RenderLib.DrawGroup.Group0);
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref FlamePosition, Sprites[(int)CurrentFlameIndex],
-            ref Trans80, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref Zero, Sprites[(int)Sprite.MainMenuBG],
+            ref NoTint, RenderLib.DrawGroup.Opaque);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref FlamePosition, Sprites[(int)CurrentFlameIndex],
+            ref Trans80, RenderLib.DrawGroup.Transparent);
 
             //the flicker sprites:
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref Zero, Sprites[(int)Sprite.BGTilt1],
-   ref TiltColors[(int)Sprite.BGTilt1 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Group1);
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref Zero, Sprites[(int)Sprite.BGTilt2],
-   ref TiltColors[(int)Sprite.BGTilt2 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Group1);
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref Zero, Sprites[(int)Sprite.BGTilt3],
-   ref TiltColors[(int)Sprite.BGTilt3 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref Zero, Sprites[(int)Sprite.BGTilt1],
+   ref TiltColors[(int)Sprite.BGTilt1 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Transparent);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref Zero, Sprites[(int)Sprite.BGTilt2],
+   ref TiltColors[(int)Sprite.BGTilt2 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Transparent);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref Zero, Sprites[(int)Sprite.BGTilt3],
+   ref TiltColors[(int)Sprite.BGTilt3 - (int)Sprite.BGTilt1], RenderLib.DrawGroup.Transparent);
 
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref left_flare_pos, Sprites[(int)Sprite.Flare],
-            ref FlareColour, RenderLib.DrawGroup.Group1);
-            renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref right_flare_pos, Sprites[(int)Sprite.Flare],
-   ref FlareColour, RenderLib.DrawGroup.Group1);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref left_flare_pos, Sprites[(int)Sprite.Flare],
+            ref FlareColour, RenderLib.DrawGroup.Transparent);
+            renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref right_flare_pos, Sprites[(int)Sprite.Flare],
+   ref FlareColour, RenderLib.DrawGroup.Transparent);
 
-   renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref CandlePosLeft, Sprites[(int)CurrentCandleIndexLeft],
-ref NoTint, RenderLib.DrawGroup.Group1);
-   renderer.DrawSprite(RenderLib.Node2D.Layer.Back, ref CandlePosRight, Sprites[(int)CurrentCandleIndexRight],
-ref NoTint, RenderLib.DrawGroup.Group1);
+   renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref CandlePosLeft, Sprites[(int)CurrentCandleIndexLeft],
+ref NoTint, RenderLib.DrawGroup.Transparent);
+   renderer.DrawSprite(RenderLib.Node2D.Layer.Background, ref CandlePosRight, Sprites[(int)CurrentCandleIndexRight],
+ref NoTint, RenderLib.DrawGroup.Transparent);
 
 
 
@@ -255,23 +255,23 @@ TrailingBottomBorderRect = SplashScreen.TrailingBottomBorderRect;
 }
 
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TopBorderRect, Sprites[(int)Sprite.BlackBorder],
-   ref NoTint, RenderLib.DrawGroup.Group1);
+   ref NoTint, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref LeftBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref RightBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref BottomBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, MathHelper.Pi, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, MathHelper.Pi, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 
 
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TrailingTopBorderRect, Sprites[(int)Sprite.BlackBorder],
-   ref NoTint, RenderLib.DrawGroup.Group1);
+   ref NoTint, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TrailingLeftBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, -MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TrailingRightBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, MathHelper.PiOver2, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TrailingBottomBorderRect, null, Sprites[(int)Sprite.BlackBorder],
-ref NoTint, MathHelper.Pi, ref BorderOrigin, RenderLib.DrawGroup.Group1);
+ref NoTint, MathHelper.Pi, ref BorderOrigin, RenderLib.DrawGroup.Transparent);
 
 
 

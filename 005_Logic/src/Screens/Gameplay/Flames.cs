@@ -302,11 +302,11 @@ namespace Matchem.States
                     NewThumbPos.X += (max_movement_time - movement_time) * movement_amount;
                 }
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref OldThumbPos, textPack.ThumbNail, ref old_thumb_colour,
-                    RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref OldThumbPos, textPack.ThumbNail, ref old_thumb_colour,
+                    RenderLib.DrawGroup.Transparent);
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref NewThumbPos, incStageDescription.ThumbNail, ref new_thumb_colour,
-                    RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref NewThumbPos, incStageDescription.ThumbNail, ref new_thumb_colour,
+                    RenderLib.DrawGroup.Transparent);
 
                 if (movement_time <= 0)
                 {
@@ -316,20 +316,20 @@ namespace Matchem.States
             else
             {
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref ThumbPosition, textPack.ThumbNail, ref halfcolor,
-                    RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref ThumbPosition, textPack.ThumbNail, ref halfcolor,
+                    RenderLib.DrawGroup.Transparent);
 
                 if (!use_highscore && hs != null && hs.Scores[modeIndex].Completed != 0)
                 {
 
-                    Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref StarPosition, Sprites[(int)Sprite.CompletionStar],
+                    Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref StarPosition, Sprites[(int)Sprite.CompletionStar],
                         ref halfcolor,
-                        RenderLib.DrawGroup.BACKGROUND);
+                        RenderLib.DrawGroup.Transparent);
                 }
             }
 
-            Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref TitlePosition, Sprites[(int)Sprite.StageSelect], ref yellow,
-                RenderLib.DrawGroup.BACKGROUND);
+            Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref TitlePosition, Sprites[(int)Sprite.StageSelect], ref yellow,
+                RenderLib.DrawGroup.Transparent);
 
             Sprite flame_sprite = Sprite.Count;
             Sprite sprite_to_draw = Sprite.Count;
@@ -353,14 +353,14 @@ namespace Matchem.States
             Texture2D fire_sprite;
             if (sprite_to_draw != Sprite.Count)
             {
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref ThumbPosition, Sprites[(int)sprite_to_draw], ref halfcolor,
-                        RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref ThumbPosition, Sprites[(int)sprite_to_draw], ref halfcolor,
+                        RenderLib.DrawGroup.Transparent);
 
                 fire_sprite = ((MatchemGame)game).StateMainMenuBackground.GetCurrentFlameSprite();
                 Vector2 flame_position = ((MatchemGame)game).StateMainMenuBackground.FlamePosition;
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref flame_position, fire_sprite, ref halfcolor,
-                    RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref flame_position, fire_sprite, ref halfcolor,
+                    RenderLib.DrawGroup.Transparent);
             }
 
             Vector2 pos;
@@ -371,8 +371,8 @@ namespace Matchem.States
                 pos.Y -= ((Sprites[(int)flame_sprite].Height - Sprites[(int)sprite_to_draw].Height) / 2);
                 pos.X -= ((Sprites[(int)flame_sprite].Width - Sprites[(int)sprite_to_draw].Width) / 2);
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.DEFAULT, ref pos, Sprites[(int)flame_sprite], ref halfcolor,
-                    RenderLib.DrawGroup.BACKGROUND);
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Middle, ref pos, Sprites[(int)flame_sprite], ref halfcolor,
+                    RenderLib.DrawGroup.Transparent);
             }
 
 
@@ -388,9 +388,9 @@ namespace Matchem.States
             if (!usePaid)
             {
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.BACKGROUND1, ref screenCenter, Sprites[(int)Sprite.HighScore],
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref screenCenter, Sprites[(int)Sprite.HighScore],
                     ref HighColour,
-                    RenderLib.DrawGroup.BACKGROUND);
+                    RenderLib.DrawGroup.Transparent);
 
                 string name = hs == null ? "Player" : hs.Scores[modeIndex].GamerTag;
                 string highScore = hs == null ? "0" : hs.Scores[modeIndex].ScoreString;
@@ -400,18 +400,18 @@ namespace Matchem.States
                 screenCenter.Y += 48;
                 screenCenter.X = Settings.MainMenuScreen.TopMenuItemPositionCenter.X - Font.MeasureString(name).X * 0.8f / 2f;
 
-                Renderer.DrawText(RenderLib.Node2D.Layer.BACKGROUND1, ref screenCenter, Font, ref halfcolor, name, 0.8f, 0, ref vzero);
+                Renderer.DrawText(RenderLib.Node2D.Layer.Foreground, ref screenCenter, Font, ref halfcolor, name, 0.8f, 0, ref vzero);
             }
 
             if (usePaid)
             {
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.BACKGROUND1, ref PaidContentsRect, Sprites[(int)Sprite.PaidContents],
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref PaidContentsRect, Sprites[(int)Sprite.PaidContents],
                     ref halfcolor,
-                    RenderLib.DrawGroup.BACKGROUND);
+                    RenderLib.DrawGroup.Transparent);
 
-                Renderer.DrawSprite(RenderLib.Node2D.Layer.BACKGROUND1, ref LimitedRect, Sprites[(int)Sprite.Limited],
+                Renderer.DrawSprite(RenderLib.Node2D.Layer.Foreground, ref LimitedRect, Sprites[(int)Sprite.Limited],
                     ref yellow,
-                    RenderLib.DrawGroup.BACKGROUND);
+                    RenderLib.DrawGroup.Transparent);
             }
         }
 

@@ -69,9 +69,9 @@ namespace RenderLib
             mLineIndexBufferList = new List<int[]>();
 
             GraphicsDevice device = Renderer.Instance.GraphicsDevice;
-            mVertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            mVertexDeclaration = VertexPositionColor.VertexDeclaration;
 
-            mBasicEffect = new BasicEffect(device, null);
+            mBasicEffect = new BasicEffect(device);
             mBasicEffect.VertexColorEnabled = true;
         }
 
@@ -117,7 +117,7 @@ namespace RenderLib
             for (float step = 0; step <= MathHelper.TwoPi; step += stepSize)
                 sphere_vertices[index++] = new VertexPositionColor(new Vector3(0f, (float)Math.Cos(step), (float)Math.Sin(step)), mBSColour);
 
-            VertexBuffer sphere_buffer = new VertexBuffer(Renderer.Instance.GraphicsDevice, sphere_vertices.Length * VertexPositionColor.SizeInBytes, BufferUsage.None);
+            VertexBuffer sphere_buffer = new VertexBuffer(Renderer.Instance.GraphicsDevice, typeof(VertexPositionColor), sphere_vertices.Length, BufferUsage.None);
             sphere_buffer.SetData<VertexPositionColor>(sphere_vertices);
             mBSVertexBufferList.Add(sphere_buffer);
             mBoundingSphereList.Add(bounding_sphere);
@@ -187,10 +187,9 @@ namespace RenderLib
             {
                 Renderer renderer = Renderer.Instance;
 
-                renderer.GraphicsDevice.RenderState.DepthBufferEnable = false;
+                renderer.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
                 // Set up for the graphics/mesh data
-                renderer.GraphicsDevice.VertexDeclaration = mVertexDeclaration;
 
                 Vector3 OriginalDiffuse = mBasicEffect.DiffuseColor;
                 mBasicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
@@ -205,11 +204,10 @@ namespace RenderLib
                     Matrix.CreateRotationZ(MathHelper.ToRadians(TLRot.Z)) *
                     Matrix.CreateTranslation(TLTrans);
 
-                mBasicEffect.Begin();
                 for (int i = 0; i < mBasicEffect.CurrentTechnique.Passes.Count; ++i)
                 {
                     EffectPass pass = mBasicEffect.CurrentTechnique.Passes[i];
-                    pass.Begin();
+                    pass.Apply();
                     renderer.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList,
                         TLPointList,                                               // vertextPPCData
                         0,                                                        // vertexOffset
@@ -218,16 +216,14 @@ namespace RenderLib
                         0,                                                        // indexOffset
                         numTLPrim);                                        // primitiveCount
 
-                    pass.End();
                 }
-                mBasicEffect.End();
 
                 mBasicEffect.DiffuseColor = OriginalDiffuse;
 
                 // Turn off wireframe rendering 
-                renderer.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
+                renderer.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
-                renderer.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                renderer.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
 
@@ -236,14 +232,14 @@ namespace RenderLib
             Renderer renderer = Renderer.Instance;
             SpriteBatch spriteBatch = renderer.SpriteBatch;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
 
             for (int i = 0; i < lv2LineStartList.Count; i++)
             {
                 float length = Vector2.Distance(lv2LineStartList[i], lv2LineEndList[i]);
                 float radRot = (float)Math.Atan2(lv2LineEndList[i].Y - lv2LineStartList[i].Y,
                                                  lv2LineEndList[i].X - lv2LineStartList[i].X);
-                Texture2D lineTexture = new Texture2D(Renderer.Instance.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+                Texture2D lineTexture = new Texture2D(Renderer.Instance.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
 
                 Color[] lineTextureColor = new Color[1];
                 lineTextureColor[0] = lcLineColorList[i];
@@ -269,7 +265,6 @@ namespace RenderLib
             {
                 Renderer renderer = Renderer.Instance;
 
-                renderer.GraphicsDevice.VertexDeclaration = mVertexDeclaration;
 
                 mBasicEffect.Projection = renderer.ProjectionMatrix;
                 mBasicEffect.View = renderer.ViewMatrix;
@@ -278,22 +273,19 @@ namespace RenderLib
 
                 for (int i = 0; i < mBSVertexBufferList.Count; i++)
                 {
-                    renderer.GraphicsDevice.Vertices[0].SetSource(mBSVertexBufferList[i], 0, VertexPositionColor.SizeInBytes);
+                    renderer.GraphicsDevice.SetVertexBuffer(mBSVertexBufferList[i]);
                     mBasicEffect.World = Matrix.CreateScale(mBoundingSphereList[i].Radius) * Matrix.CreateTranslation(mBoundingSphereList[i].Center);
 
-                    mBasicEffect.Begin();
 
                     for (int j = 0; j < mBasicEffect.CurrentTechnique.Passes.Count; j++)
                     {
                         EffectPass pass = mBasicEffect.CurrentTechnique.Passes[j];
-                        pass.Begin();
+                        pass.Apply();
                         renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, 0, mSphereResolution);
                         renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, mSphereResolution + 1, mSphereResolution);
                         renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, (mSphereResolution + 1) * 2, mSphereResolution);
-                        pass.End();
                     }
 
-                    mBasicEffect.End();
                 }
             }
         }
@@ -311,13 +303,12 @@ namespace RenderLib
                 mBasicEffect.View = renderer.ViewMatrix;
                 mBasicEffect.Projection = renderer.ProjectionMatrix;
 
-                mBasicEffect.Begin();
                 for (int i = 0; i < mLineVertexBufferList.Count; i++)
                 {
                     for (int j = 0; j < mBasicEffect.CurrentTechnique.Passes.Count; j++)
                     {
                         EffectPass pass = mBasicEffect.CurrentTechnique.Passes[j];
-                        pass.Begin();
+                        pass.Apply();
 
                         renderer.GraphicsDevice.DrawUserIndexedPrimitives(
                             PrimitiveType.LineList,                                      // primitiveType
@@ -328,10 +319,8 @@ namespace RenderLib
                             0,                                                           // indexOffset
                             mLineIndexBufferList[i].Length / 2);                                 // primitiveCount
 
-                        pass.End();
                     }
                 }
-                mBasicEffect.End();
             }
         }
 
@@ -348,13 +337,12 @@ namespace RenderLib
                 mBasicEffect.View = renderer.ViewMatrix;
                 mBasicEffect.Projection = renderer.ProjectionMatrix;
 
-                mBasicEffect.Begin();
                 for (int i = 0; i < mBBVertexBufferList.Count; i++)
                 {
                     for (int j = 0; j < mBasicEffect.CurrentTechnique.Passes.Count; j++)
                     {
                         EffectPass pass = mBasicEffect.CurrentTechnique.Passes[j];
-                        pass.Begin();
+                        pass.Apply();
 
                         renderer.GraphicsDevice.DrawUserIndexedPrimitives(
                             PrimitiveType.LineList,                                      // primitiveType
@@ -365,10 +353,8 @@ namespace RenderLib
                             0,                                                           // indexOffset
                             mBBIndexBufferList[i].Length / 2);                                 // primitiveCount
 
-                        pass.End();
                     }
                 }
-                mBasicEffect.End();
             }
         }
 
@@ -459,13 +445,13 @@ namespace RenderLib
                 for (int j = 0; j < modelMesh.MeshParts.Count; j++)
                 {
                     ModelMeshPart modelMeshPart = modelMesh.MeshParts[j];
-                    int stride = modelMeshPart.VertexStride;
+                    int stride = modelMeshPart.VertexBuffer.VertexDeclaration.VertexStride;
                     int totalVertices = modelMeshPart.NumVertices;
 #pragma warning disable 168,219
-                    VertexDeclaration tempvertDec = modelMeshPart.VertexDeclaration;
+                    VertexDeclaration tempvertDec = modelMeshPart.VertexBuffer.VertexDeclaration;
 #pragma warning restore 168,219
                     byte[] pBufferData = new byte[stride * totalVertices];
-                    modelMesh.VertexBuffer.GetData(pBufferData);
+                    modelMeshPart.VertexBuffer.GetData(modelMeshPart.VertexOffset * stride, pBufferData, 0, pBufferData.Length);
                     int idx = 0;
                     while (idx < pBufferData.Length)
                     {

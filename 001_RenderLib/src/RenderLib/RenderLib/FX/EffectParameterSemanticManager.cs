@@ -21,7 +21,7 @@ namespace RenderLib
 
         private EffectParameterSemanticManager()
         {
-            int num_semantics = 11;
+            int num_semantics = 12;
             mSemanticHashes = new int[num_semantics];
             mSemanticEnums = new Dictionary<int, EffectParameterSemantic>(num_semantics);
             PopulateSemanticHashesAndEnums();
@@ -29,7 +29,7 @@ namespace RenderLib
 
         private void PopulateSemanticHashesAndEnums()
         {
-            int num_semantics = 11;
+            int num_semantics = 12;
             for (int i = 0; i < num_semantics; i++)
             {
                 EffectParameterSemantic semantic = (EffectParameterSemantic)i;

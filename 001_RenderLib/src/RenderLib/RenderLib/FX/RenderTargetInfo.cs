@@ -12,7 +12,7 @@ namespace RenderLib
             set { mRenderTargets = value; }
         }
 
-        public DepthStencilBuffer DepthStencilRenderTarget
+        public DepthFormat DepthStencilRenderTarget
         {
             internal get { return mDepthStencilBuffer; }
             set { mDepthStencilBuffer = value; }
@@ -24,7 +24,7 @@ namespace RenderLib
         }
 
         private RenderTarget2D[] mRenderTargets = new RenderTarget2D[MAX_MULTIPLE_RENDERTARGETS];
-        private DepthStencilBuffer mDepthStencilBuffer;
+        private DepthFormat mDepthStencilBuffer;
         private ViewportInfo[] mViewportInfos;
 
         public void Init(int num_viewports)

@@ -76,7 +76,7 @@ namespace ComponentLib.Components
             Vector3.Normalize(ref e.position, out lDir);
             BoundingSphere l_bs = new BoundingSphere(lDir, 0.0f);
 
-            RenderLib.Renderer.Instance.SubmitLightNode(LightType.DIRECTIONAL, ref l_bs, ref colour, ref param);
+            RenderLib.Renderer.Instance.SubmitLightNode(LightType.Directional, ref l_bs, ref colour, ref param);
         }
     }
 }

@@ -194,10 +194,10 @@ namespace Matchem.States
             MatchemGame matchemGame = (MatchemGame)game;
 			MenuItems = new MenuItem[MENU_ITEMS];
             MenuItems[(int)GameMode.StandardMode] = new MenuItem((Texture2D)Sprites[(int)Sprite.TimeAttack],
-                Layer.GUI, matchemGame.StateStageSelection);
+                Layer.Foreground, matchemGame.StateStageSelection);
             MenuItems[(int)GameMode.StandardMode].Initialize((int)GameMode.StandardMode);
             MenuItems[(int)GameMode.ChallengeMode] = new MenuItem((Texture2D)Sprites[(int)Sprite.Challenge],
-                Layer.GUI, matchemGame.StateStageSelection);
+                Layer.Foreground, matchemGame.StateStageSelection);
             MenuItems[(int)GameMode.ChallengeMode].Initialize((int)GameMode.ChallengeMode);
 			
 			//menu entries get focus in the gotfocus method
@@ -213,14 +213,14 @@ namespace Matchem.States
 			if(skipDraw)return;
 			Renderer r = Renderer.Instance;
 			
-			r.DrawSprite(Layer.GUI, ref TitlePosition, Sprites[(int)Sprite.GameMode], ref yellow, DrawGroup.DontCare);
+			r.DrawSprite(Layer.Foreground, ref TitlePosition, Sprites[(int)Sprite.GameMode], ref yellow, DrawGroup.Transparent);
 			
 			for (int i = 0; i < MenuItems.Length; i++)
 			{
 				MenuItems[i].Render(gameTime);
 			}
 			if(Guide.IsTrialMode && CurrentMenuItem == (MenuItems.Length-1)){
-				r.DrawSprite(Layer.GUI,ref PaidContentsPosition,Sprites[(int)Sprite.PaidContents],ref notint, DrawGroup.DontCare);
+				r.DrawSprite(Layer.Foreground,ref PaidContentsPosition,Sprites[(int)Sprite.PaidContents],ref notint, DrawGroup.Transparent);
 			}
 		}
 		#endregion

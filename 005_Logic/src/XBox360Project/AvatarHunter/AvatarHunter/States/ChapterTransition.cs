@@ -130,7 +130,7 @@ namespace Matchem.States
             }
 
             // paint the curtain
-            Renderer.Instance.DrawSprite(Layer.ScreenText, ref CurtainPosition, CurtainSprite, ref NoTint);
+            Renderer.Instance.DrawSprite(Layer.Foreground, ref CurtainPosition, CurtainSprite, ref NoTint);
 
         }
 

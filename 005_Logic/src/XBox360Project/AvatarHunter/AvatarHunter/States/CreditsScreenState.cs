@@ -223,7 +223,7 @@ namespace Matchem.States
             }
 
 
-            myRenderer.DrawSprite(Layer.ScreenText, ref CreditsPosition, CreditHeading, ref yellow);
+            myRenderer.DrawSprite(Layer.Foreground, ref CreditsPosition, CreditHeading, ref yellow);
 
             CreditItem[] previousCreditItemsInCreditFlip = null;
             CreditItem[] currentCreditItemsInCreditFlip = null;
@@ -266,7 +266,7 @@ namespace Matchem.States
             {
                 Color color = creditItems[i].Color;
                 color.A = alpha;
-                myRenderer.DrawSprite(Layer.ScreenText, ref creditItems[i].DestRect, null, creditItems[i].TextImage, ref color, creditItems[i].Rotation, ref PositionZero);
+                myRenderer.DrawSprite(Layer.Foreground, ref creditItems[i].DestRect, null, creditItems[i].TextImage, ref color, creditItems[i].Rotation, ref PositionZero);
             }
         }
 

@@ -253,7 +253,7 @@ namespace Matchem.States
             line.Height = 20;
             line.Width = 500;
 
-            Renderer.Instance.DrawSprite(Node2D.Layer.Game, ref line, UnderLine, ref Yellow, DrawGroup.Game);
+            Renderer.Instance.DrawSprite(Node2D.Layer.Foreground, ref line, UnderLine, ref Yellow, DrawGroup.Transparent);
             position.Y += FontSize.Y;
             #endregion
 
@@ -313,7 +313,7 @@ namespace Matchem.States
             Vector2 rotation = Vector2.Zero;
             position.Y += FontSize.Y * scale;
             position.X = Matchem.Settings.Global.ScreenCenter.X - Font.MeasureString(text).X / 2 * scale;
-            Renderer.Instance.DrawText(Node2D.Layer.Game, ref position, Font, ref white, text, scale, 0.0f, ref rotation);
+            Renderer.Instance.DrawText(Node2D.Layer.Foreground, ref position, Font, ref white, text, scale, 0.0f, ref rotation);
         }
         
 
@@ -345,7 +345,7 @@ namespace Matchem.States
             Vector2 rotation = Vector2.Zero;
             position.X += 110;
 
-            Renderer.Instance.DrawText(Node2D.Layer.Game, ref MultPos, sf, ref white, "X" + Settings.Strings.ONEDIGIT[(int)MathHelper.Max(1, ((MatchemGame)game).StateGamePlay.NumConsecutiveMatches)], MultScale, 0.0f, ref rotation);
+            Renderer.Instance.DrawText(Node2D.Layer.Foreground, ref MultPos, sf, ref white, "X" + Settings.Strings.ONEDIGIT[(int)MathHelper.Max(1, ((MatchemGame)game).StateGamePlay.NumConsecutiveMatches)], MultScale, 0.0f, ref rotation);
             position.X -= 110;
             position.Y += 25;
             position.Y += 25;

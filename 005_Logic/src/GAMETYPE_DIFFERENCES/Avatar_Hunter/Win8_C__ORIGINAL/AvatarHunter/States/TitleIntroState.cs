@@ -182,7 +182,7 @@ namespace Matchem.States
 
         private void DrawSprite(Sprite sprite, ref Vector2 position, ref Color tint)
         {
-            Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref position, this.Sprites[(int)sprite], ref tint, DrawGroup.Game);
+            Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref position, this.Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
         }
 
         public override void Draw(GameTime gameTime)
@@ -199,46 +199,46 @@ namespace Matchem.States
                 case Transition.LogoFadeIn:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
                     this.SpriteLogoColor.A = fadedAlpha;
-                    Renderer.Instance.DrawSprite(Node2D.Layer.Game, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref this.SpriteLogoColor, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Foreground, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref this.SpriteLogoColor, DrawGroup.Transparent);
                     break;
 
                 case Transition.LogoStay:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
-                    Renderer.Instance.DrawSprite(Node2D.Layer.Game, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref spriteTint, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Foreground, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref spriteTint, DrawGroup.Transparent);
                     break;
 
                 case Transition.LogoFadeOutPresentFadeIn:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
                     this.SpriteLogoColor.A = fadeOutAlpha;
-                    Renderer.Instance.DrawSprite(Node2D.Layer.Game, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref this.SpriteLogoColor, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Foreground, ref this.PositionLogo, this.Sprites[(int)Sprite.Logo], ref this.SpriteLogoColor, DrawGroup.Transparent);
 
                     this.PresentsColor.A = fadedAlpha;
-                    Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Transparent);
                     break;
 
                 case Transition.PresentStay:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
 
                     this.PresentsColor.A = (byte)255;
-                    Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Transparent);
                     break;
 
                 case Transition.PresentFadeOut:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
 
                     this.PresentsColor.A = fadeOutAlpha;
-                    Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Transparent);
                     break;
 
                 case Transition.CurtainPull:
-                    Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref this.MatchemPosition, this.Sprites[(int)Sprite.AvatarHunter], ref spriteTint, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.MatchemPosition, this.Sprites[(int)Sprite.AvatarHunter], ref spriteTint, DrawGroup.Transparent);
 
                     this.PositionCurtain.Y = -(this.ElapsedTime * this.CurtainHeight / fadeTime);
                     DrawSprite(Sprite.Curtain, ref this.PositionCurtain, ref spriteTint);
                     break;
 
                 case Transition.End:
-                    Renderer.Instance.DrawSprite(Node2D.Layer.BackGround, ref this.MatchemPosition, this.Sprites[(int)Sprite.AvatarHunter], ref spriteTint, DrawGroup.Game);
+                    Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.MatchemPosition, this.Sprites[(int)Sprite.AvatarHunter], ref spriteTint, DrawGroup.Transparent);
                     break;
 
                 case Transition.Initial:

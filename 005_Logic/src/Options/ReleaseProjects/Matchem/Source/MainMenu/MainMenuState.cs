@@ -153,13 +153,13 @@ namespace Matchem.States
             MenuItems = new MenuItem[MENU_ITEMS];
             
             MenuItems[(int)Items.StartGame] = new MenuItem((Texture2D)Sprites[(int)Sprite.StartGame],
-                Layer.GUI, matchem_game.StateGameModeSelection);
+                Layer.Foreground, matchem_game.StateGameModeSelection);
             MenuItems[(int)Items.StartGame].Initialize((int)Items.StartGame);
             MenuItems[(int)Items.GameOptions] = new MenuItem((Texture2D)Sprites[(int)Sprite.Options],
-                Layer.GUI, matchem_game.StateOptionsMenu);
+                Layer.Foreground, matchem_game.StateOptionsMenu);
             MenuItems[(int)Items.GameOptions].Initialize((int)Items.GameOptions);
             MenuItems[(int)Items.ExitGame] = new MenuItem((Texture2D)Sprites[(int)Sprite.ExitGame],
-                Layer.GUI, null);
+                Layer.Foreground, null);
             MenuItems[(int)Items.ExitGame].Initialize((int)Items.ExitGame);
 			
 			MenuItems[(int)Items.StartGame].Selected = true;
@@ -345,12 +345,12 @@ namespace Matchem.States
         {
 			if(skipDraw)return;
 			
-            Renderer.Instance.DrawSprite(Layer.GUI, ref FireplaceButtonPos, FireplaceButton, ref notint, DrawGroup.DontCare);
-            Renderer.Instance.DrawSprite(Layer.GUI, ref FireplaceTextPos, FireplaceText, ref notint, DrawGroup.DontCare);
+            Renderer.Instance.DrawSprite(Layer.Foreground, ref FireplaceButtonPos, FireplaceButton, ref notint, DrawGroup.Transparent);
+            Renderer.Instance.DrawSprite(Layer.Foreground, ref FireplaceTextPos, FireplaceText, ref notint, DrawGroup.Transparent);
 			// draw static stuff
-			Renderer.Instance.DrawSprite(Layer.DefaultBG, ref TitleGlowPosition, Sprites[(int)Sprite.TitleGlow], ref notint, DrawGroup.DontCare);
-			Renderer.Instance.DrawSprite(Layer.DefaultBG, ref  MatchemPosition, Sprites[(int)Sprite.AvatarHunter], ref notint, DrawGroup.DontCare);
-			Renderer.Instance.DrawSprite(Layer.DefaultBG, ref UnderlineRect, Sprites[(int)Sprite.Underline], ref notint, DrawGroup.DontCare);
+			Renderer.Instance.DrawSprite(Layer.Middle, ref TitleGlowPosition, Sprites[(int)Sprite.TitleGlow], ref notint, DrawGroup.Transparent);
+			Renderer.Instance.DrawSprite(Layer.Middle, ref  MatchemPosition, Sprites[(int)Sprite.AvatarHunter], ref notint, DrawGroup.Transparent);
+			Renderer.Instance.DrawSprite(Layer.Middle, ref UnderlineRect, Sprites[(int)Sprite.Underline], ref notint, DrawGroup.Transparent);
             for (int i = 0; i < MenuItems.Length; i++)
 			{
 				MenuItems[i].Render(gameTime);
@@ -378,13 +378,13 @@ namespace Matchem.States
 			    
 			    if (signed_in_to_live == true)
 			    {
-			        Renderer.Instance.DrawSprite(Layer.GUI, ref TrialStickerPosition, TrialSticker, ref notint, DrawGroup.DontCare);
+			        Renderer.Instance.DrawSprite(Layer.Foreground, ref TrialStickerPosition, TrialSticker, ref notint, DrawGroup.Transparent);
 			    }
 			    else
 			    {
-			        Renderer.Instance.DrawSprite(Layer.GUI, ref TrialStickerNoTextDestinationRect,
+			        Renderer.Instance.DrawSprite(Layer.Foreground, ref TrialStickerNoTextDestinationRect,
 			                                     TrialStickerNoTextSourceRect, TrialSticker,
-			                                     ref notint, DrawGroup.DontCare);
+			                                     ref notint, DrawGroup.Transparent);
 			    }
 			}
 
@@ -393,7 +393,7 @@ namespace Matchem.States
 				if(SecretRats[i].inUse){
 					ratpos.X = SecretRats[i].rPos.X;
 					ratpos.Y = SecretRats[i].rPos.Y+SecretRats[i].hMod;
-					Renderer.Instance.DrawSprite(Layer.GUI, ref ratpos, SecretRat, ref notint, DrawGroup.DontCare);
+					Renderer.Instance.DrawSprite(Layer.Foreground, ref ratpos, SecretRat, ref notint, DrawGroup.Transparent);
 				}
 			}
 		}

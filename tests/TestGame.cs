@@ -1,0 +1,62 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using RenderLib;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Matchem.Tests
+{
+    /// <summary>
+    /// One game window with a GraphicsDevice and the Renderer on it, shared by the tests that draw
+    /// (run them under Xvfb).
+    /// </summary>
+    static class TestGame
+    {
+        static Game game;
+
+        public static Game Game
+        {
+            get
+            {
+                if (game == null)
+                {
+                    game = new Game();
+                    Renderer.Create(game);
+                    game.RunOneFrame();
+                }
+                if (Renderer.Instance.GraphicsDevice != game.GraphicsDevice)
+                    Renderer.Instance.Init(1, game.GraphicsDevice);
+                return game;
+            }
+        }
+
+        public static GraphicsDevice Device
+        {
+            get { return Game.GraphicsDevice; }
+        }
+
+        public static Texture2D Solid(Color color, int size = 2)
+        {
+            Texture2D texture = new Texture2D(Device, size, size);
+            Color[] pixels = new Color[size * size];
+            for (int i = 0; i < pixels.Length; ++i)
+                pixels[i] = color;
+            texture.SetData(pixels);
+            return texture;
+        }
+
+        /// <summary>Runs the Renderer's Draw into a fresh target and reads its pixels back.</summary>
+        public static Color[] RenderToPixels(int width, int height)
+        {
+            RenderTarget2D target = new RenderTarget2D(Device, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24);
+            Device.SetRenderTarget(target);
+            Renderer.Instance.Draw();
+            Device.SetRenderTarget(null);
+            Color[] pixels = new Color[width * height];
+            target.GetData(pixels);
+            target.Dispose();
+            return pixels;
+        }
+    }
+}
