@@ -85,6 +85,10 @@ namespace ComponentLib.ComponentSystem
                         val = Enum.Parse(typeof(Priority),
                             node.ReadElementContentAsString(), true);
                     }
+                    else if (prop_type == typeof(int))
+                    {
+                        val = node.ReadElementContentAsInt();
+                    }
                     else if (prop_type == typeof(float))
                     {
                         val = float.Parse(node.ReadElementContentAsString(), System.Globalization.CultureInfo.InvariantCulture);
@@ -94,11 +98,12 @@ namespace ComponentLib.ComponentSystem
                         val = Enum.Parse(typeof(PlayerIndex),
                             node.ReadElementContentAsString(), true);
                     }
-                    else if (prop_type == typeof(Microsoft.Xna.Framework.Graphics.Color))
+                    else if (prop_type == typeof(Microsoft.Xna.Framework.Color))
                     {
                         uint val_uint = uint.Parse(node.ReadElementContentAsString(), 
                             System.Globalization.NumberStyles.HexNumber);
-                        val = new Microsoft.Xna.Framework.Graphics.Color { PackedValue = val_uint };
+                        // the map writes ARGB, as XNA 3.1 packed it
+                        val = new Microsoft.Xna.Framework.Color((byte)(val_uint >> 16), (byte)(val_uint >> 8), (byte)val_uint, (byte)(val_uint >> 24));
                     }
                     else
                     {
@@ -127,8 +132,8 @@ namespace ComponentLib.Components
             comp_mgr.RegisterInterfaceWithComponent(InterfaceID.Light, comp_type);
         }
 
-        internal Microsoft.Xna.Framework.Graphics.Color colour;
-        public Microsoft.Xna.Framework.Graphics.Color Colour
+        internal Microsoft.Xna.Framework.Color colour;
+        public Microsoft.Xna.Framework.Color Colour
         {
             get { return colour; }
             set { colour = value; }

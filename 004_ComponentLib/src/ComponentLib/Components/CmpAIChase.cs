@@ -38,6 +38,7 @@ namespace ComponentLib.Components
 
             comp_mgr.SubscribeToMessage(mType, MessageType.Update);
             comp_mgr.SubscribeToMessage(mType, MessageType.Commit);
+            comp_mgr.SubscribeToMessage(mType, MessageType.AllObjectsCreated);
         }
 
         public static IComponent Create(int object_name_hash)

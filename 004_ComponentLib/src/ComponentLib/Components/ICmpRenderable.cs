@@ -207,6 +207,7 @@ namespace ComponentLib.Components
 
             comp_mgr.SubscribeToMessage(mType, MessageType.Update);
             comp_mgr.SubscribeToMessage(mType, MessageType.Draw);
+            comp_mgr.SubscribeToMessage(mType, MessageType.ObjectCreated);
         }
 
         public override MessageResult HandleMessage(MessageType msg, object msg_param)

@@ -84,7 +84,7 @@ namespace ComponentLib.ComponentSystem
             // Iterate the each AI component in turn, updating the priority
             // dictionary as appropriate: i.e. each game object should have
             // the AI component of highest priority in the dictionary.
-            List<System.Collections.IDictionaryEnumerator> AIcomponents = gom.GetComponents( InterfaceID.ICmpAI );
+            List<System.Collections.IDictionaryEnumerator> AIcomponents = gom.GetComponents( InterfaceID.AI );
 
             for(int i = 0; i < AIcomponents.Count; ++i )
             {
@@ -125,7 +125,7 @@ namespace ComponentLib.ComponentSystem
                 // are the most important AI, and let them decide
                 // what to send to the AIMovemnet etc.
                 gom.PostMessage( obj_namehash,
-                                 MessageType.AI_WritePriority,
+                                 MessageType.Commit,
                                  prio_info.CmpType  // value passed is component type
                                );
 

@@ -57,7 +57,7 @@ namespace ComponentLib.ComponentSystem
 
 		// Member variables
 		private ObjectManagerDB mDatabase = new ObjectManagerDB();
-		private IDictionaryEnumerator[] mComponentsByComponentTypeEnumerators = new IDictionaryEnumerator[(int)ComponentType.NumTypes];
+		private IDictionaryEnumerator[] mComponentsByComponentTypeEnumerators = new IDictionaryEnumerator[(int)ComponentType.Count];
 
 		private GameObjectManager()
 		{
@@ -69,7 +69,7 @@ namespace ComponentLib.ComponentSystem
 		{
 			mDatabase.Reset();
 
-			for (int i = 0; i < (int)ComponentType.NumTypes; ++i)
+			for (int i = 0; i < (int)ComponentType.Count; ++i)
 			{
 				InvalidateComponentsByComponentTypeEnumerator((ComponentType)i);
 			}
@@ -278,7 +278,7 @@ namespace ComponentLib.ComponentSystem
 
 			HashStringRegistry.Instance.Unregister(oldhash);
 			// harvest all these enumerators
-			for (int i = 0; i < (int)InterfaceID.NumIDs; i++)
+			for (int i = 0; i < (int)InterfaceID.Count; i++)
 			{
 				List<IDictionaryEnumerator> tlist = GetComponents((InterfaceID)i);
 
@@ -321,7 +321,7 @@ namespace ComponentLib.ComponentSystem
 		{
 			HashStringRegistry.Instance.Unregister(ObjectName.GetHashCode());
 
-			for (int i = 0; i < (int)ComponentType.NumTypes; i++)
+			for (int i = 0; i < (int)ComponentType.Count; i++)
 			{
 				DeleteComponent(ObjectName, (ComponentType)i);
 			}
@@ -378,12 +378,12 @@ namespace ComponentLib.ComponentSystem
 		public void PostMessage(int object_name_hash,MessageType msg,object msg_param)
 		{
 			// Deliver the message to all subscribed components
-			for (int i = 0; i < (int)ComponentType.NumTypes; ++i)
+			for (int i = 0; i < (int)ComponentType.Count; ++i)
 			{
 				bool subscribed = mDatabase.SubscribedComponentTypes[(int)msg, i];
 				if (subscribed)
 				{
-					IDictionaryEnumerator match = GetComponents((ComponentType)i);
+					IDictionaryEnumerator match = mDatabase.ComponentTypeToComponents[i].GetEnumerator();
 					while (match.MoveNext())
 					{
 						IComponent ent = (IComponent)match.Value;
@@ -399,12 +399,12 @@ namespace ComponentLib.ComponentSystem
 		public void BroadcastMessage(MessageType msg,object msg_param)
 		{
 			// Deliver the message to all subscribed components
-			for (int i = 0; i < (int)ComponentType.NumTypes; ++i)
+			for (int i = 0; i < (int)ComponentType.Count; ++i)
 			{
 				bool subscribed = mDatabase.SubscribedComponentTypes[(int)msg, i];
 				if(subscribed)
 				{
-					IDictionaryEnumerator match = GetComponents((ComponentType)i);
+					IDictionaryEnumerator match = mDatabase.ComponentTypeToComponents[i].GetEnumerator();
 					while (match.MoveNext())
 					{
 						((IComponent)match.Value).HandleMessage(msg, msg_param);

@@ -53,6 +53,7 @@ namespace ComponentLib.Components
             ObjMgr.RegisterComponentTypeInfo(CmpAIRunaway.mType, new ComponentCreator(Create), new ComponentCleaner(Clean));
             ObjMgr.SubscribeToMessage(CmpAIRunaway.mType, MessageType.Update);
             ObjMgr.SubscribeToMessage(CmpAIRunaway.mType, MessageType.Commit);
+            ObjMgr.SubscribeToMessage(CmpAIRunaway.mType, MessageType.AllObjectsCreated);
         }
         public override MessageResult HandleMessage(MessageType msg, Object msg_param)
         {

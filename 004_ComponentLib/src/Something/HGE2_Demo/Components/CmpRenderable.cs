@@ -128,6 +128,7 @@ namespace ComponentLib.Components
 
             ObjMgr.RegisterComponentTypeInfo(CmpRenderable.mType, new ComponentCreator(Create), new ComponentCleaner(Clean));
             ObjMgr.SubscribeToMessage(CmpRenderable.mType, MessageType.Draw);
+            ObjMgr.SubscribeToMessage(CmpRenderable.mType, MessageType.ObjectCreated);
         }
         public override MessageResult HandleMessage(MessageType msg, Object msg_param)
         {

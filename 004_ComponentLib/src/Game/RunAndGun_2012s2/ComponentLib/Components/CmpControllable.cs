@@ -136,8 +136,8 @@ namespace ComponentLib.Components
             bool ActiveAlready = false;
             while (e.MoveNext())
             {
-                ICmpControllable target = e.Current as ICmpControllable;
-                if (target != null && target.BeingControlled)
+                ICmpControllable target = e.Value as ICmpControllable;
+                if (target != null && target != this && target.BeingControlled)
                 {
                     if (target.GamePadIndex == this.mGamePadIndex)
                     {
