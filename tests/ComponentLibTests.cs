@@ -133,5 +133,24 @@ namespace Matchem.Tests
             Assert.Equal(new Color(0x10, 0x20, 0x30).ToVector3(), lighting.Colours[1]);
             Assert.Equal(5, lighting.Params[1].Y);
         }
+
+        [Fact]
+        public void EachRegisteredPadControlsOneControllable()
+        {
+            ControllerLib.ControllerManager.Create(new Game(), (int)GameAction.Count);
+            ControllerLib.ControllerManager.Instance.RegisterController(PlayerIndex.One);
+            GameObjectManager manager = Load("controllables.xml");
+            Func<string, bool> controlled = name => ((ICmpControllable)manager.QueryInterface(Hash(name), InterfaceID.Controllable)).BeingControlled;
+
+            for (int frame = 0; frame < 2; ++frame)
+            {
+                manager.BroadcastMessage(MessageType.Update, HalfSecond);
+                Assert.True(controlled("first"));
+                Assert.False(controlled("second"));     // pad One is taken
+                Assert.False(controlled("third"));      // pad Two is not registered
+            }
+            Assert.Equal(Vector3.Zero, Entity("first").Position);
+            Assert.Equal(Vector3.One, Entity("second").Position);
+        }
     }
 }

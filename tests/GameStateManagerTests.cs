@@ -33,7 +33,7 @@ namespace Matchem.Tests
         [Fact]
         public void QueuedChangesTakeEffectOnNextUpdateAndReachOnlyTheVisibleStates()
         {
-            using (Game game = new Game())
+            Game game = new Game();
             {
                 GameStateManager manager = new GameStateManager(game);
                 List<string> log = new List<string>();

@@ -14,6 +14,13 @@ namespace Matchem.Tests
     static class TestGame
     {
         static Game game;
+        static Stubs.VirtualGamePad pad;
+
+        /// <summary>The controller stand-in, attached before the game's first frame so GamePad sees it.</summary>
+        public static Stubs.VirtualGamePad Pad
+        {
+            get { Game.ToString(); return pad; }
+        }
 
         public static Game Game
         {
@@ -23,6 +30,7 @@ namespace Matchem.Tests
                 {
                     game = new Game();
                     Renderer.Create(game);
+                    pad = new Stubs.VirtualGamePad(game);
                     game.RunOneFrame();
                 }
                 if (Renderer.Instance.GraphicsDevice != game.GraphicsDevice)

@@ -227,7 +227,7 @@ namespace ControllerLib
                     #region Handle Analogs
 
                     // Left Analog
-                    if (GamePadMapLeftAnalog.RepeatInterval <= (total_game_sec - AnalogLeftValues[pidx].LastTriggeredSecond))
+                    if (GamePadMap.AnalogLeft.Length > 0 && GamePadMap.AnalogLeft[0].RepeatInterval <= (total_game_sec - AnalogLeftValues[pidx].LastTriggeredSecond))
                     {
                         Vector2 lpos = state.ThumbSticks.Left;
                         AnalogLeftValues[pidx].Value = lpos;
@@ -239,22 +239,22 @@ namespace ControllerLib
                             {
                                 AnalogInput hw_input = gp_analog.HardwareInput;
 
-                                if (gp_analog.Direction == AnalogDirection.Up && lpos.Y > GamePadMapLeftAnalog.Sensitivity)
+                                if (gp_analog.Direction == AnalogDirection.Up && lpos.Y > gp_analog.Sensitivity)
                                 {
                                     AnalogLeftValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogLeftValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Right && lpos.X > GamePadMapLeftAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Right && lpos.X > gp_analog.Sensitivity)
                                 {
                                     AnalogLeftValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogLeftValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Down && lpos.Y < -GamePadMapLeftAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Down && lpos.Y < -gp_analog.Sensitivity)
                                 {
                                     AnalogLeftValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogLeftValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Left && lpos.X < -GamePadMapLeftAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Left && lpos.X < -gp_analog.Sensitivity)
                                 {
                                     AnalogLeftValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogLeftValues[pidx].LastTriggeredSecond = total_game_sec;
@@ -268,7 +268,7 @@ namespace ControllerLib
                     }
 
                     // Right Analog
-                    if (GamePadMapRightAnalog.RepeatInterval <= (total_game_sec - AnalogRightValues[pidx].LastTriggeredSecond))
+                    if (GamePadMap.AnalogRight.Length > 0 && GamePadMap.AnalogRight[0].RepeatInterval <= (total_game_sec - AnalogRightValues[pidx].LastTriggeredSecond))
                     {
                         Vector2 pos = state.ThumbSticks.Right;
                         AnalogRightValues[pidx].Value = pos;
@@ -280,22 +280,22 @@ namespace ControllerLib
                             {
                                 AnalogInput hw_input = gp_analog.HardwareInput;
 
-                                if (gp_analog.Direction == AnalogDirection.Up && pos.Y > GamePadMapRightAnalog.Sensitivity)
+                                if (gp_analog.Direction == AnalogDirection.Up && pos.Y > gp_analog.Sensitivity)
                                 {
                                     AnalogRightValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogRightValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Right && pos.X > GamePadMapRightAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Right && pos.X > gp_analog.Sensitivity)
                                 {
                                     AnalogRightValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogRightValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Down && pos.Y < -GamePadMapRightAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Down && pos.Y < -gp_analog.Sensitivity)
                                 {
                                     AnalogRightValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogRightValues[pidx].LastTriggeredSecond = total_game_sec;
                                 }
-                                else if (gp_analog.Direction == AnalogDirection.Left && pos.X < -GamePadMapRightAnalog.Sensitivity)
+                                else if (gp_analog.Direction == AnalogDirection.Left && pos.X < -gp_analog.Sensitivity)
                                 {
                                     AnalogRightValues[pidx].TriggerStates[gp_analog.GameAction] = true;
                                     AnalogRightValues[pidx].LastTriggeredSecond = total_game_sec;

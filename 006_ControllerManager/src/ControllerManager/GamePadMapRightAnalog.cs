@@ -6,8 +6,8 @@ namespace ControllerLib
         public AnalogInput HardwareInput;
 
         public AnalogDirection Direction;
-        public static float Sensitivity;
-        public static double RepeatInterval;
+        public float Sensitivity;
+        public double RepeatInterval;
 
         public GamePadMapRightAnalog(int game_action, AnalogInput hw_input, float sensitivity, double repeat_interval)
             : this(game_action, AnalogDirection.No_State_Triggers, hw_input, sensitivity, repeat_interval) { }

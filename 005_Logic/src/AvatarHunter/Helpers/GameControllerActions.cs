@@ -15,27 +15,30 @@ namespace Matchem
 			// Button actions
 			new GamePadMapButton[]
 			{
-				new GamePadMapButton((int)MainMenuButtons.Ok, Buttons.A, ButtonState.Pressed, RepeatInfo.Never),
-				new GamePadMapButton((int)MainMenuButtons.Back, Buttons.B, ButtonState.Pressed, RepeatInfo.Never),
-				new GamePadMapButton((int)MainMenuButtons.MoveUp, Buttons.DPadUp, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.MoveDown, Buttons.DPadDown, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.Decrement, Buttons.DPadLeft, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.Increment, Buttons.DPadRight, ButtonState.Pressed, 0.25f),
-                new GamePadMapButton((int)MainMenuButtons.Decrement, Buttons.LeftTrigger, ButtonState.Pressed, 0.25f),
-                new GamePadMapButton((int)MainMenuButtons.Increment, Buttons.RightTrigger, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.Decrement, Buttons.LeftShoulder, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.Increment, Buttons.RightShoulder, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.ExitGame, Buttons.Back, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)MainMenuButtons.GoToOptions, Buttons.Y, ButtonState.Pressed, RepeatInfo.Never),
+				new GamePadMapButton((int)GameAction.Select, Buttons.A, ButtonState.Pressed, RepeatInfo.Never, false),
+				new GamePadMapButton((int)GameAction.Back, Buttons.B, ButtonState.Pressed, RepeatInfo.Never, false),
+				new GamePadMapButton((int)GameAction.Up, Buttons.DPadUp, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Down, Buttons.DPadDown, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Left, Buttons.DPadLeft, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Right, Buttons.DPadRight, ButtonState.Pressed, 0.25f, false),
+                new GamePadMapButton((int)GameAction.Left, Buttons.LeftTrigger, ButtonState.Pressed, 0.25f, false),
+                new GamePadMapButton((int)GameAction.Right, Buttons.RightTrigger, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Left, Buttons.LeftShoulder, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Right, Buttons.RightShoulder, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Fireplace, Buttons.Back, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Buy, Buttons.Y, ButtonState.Pressed, RepeatInfo.Never, false),
+				new GamePadMapButton((int)GameAction.Menu, Buttons.Start, ButtonState.Pressed, RepeatInfo.Never, false),
 			},
 
 			new GamePadMapLeftAnalog[]
 			{
-				new GamePadMapLeftAnalog((int)MainMenuButtons.MoveUp, AnalogDirection.Up, AnalogInput.Trigger, 0.90f, 0.2f),
-				new GamePadMapLeftAnalog((int)MainMenuButtons.Increment, AnalogDirection.Right, AnalogInput.Trigger, 0.90f, 0.2f),
-				new GamePadMapLeftAnalog((int)MainMenuButtons.MoveDown, AnalogDirection.Down, AnalogInput.Trigger, 0.90f, 0.2f),
-				new GamePadMapLeftAnalog((int)MainMenuButtons.Decrement, AnalogDirection.Left, AnalogInput.Trigger, 0.90f, 0.2f),
-			}
+				new GamePadMapLeftAnalog((int)GameAction.Up, AnalogDirection.Up, AnalogInput.Left, 0.90f, 0.2f),
+				new GamePadMapLeftAnalog((int)GameAction.Right, AnalogDirection.Right, AnalogInput.Left, 0.90f, 0.2f),
+				new GamePadMapLeftAnalog((int)GameAction.Down, AnalogDirection.Down, AnalogInput.Left, 0.90f, 0.2f),
+				new GamePadMapLeftAnalog((int)GameAction.Left, AnalogDirection.Left, AnalogInput.Left, 0.90f, 0.2f),
+			},
+
+			new GamePadMapRightAnalog[0]
 		);
 		#endregion MainMenu
 
@@ -45,22 +48,24 @@ namespace Matchem
 			// Button actions
 			new GamePadMapButton[]
 			{
-				new GamePadMapButton((int)GamePlayButtons.Pause, Buttons.Start, ButtonState.Pressed, RepeatInfo.Never),
-				new GamePadMapButton((int)GamePlayButtons.MoveUp, Buttons.DPadUp, ButtonState.Pressed, 0.25f),
-                new GamePadMapButton((int)GamePlayButtons.MoveDown, Buttons.DPadDown, ButtonState.Pressed, 0.25f),
-				new GamePadMapButton((int)GamePlayButtons.MoveLeft, Buttons.DPadLeft, ButtonState.Pressed, 0.25f),
-                new GamePadMapButton((int)GamePlayButtons.MoveRight, Buttons.DPadRight, ButtonState.Pressed, 0.25f),
-                new GamePadMapButton((int)GamePlayButtons.Ok, Buttons.A, ButtonState.Pressed, RepeatInfo.Never),
-				new GamePadMapButton((int)GamePlayButtons.Back, Buttons.B, ButtonState.Pressed, RepeatInfo.Never)
+				new GamePadMapButton((int)GameAction.Menu, Buttons.Start, ButtonState.Pressed, RepeatInfo.Never, false),
+				new GamePadMapButton((int)GameAction.Up, Buttons.DPadUp, ButtonState.Pressed, 0.25f, false),
+                new GamePadMapButton((int)GameAction.Down, Buttons.DPadDown, ButtonState.Pressed, 0.25f, false),
+				new GamePadMapButton((int)GameAction.Left, Buttons.DPadLeft, ButtonState.Pressed, 0.25f, false),
+                new GamePadMapButton((int)GameAction.Right, Buttons.DPadRight, ButtonState.Pressed, 0.25f, false),
+                new GamePadMapButton((int)GameAction.Select, Buttons.A, ButtonState.Pressed, RepeatInfo.Never, false),
+				new GamePadMapButton((int)GameAction.Back, Buttons.B, ButtonState.Pressed, RepeatInfo.Never, false)
 			},
 
 			new GamePadMapLeftAnalog[]
 			{
-				new GamePadMapLeftAnalog((int)GamePlayButtons.MoveUp, AnalogDirection.Up, AnalogInput.Trigger, 0.55f, 0.2f),
-                new GamePadMapLeftAnalog((int)GamePlayButtons.MoveRight, AnalogDirection.Right, AnalogInput.Trigger, 0.55f, 0.2f),
-                new GamePadMapLeftAnalog((int)GamePlayButtons.MoveDown, AnalogDirection.Down, AnalogInput.Trigger, 0.55f, 0.2f),
-                new GamePadMapLeftAnalog((int)GamePlayButtons.MoveLeft, AnalogDirection.Left, AnalogInput.Trigger, 0.55f, 0.2f),
-			}
+				new GamePadMapLeftAnalog((int)GameAction.Up, AnalogDirection.Up, AnalogInput.Left, 0.55f, 0.2f),
+                new GamePadMapLeftAnalog((int)GameAction.Right, AnalogDirection.Right, AnalogInput.Left, 0.55f, 0.2f),
+                new GamePadMapLeftAnalog((int)GameAction.Down, AnalogDirection.Down, AnalogInput.Left, 0.55f, 0.2f),
+                new GamePadMapLeftAnalog((int)GameAction.Left, AnalogDirection.Left, AnalogInput.Left, 0.55f, 0.2f),
+			},
+
+			new GamePadMapRightAnalog[0]
 		);		
 		#endregion GamePlay/GameCompleted/GameOver
 	}

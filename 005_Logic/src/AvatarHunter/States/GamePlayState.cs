@@ -2141,22 +2141,22 @@ namespace Matchem.States
             {
                 PlayerIndex player = mgr.ActivePlayerIndices[i];
 
-                if (mgr.GetAction((int)GameControllerActions.Pause, player))
+                if (mgr.GetAction((int)GameAction.Menu, player))
                 {
                     ((MatchemGame)game).SoundManager.Play(FXClip.MenuEnter, false, soundVolume);
                     gameStateManager.ChangeState(((MatchemGame)game).StateInGameMenu, false);
                     return;
                 }
 
-                keyDown |= mgr.GetAnalogLeftState((int)GameControllerActions.AnalogLeftDown, player);
-                keyUp |= mgr.GetAnalogLeftState((int)GameControllerActions.AnalogLeftUp, player);
-                keyLeft |= mgr.GetAnalogLeftState((int)GameControllerActions.AnalogLeftLeft, player);
-                keyRight |= mgr.GetAnalogLeftState((int)GameControllerActions.AnalogLeftRight, player);
+                keyDown |= mgr.GetAnalogLeftState((int)GameAction.Down, player);
+                keyUp |= mgr.GetAnalogLeftState((int)GameAction.Up, player);
+                keyLeft |= mgr.GetAnalogLeftState((int)GameAction.Left, player);
+                keyRight |= mgr.GetAnalogLeftState((int)GameAction.Right, player);
 
-                keyDown |= mgr.GetAction((int)GameControllerActions.DpadDown, player);
-                keyUp |= mgr.GetAction((int)GameControllerActions.DpadUp, player);
-                keyLeft |= mgr.GetAction((int)GameControllerActions.DpadLeft, player);
-                keyRight |= mgr.GetAction((int)GameControllerActions.DpadRight, player);
+                keyDown |= mgr.GetAction((int)GameAction.Down, player);
+                keyUp |= mgr.GetAction((int)GameAction.Up, player);
+                keyLeft |= mgr.GetAction((int)GameAction.Left, player);
+                keyRight |= mgr.GetAction((int)GameAction.Right, player);
 
                 if (keyUp)
                 {
@@ -2195,7 +2195,7 @@ namespace Matchem.States
                     }
                 }
 
-                keyConfirm |= mgr.GetAction((int)GameControllerActions.Confirm, player);
+                keyConfirm |= mgr.GetAction((int)GameAction.Select, player);
             }
 
             /********************  Check to see if endgame animation needs to be accelerated ******************************/

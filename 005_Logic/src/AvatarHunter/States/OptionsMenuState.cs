@@ -318,7 +318,7 @@ namespace Matchem.States
 					PlayerIndex index = controllerManager.ActivePlayerIndices[i];
 
 					/// Pressed A - move to next state
-					if (controllerManager.GetAction((int)MainMenuButtons.Ok, index))
+					if (controllerManager.GetAction((int)GameAction.Select, index))
 					{
 						/// Only menu items with a target can be entered
 						if (MenuItems[CurrentMenuItem].Target != null)
@@ -329,7 +329,7 @@ namespace Matchem.States
 					}
 
 					/// Pressed B - move to last state
-					else if (controllerManager.GetAction((int)MainMenuButtons.Back, index))
+					else if (controllerManager.GetAction((int)GameAction.Back, index))
 					{
 						((MatchemGame)game).SoundManager.Play(FXClip.MenuBack,false,SoundVolume / 10.0f);
 
@@ -342,15 +342,15 @@ namespace Matchem.States
 						return;
 					}
 
-					bUpButtonEdge |= controllerManager.GetAnalogLeftState((int)MainMenuButtons.MoveUp,index);
-					bUpButtonState |= controllerManager.GetAnalogLeftState((int)MainMenuButtons.MoveDown,index);
-					bDownButtonEdge |= controllerManager.GetAnalogLeftState((int)MainMenuButtons.Decrement,index);
-					bDownButtonState |= controllerManager.GetAnalogLeftState((int)MainMenuButtons.Increment,index);
+					bUpButtonEdge |= controllerManager.GetAnalogLeftState((int)GameAction.Up,index);
+					bUpButtonState |= controllerManager.GetAnalogLeftState((int)GameAction.Down,index);
+					bDownButtonEdge |= controllerManager.GetAnalogLeftState((int)GameAction.Left,index);
+					bDownButtonState |= controllerManager.GetAnalogLeftState((int)GameAction.Right,index);
 
-					bUpButtonEdge |= controllerManager.GetAction((int)MainMenuButtons.MoveUp, index);
-					bUpButtonState |= controllerManager.GetAction((int)MainMenuButtons.MoveDown, index);
-					bDownButtonState |= controllerManager.GetAction((int)MainMenuButtons.Increment,index);
-					bDownButtonEdge |= controllerManager.GetAction((int)MainMenuButtons.Decrement,index);
+					bUpButtonEdge |= controllerManager.GetAction((int)GameAction.Up, index);
+					bUpButtonState |= controllerManager.GetAction((int)GameAction.Down, index);
+					bDownButtonState |= controllerManager.GetAction((int)GameAction.Right,index);
+					bDownButtonEdge |= controllerManager.GetAction((int)GameAction.Left,index);
 				}
 
 				/// Player pressed the direction Up, or Down

@@ -149,7 +149,7 @@ namespace Matchem.States
                 {
                     PlayerIndex playerIndex = ControlInput.ActivePlayerIndices[i];
 
-                    if (ControlInput.GetAction(UIAction.Back, playerIndex))
+                    if (ControlInput.GetAction((int)GameAction.Back, playerIndex))
                     {
                         ((MatchemGame)game).SoundManager.Play(FXClip.MenuBack, false, vol);
 
@@ -159,7 +159,7 @@ namespace Matchem.States
 
                         return;
                     }
-                    if (ControlInput.GetAction(UIAction.Select, playerIndex))
+                    if (ControlInput.GetAction((int)GameAction.Select, playerIndex))
                     {
                         if (!FreezeState)
                         {
@@ -169,10 +169,10 @@ namespace Matchem.States
 
                     }
 
-                    DownPressed |= ControlInput.GetAction(UIAction.Down, playerIndex);
-                    UpPressed |= ControlInput.GetAction(UIAction.Up, playerIndex);
-                    UpPressed |= ControlInput.GetAnalogLeftState(AnalogDirection.Up, playerIndex);
-                    DownPressed |= ControlInput.GetAnalogLeftState(AnalogDirection.Down, playerIndex);
+                    DownPressed |= ControlInput.GetAction((int)GameAction.Down, playerIndex);
+                    UpPressed |= ControlInput.GetAction((int)GameAction.Up, playerIndex);
+                    UpPressed |= ControlInput.GetAnalogLeftState((int)GameAction.Up, playerIndex);
+                    DownPressed |= ControlInput.GetAnalogLeftState((int)GameAction.Down, playerIndex);
 
                     // Handle input.
                     if (UpPressed != DownPressed)

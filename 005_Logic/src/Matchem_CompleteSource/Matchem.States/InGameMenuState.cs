@@ -153,7 +153,7 @@ namespace Matchem.States
                     {
                         PlayerIndex pIndex = cm.ActivePlayerIndices[i];
                         // Now proceed as usual
-                        if (cm.GetAction(ControllerActions.Back, pIndex) == true)
+                        if (cm.GetAction((int)GameAction.Back, pIndex) == true)
                         {
                             ((MatchemGame)game).SoundManager.Play(FXClip.MenuBack, false, soundVol);
                             gameStateManager.PopStates(1);
@@ -162,7 +162,7 @@ namespace Matchem.States
                             ElapsedTime = 0.0f;
                             return;
                         }
-                        if (cm.GetAction(ControllerActions.Ok, pIndex) == true && FreezeState == false)
+                        if (cm.GetAction((int)GameAction.Select, pIndex) == true && FreezeState == false)
                         {
                             if (CurrentMenuItem == 0)
                             {
@@ -176,11 +176,11 @@ namespace Matchem.States
                             FreezeState = true;
                             MenuItems[CurrentMenuItem].Focused = true;
                         }
-                        bMoveCursorDown |= cm.GetAnalogLeftState(ControllerActions.AnalogLeftDown, pIndex);
-                        bMoveCursorUp |= cm.GetAnalogLeftState(ControllerActions.AnalogLeftUp, pIndex);
+                        bMoveCursorDown |= cm.GetAnalogLeftState((int)GameAction.Down, pIndex);
+                        bMoveCursorUp |= cm.GetAnalogLeftState((int)GameAction.Up, pIndex);
 
-                        bMoveCursorUp |= cm.GetAction(ControllerActions.Up, pIndex);
-                        bMoveCursorDown |= cm.GetAction(ControllerActions.Down, pIndex);
+                        bMoveCursorUp |= cm.GetAction((int)GameAction.Up, pIndex);
+                        bMoveCursorDown |= cm.GetAction((int)GameAction.Down, pIndex);
 
                         if (bMoveCursorUp != bMoveCursorDown)
                         {

@@ -192,19 +192,19 @@ namespace Matchem.States
                     PlayerIndex index = controllerManager.ActivePlayerIndices[i];
 
                     // Check back and ok buttons.
-                    if (controllerManager.GetAction((int)EActionTypes.BACK, index))
+                    if (controllerManager.GetAction((int)GameAction.Back, index))
                     {
                         gameStateManager.PopStates(1);
                         ((MatchemGame)game).SoundManager.Play(FXClip.MenuBack, false, volume);
                         return;
                     }
-                    else if (controllerManager.GetAction((int)EActionTypes.OK, index))
+                    else if (controllerManager.GetAction((int)GameAction.Select, index))
                     {
                         ((MatchemGame)game).SoundManager.Play(FXClip.Flame, false, volume);
                         CurrentPictureState = PictureState.ButtonPressed;
                     }
-                    else if (controllerManager.GetAction((int)EActionTypes.RIGHT, index) ||
-                        controllerManager.GetAnalogLeftState((int)EActionTypes.RIGHT, index))
+                    else if (controllerManager.GetAction((int)GameAction.Right, index) ||
+                        controllerManager.GetAnalogLeftState((int)GameAction.Right, index))
                     {
                         if (!inc_stage_index && !dec_stage_index)
                         {
@@ -215,8 +215,8 @@ namespace Matchem.States
                             nextStageIndex = (currentStageIndex + 1) % StageDescriptions.Count;
                         }
                     }
-                    else if (controllerManager.GetAction((int)EActionTypes.LEFT, index) ||
-                             controllerManager.GetAnalogLeftState((int)EActionTypes.LEFT, index))
+                    else if (controllerManager.GetAction((int)GameAction.Left, index) ||
+                             controllerManager.GetAnalogLeftState((int)GameAction.Left, index))
                     {
                         if (!dec_stage_index && !inc_stage_index)
                         {

@@ -127,7 +127,7 @@ namespace Matchem.States
             	for (int i = 0; i < cm.ActivePlayerIndices.Count; ++i)
 	            {
 	                PlayerIndex playerIndex = cm.ActivePlayerIndices[i];
-	                if (cm.GetAction((int)GameControllerActions.Action, playerIndex))
+	                if (cm.GetAction((int)GameAction.Select, playerIndex))
 	                {
 	                    if (Guide.IsTrialMode && CurrentMenuItem == 1)
 	                    {
@@ -146,18 +146,18 @@ namespace Matchem.States
 		                    MenuItems[CurrentMenuItem].Focused = true;
 		                }
 	                }
-					else if (cm.GetAction((int)GameControllerActions.Back, playerIndex))
+					else if (cm.GetAction((int)GameAction.Back, playerIndex))
 	                {
 	                	((MatchemGame)game).SoundManager.Play(FXClip.MenuBack, false, sound_volume);
 	                	gameStateManager.PopStates(1);
 	                	return;
 	                }
 					
-					right |= cm.GetAnalogLeftState((int)GameControllerActions.AnalogLeftThumbstickDown, playerIndex);
-		            left |= cm.GetAnalogLeftState((int)GameControllerActions.AnalogLeftThumbstickUp, playerIndex);
+					right |= cm.GetAnalogLeftState((int)GameAction.Down, playerIndex);
+		            left |= cm.GetAnalogLeftState((int)GameAction.Up, playerIndex);
 
-					left |= cm.GetAction((int)GameControllerActions.MenuUp, playerIndex);
-		            right |= cm.GetAction((int)GameControllerActions.MenuDown, playerIndex);
+					left |= cm.GetAction((int)GameAction.Up, playerIndex);
+		            right |= cm.GetAction((int)GameAction.Down, playerIndex);
 			    }
 				if(left != right) {
 					MenuItems[CurrentMenuItem].ResetScale();

@@ -181,7 +181,7 @@ namespace Matchem.States
             ControllerManager controllerManager = (ControllerManager)game.Services.GetService(typeof(IControllerManager));
             for (int i = 0; i < controllerManager.ActivePlayerIndices.Count; ++i)
             {
-                if (controllerManager.GetAction((int)Actions.Back, controllerManager.ActivePlayerIndices[i]))
+                if (controllerManager.GetAction((int)GameAction.Back, controllerManager.ActivePlayerIndices[i]))
                 {
                     gameStateManager.PopStates(1);
                     ((MatchemGame)game).SoundManager.Play(FXClip.MenuBack, false, soundVolume);

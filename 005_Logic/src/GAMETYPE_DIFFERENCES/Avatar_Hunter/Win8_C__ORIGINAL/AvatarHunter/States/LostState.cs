@@ -169,8 +169,8 @@ namespace Matchem.States
             {
                 PlayerIndex playerIndex = controllerManager.ActivePlayerIndices[pad];
                 {
-                    if (controllerManager.GetAction(InputManager.Action.Jump, playerIndex) ||
-                        controllerManager.GetAction(InputManager.Action.SpecialMove, playerIndex))
+                    if (controllerManager.GetAction((int)GameAction.Select, playerIndex) ||
+                        controllerManager.GetAction((int)GameAction.Back, playerIndex))
                     {
                         if (transportTime > 0 || CalcTime > 0)
                         {

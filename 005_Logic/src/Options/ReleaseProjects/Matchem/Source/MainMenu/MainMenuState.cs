@@ -188,14 +188,14 @@ namespace Matchem.States
 	            {
 	                PlayerIndex playerIndex = cm.ActivePlayerIndices[i];
 
-	                if (cm.GetAction((int)GameControllerActions.PauseGame, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.Escape, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.DebugToggle, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.RatControl1, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.Capture, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.PreviousTile, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.NextTile, playerIndex)
-	                        || cm.GetAction((int)GameControllerActions.ToggleHyperMode, playerIndex))
+	                if (cm.GetAction((int)GameAction.Menu, playerIndex)
+	                        || cm.GetAction((int)GameAction.Back, playerIndex)
+	                        || cm.GetAction((int)GameAction.Fireplace, playerIndex)
+	                        || cm.GetAction((int)GameAction.Left, playerIndex)
+	                        || cm.GetAction((int)GameAction.Select, playerIndex)
+	                        || cm.GetAction((int)GameAction.Left, playerIndex)
+	                        || cm.GetAction((int)GameAction.Right, playerIndex)
+	                        || cm.GetAction((int)GameAction.Up, playerIndex))
 	                {
 	                	skipDraw = !skipDraw;
 	                }
@@ -239,24 +239,24 @@ namespace Matchem.States
             	for (int i = 0; i < cm.ActivePlayerIndices.Count; ++i)
 	            {
 	                PlayerIndex playerIndex = cm.ActivePlayerIndices[i];
-	                if (cm.GetAction((int)GameControllerActions.Action, playerIndex) && !FreezeState)
+	                if (cm.GetAction((int)GameAction.Select, playerIndex) && !FreezeState)
 		            {
 		                FreezeState = true;
 						MenuItems[CurrentMenuItem].Focused = true;
 	                }
 					
-					right |= cm.GetAnalogLeftState((int)GameControllerActions.AnalogLeftThumbstickDown, playerIndex);
-		            left |= cm.GetAnalogLeftState((int)GameControllerActions.AnalogLeftThumbstickUp, playerIndex);
+					right |= cm.GetAnalogLeftState((int)GameAction.Down, playerIndex);
+		            left |= cm.GetAnalogLeftState((int)GameAction.Up, playerIndex);
 
-					left |= cm.GetAction((int)GameControllerActions.MenuUp, playerIndex);
-		            right |= cm.GetAction((int)GameControllerActions.MenuDown, playerIndex);
+					left |= cm.GetAction((int)GameAction.Up, playerIndex);
+		            right |= cm.GetAction((int)GameAction.Down, playerIndex);
                     
                     // toggle debug controls
-                    if (cm.GetAction((int)GameControllerActions.DebugToggle, playerIndex))
+                    if (cm.GetAction((int)GameAction.Fireplace, playerIndex))
                     {
                     	skipDraw = !skipDraw;
                     }
-                    else if (cm.GetAction((int)GameControllerActions.OpenAchievements, playerIndex))
+                    else if (cm.GetAction((int)GameAction.Buy, playerIndex))
                     {
                         SignedInGamer player = Gamer.SignedInGamers[playerIndex];
                         if (player != null)
@@ -268,8 +268,8 @@ namespace Matchem.States
                         }
                     }
                     
-					if(cm.GetAction((int)GameControllerActions.RatControl1, playerIndex) &&
-					   cm.GetAction((int)GameControllerActions.RatControl2, playerIndex)){
+					if(cm.GetAction((int)GameAction.Left, playerIndex) &&
+					   cm.GetAction((int)GameAction.Right, playerIndex)){
 							//make a rat
 						for(int s =0; s<SecretRats.Length; s++){
 							if(!SecretRats[s].inUse){
