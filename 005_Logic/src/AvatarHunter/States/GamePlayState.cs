@@ -468,7 +468,7 @@ namespace Matchem.States
                 for (int j = 0; j < MaxColumn; ++j)
                 {
                     int index = i * MaxColumn + j;
-                    AvatarVisuals[index] = (CmpRenderableAvatar)manager.QueryInterface(registry.Register("avatar_" + i + j), InterfaceID.RenderableAvatar);
+                    AvatarVisuals[index] = (CmpRenderableAvatar)manager.QueryInterface(registry.Register("avatar_" + i + j), InterfaceID.Renderable);
                     AvatarEntities[index] = (CmpEntity)((IComponent)AvatarVisuals[index]).Entity;
                 }
             }
@@ -644,7 +644,7 @@ namespace Matchem.States
                 GameObjectManager manager = GameObjectManager.Instance;
 
                 //Update All Entities and IUpdatable Components
-                manager.BroadcastMessage(MessageType.EntityUpdate, (Object)gameTime);
+                manager.BroadcastMessage(MessageType.Update, (Object)gameTime);
 
                 // Animate the all the cells
                 for (Int32 index_row = 0; index_row < Grids[CurrentGridIndex].Y; ++index_row)
@@ -1276,7 +1276,7 @@ namespace Matchem.States
             // Broadcast IRenderable components
             if (GameStatus < GameStatus.EndingCurtainClosing)
             {
-                GameObjectManager.Instance.BroadcastMessage(MessageType.RenderableVisibilityChanged, null);
+                GameObjectManager.Instance.BroadcastMessage(MessageType.Draw, null);
             }
 
             RenderState rs = game.GraphicsDevice.RenderState;
@@ -1704,7 +1704,7 @@ namespace Matchem.States
             camera = new GameplayLib.Camera(ref cameraPosition, 1280f, 720f, -100f, 100f);
 
             // Notify the game objects that they have been initialized.
-            GameObjectManager.Instance.BroadcastMessage(MessageType.GameObjectsInitialized, null);
+            GameObjectManager.Instance.BroadcastMessage(MessageType.AllObjectsCreated, null);
 
             for (Int32 i = 0; i < bonusInfo.Length; i++)
             {
