@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 
 namespace RenderLib.FXSystem
 {
-    public partial class FXMesh : FXSystem
+    public partial class FXMesh : FXInertSystem
     {
     }
 }
