@@ -1,5 +1,7 @@
 // Stand-in for Xbox LIVE gamer services (Microsoft.Xna.Framework.GamerServices), which
-// MonoGame does not have: local profiles signed in on this PC, with their presence.
+// MonoGame does not have: local profiles signed in on this PC, with their presence, and the
+// guide. The game is never bought here: Guide.IsTrialMode answers true, and only a test's own
+// call may change it.
 using System;
 using System.Collections.Generic;
 
@@ -22,7 +24,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public abstract class Gamer
     {
-        public string GamerTag { get; protected set; }
+        public string Gamertag { get; protected set; }
 
         public static SignedInGamerCollection SignedInGamers { get; } = new SignedInGamerCollection();
     }
@@ -31,6 +33,13 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public PlayerIndex PlayerIndex { get; private set; }
         public GamerPresence Presence { get; } = new GamerPresence();
+        public AvatarDescription Avatar { get; private set; }
+
+        /// <summary>The profiles signed in here stand for LIVE profiles.</summary>
+        public bool IsSignedInToLive
+        {
+            get { return true; }
+        }
 
         public static event EventHandler<SignedInEventArgs> SignedIn;
         public static event EventHandler<SignedOutEventArgs> SignedOut;
@@ -38,7 +47,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// <summary>Signs a local profile in on the given pad, as the Xbox guide would.</summary>
         public static SignedInGamer SignIn(PlayerIndex player_index, string gamer_tag)
         {
-            SignedInGamer gamer = new SignedInGamer { PlayerIndex = player_index, GamerTag = gamer_tag };
+            SignedInGamer gamer = new SignedInGamer { PlayerIndex = player_index, Gamertag = gamer_tag, Avatar = AvatarDescription.CreateRandom() };
             SignedInGamers.Set(player_index, gamer);
             SignedIn?.Invoke(null, new SignedInEventArgs(gamer));
             return gamer;
@@ -48,6 +57,35 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             SignedInGamers.Set(PlayerIndex, null);
             SignedOut?.Invoke(null, new SignedOutEventArgs(this));
+        }
+    }
+
+    public static class Guide
+    {
+        public static bool IsTrialMode { get; internal set; } = true;
+
+        /// <summary>The guide's panes close as soon as they have done their work.</summary>
+        public static bool IsVisible
+        {
+            get { return false; }
+        }
+
+        /// <summary>Signs a local profile in on each connected pad that has none, up to pane_count.</summary>
+        public static void ShowSignIn(int pane_count, bool online_only)
+        {
+            for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four && pane_count > 0; ++i)
+            {
+                if (Gamer.SignedInGamers[i] == null && Input.GamePad.GetState(i).IsConnected)
+                {
+                    SignedInGamer.SignIn(i, "Player " + ((int)i + 1));
+                    --pane_count;
+                }
+            }
+        }
+
+        /// <summary>There is nothing to buy on this PC: the game stays unpaid.</summary>
+        public static void ShowMarketplace(PlayerIndex player_index)
+        {
         }
     }
 

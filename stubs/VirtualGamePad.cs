@@ -37,7 +37,7 @@ namespace Stubs
             { Keys.Z, Buttons.LeftTrigger }, { Keys.C, Buttons.RightTrigger },
         };
 
-        readonly IntPtr joystick;
+        static IntPtr joystick;     // one controller on this machine, whichever game reads it
         readonly HashSet<Buttons> held = new HashSet<Buttons>();
         Vector2 leftStick;
 
@@ -45,6 +45,8 @@ namespace Stubs
             : base(game)
         {
             UpdateOrder = int.MinValue;     // before anything reads the pad
+            if (joystick != IntPtr.Zero)
+                return;
             int index = SDL_JoystickAttachVirtual(JoystickTypeGameController, 6, SdlButtons.Length, 0);
             joystick = index < 0 ? IntPtr.Zero : SDL_JoystickOpen(index);
             if (joystick == IntPtr.Zero)

@@ -80,7 +80,7 @@ namespace Matchem.Tests
         public void TheChaserMovesTowardItsTargetWhenItsPriorityIsTheHighest()
         {
             GameObjectManager manager = Load("objects.xml");
-            AIManager.Create(new Game());
+            AIManager.Create(TestGame.Spare());
 
             manager.BroadcastMessage(MessageType.Update, HalfSecond);
             AIManager.Instance.Update(HalfSecond);
@@ -137,7 +137,7 @@ namespace Matchem.Tests
         [Fact]
         public void EachRegisteredPadControlsOneControllable()
         {
-            ControllerLib.ControllerManager.Create(new Game(), (int)GameAction.Count);
+            ControllerLib.ControllerManager.Create(TestGame.Spare(), (int)GameAction.Count);
             ControllerLib.ControllerManager.Instance.RegisterController(PlayerIndex.One);
             GameObjectManager manager = Load("controllables.xml");
             Func<string, bool> controlled = name => ((ICmpControllable)manager.QueryInterface(Hash(name), InterfaceID.Controllable)).BeingControlled;

@@ -16,7 +16,7 @@ namespace Matchem.Tests
 
         public ControllerManagerTests()
         {
-            ControllerManager.Create(new Game(), (int)GameAction.Count);
+            ControllerManager.Create(TestGame.Spare(), (int)GameAction.Count);
             manager = ControllerManager.Instance;
             manager.GamePadMap = GameControllerActions.GamePadMapMainMenu;
         }

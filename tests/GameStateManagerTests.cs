@@ -33,7 +33,7 @@ namespace Matchem.Tests
         [Fact]
         public void QueuedChangesTakeEffectOnNextUpdateAndReachOnlyTheVisibleStates()
         {
-            Game game = new Game();
+            Game game = TestGame.Spare();
             {
                 GameStateManager manager = new GameStateManager(game);
                 List<string> log = new List<string>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace MatchemRuntimeData
@@ -16,6 +17,7 @@ namespace MatchemRuntimeData
 
         public T[] Sprites;
 
+        [ContentSerializerIgnore]
         public AvatarDescription[] AvatarDescriptions;
 
         public S CurtainOpenSound;

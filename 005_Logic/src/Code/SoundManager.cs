@@ -28,11 +28,11 @@ namespace Matchem
 
         public void LoadMenuSounds()
         {
-            FXClips[(int)FXClip.MenuFirst] = Game.Content.Load<SoundEffect>(@"sound\MenuEnter");
+            FXClips[(int)FXClip.MenuEnter] = Game.Content.Load<SoundEffect>(@"sound\MenuEnter");
             FXClips[(int)FXClip.MenuBack] = Game.Content.Load<SoundEffect>(@"sound\MenuBack");
             FXClips[(int)FXClip.MenuSelect] = Game.Content.Load<SoundEffect>(@"sound\MenuSelect");
             FXClips[(int)FXClip.MenuOptionSwitch] = Game.Content.Load<SoundEffect>(@"sound\MenuOptionSwitch");
-            FXClips[(int)FXClip.FireCraching] = Game.Content.Load<SoundEffect>(@"sound\FireCracking");
+            FXClips[(int)FXClip.FireCracking] = Game.Content.Load<SoundEffect>(@"sound\FireCracking");
             FXClips[(int)FXClip.StageFlip] = Game.Content.Load<SoundEffect>(@"sound\NextStage");
             FXClips[(int)FXClip.Flame] = Game.Content.Load<SoundEffect>(@"sound\Flame");
 
@@ -60,7 +60,7 @@ namespace Matchem
             FXClips[(int)FXClip.Christmas] = Game.Content.Load<SoundEffect>(@"sound\unmatching\Christmas");
             FXClips[(int)FXClip.DontGetIt] = Game.Content.Load<SoundEffect>(@"sound\unmatching\DontGetIt");
             FXClips[(int)FXClip.Mistake] = Game.Content.Load<SoundEffect>(@"sound\unmatching\Mistake");
-            FXClips[(int)FXClip.Mmm] = Game.Content.Load<SoundEffect>(@"sound\unmatching\mmm");
+            FXClips[(int)FXClip.mmm] = Game.Content.Load<SoundEffect>(@"sound\unmatching\mmm");
             FXClips[(int)FXClip.No] = Game.Content.Load<SoundEffect>(@"sound\unmatching\No");
             FXClips[(int)FXClip.Wrong] = Game.Content.Load<SoundEffect>(@"sound\unmatching\Wrong");
             FXClips[(int)FXClip.WrongAgain] = Game.Content.Load<SoundEffect>(@"sound\unmatching\WrongAgain");
@@ -74,7 +74,7 @@ namespace Matchem
             FXClips[(int)FXClip.BearTrap] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\BearTrap");
             FXClips[(int)FXClip.MyLeg] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\MyLeg");
             FXClips[(int)FXClip.IHaveWife] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\IHaveWife");
-            FXClips[(int)FXClip.GetMeOutta] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\GetMeOuttaHere");
+            FXClips[(int)FXClip.GetMeOuttaHere] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\GetMeOuttaHere");
             FXClips[(int)FXClip.OhGod] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\OhGod");
             FXClips[(int)FXClip.NotGay] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\NotGay");
             FXClips[(int)FXClip.FPleaseSaveMe] = Game.Content.Load<SoundEffect>(@"sound\voice\ambient\FPleaseSaveMe");
@@ -116,7 +116,7 @@ namespace Matchem
             FXClips[(int)FXClip.Coin] = Game.Content.Load<SoundEffect>(@"sound\Coin");
             FXClips[(int)FXClip.MultiplierFail] = Game.Content.Load<SoundEffect>(@"sound\MultiplierFail");
             FXClips[(int)FXClip.Warning] = Game.Content.Load<SoundEffect>(@"sound\warning");
-            FXClips[(int)FXClip.Gameover] = Game.Content.Load<SoundEffect>(@"sound\GameOver");
+            FXClips[(int)FXClip.GameOver] = Game.Content.Load<SoundEffect>(@"sound\GameOver");
         }
 
         public SoundEffectInstance Play(FXClip clip, bool loop, float volume)

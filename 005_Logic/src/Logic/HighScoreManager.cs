@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.IO;
 using Microsoft.Xna.Framework.Storage;
 
-using Matchem.PuzzleElements;
 #endregion
 
 

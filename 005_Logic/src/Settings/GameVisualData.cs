@@ -98,12 +98,12 @@ namespace Matchem.Settings
         static internal readonly Vector2 TopNamePositionCenter = new Vector2(Global.CenterWidth + 20, 280);
         static internal readonly float NameVerticalSpacing = 0;
         static internal readonly Color NameColour = new Color(255, 255, 255, 255);
-        static internal readonly string[] CreditsCore = { "sprites\\Text\\CoreCredit1", "sprites\\Text\\CoreCredit2",
-            "sprites\\Text\\CoreCredit3", "sprites\\Text\\CoreCredit4", "sprites\\Text\\CoreCredit5", "sprites\\Text\\CoreCredit6" };
-        static internal readonly string[] CreditsSpecialThanks = { "sprites\\Text\\ThanksCredit1", "sprites\\Text\\ThanksCredit2",
-            "sprites\\Text\\ThanksCredit3", "sprites\\Text\\Netherworld", "sprites\\Text\\incompetech" };
-        static internal readonly string[] CreditsMusic = { "sprites\\Text\\Solo", "sprites\\Text\\MusicCredit1", "sprites\\Text\\MusicCreditWeb" };
-        static internal readonly string[] CreditsLogo = { "sprites\\titlelogo", "sprites\\Text\\com" };
+        static internal readonly string[] CreditsCore = { "sprites\\TEXT\\CoreCredit1", "sprites\\TEXT\\CoreCredit2",
+            "sprites\\TEXT\\CoreCredit3", "sprites\\TEXT\\CoreCredit4", "sprites\\TEXT\\CoreCredit5", "sprites\\TEXT\\CoreCredit6" };
+        static internal readonly string[] CreditsSpecialThanks = { "sprites\\TEXT\\ThanksCredit1", "sprites\\TEXT\\ThanksCredit2",
+            "sprites\\TEXT\\ThanksCredit3", "sprites\\TEXT\\Netherworld", "sprites\\TEXT\\incompetech" };
+        static internal readonly string[] CreditsMusic = { "sprites\\TEXT\\Solo", "sprites\\TEXT\\MusicCredit1", "sprites\\TEXT\\MusicCreditWeb" };
+        static internal readonly string[] CreditsLogo = { "sprites\\titlelogo", "sprites\\TEXT\\com" };
     }
 
     static class TopScoresScreen

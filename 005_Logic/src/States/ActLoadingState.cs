@@ -6,6 +6,7 @@ using Matchem.Settings;
 
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using Matchem;
 
 #endregion

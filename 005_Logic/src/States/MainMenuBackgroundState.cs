@@ -8,6 +8,7 @@ using Matchem.Settings;
 
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 
 #endregion
 

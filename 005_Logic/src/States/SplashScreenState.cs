@@ -3,12 +3,14 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using SystemLib;
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using AssetLib;
 using ControllerLib;
 
@@ -95,7 +97,7 @@ namespace Matchem.States
         {          
             Font = game.Content.Load<SpriteFont>("fonts\\MenuItem");
 
-            SpritePress = game.Content.Load<Texture2D>("Sprites\\TEXT\\Pressstart");
+            SpritePress = game.Content.Load<Texture2D>("sprites\\TEXT\\Pressstart");
           
             Vector2 recsize = new Vector2((float)(int)(SpritePress.Width / 1.5f),
                 (float)(int)(SpritePress.Height / 1.5f));

@@ -1,6 +1,4 @@
-using Matchem.UI;
 using Matchem.Logic;
-using Matchem.DataManagement;
 using Matchem.Settings;
 
 namespace Matchem.Logic

@@ -11,6 +11,7 @@ using GameplayLib;
 using AssetLib;
 using SystemLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using RenderLib.FXSystem;
 using ComponentLib.ComponentSystem;
 using ComponentLib.Components;
@@ -226,7 +227,7 @@ namespace Matchem.States
             "sprites\\GamePlay\\bushleftflash",//This flashes when lightening occurs.
             "sprites\\GamePlay\\bushright",
             "sprites\\GamePlay\\bushrightflash",
-            "sprites\\text\\Identicalavatars", // when the screen recieves bonuses, this appears
+            "sprites\\TEXT\\Identicalavatars", // when the screen recieves bonuses, this appears
         };
 
 
@@ -747,7 +748,7 @@ namespace Matchem.States
                     AvatarVoiceDelayUntilNext -= gameTime.ElapsedGameTime.Milliseconds;
                     VoicePlayTimeLeft -= gameTime.ElapsedGameTime.Milliseconds;
 
-                    if (AvatarVoiceDelayUntilNext <= 0 && GameState.GetLoadingState() >= LoadingState.AvatarAssets)
+                    if (AvatarVoiceDelayUntilNext <= 0 && GameState.GetLoadingState() >= ContentLoadingState.AmbientVoiceLoaded)
                     {
                         Int32 Amount = (Int32)SoundManager.AvatarAmbientLast - (Int32)SoundManager.AvatarAmbientFirst;
                         FXClip snd = (FXClip)((int)SoundManager.AvatarAmbientFirst + RandomNumberGenerator.Next(Amount + 1));
@@ -906,7 +907,7 @@ namespace Matchem.States
 
                 }
 
-                if (GameType == GameMode.Timer)
+                if (GameType == GameMode.TimeAttack)
                 {
                     if (TimeLeft <= FirstAlertTime && FirstAlert)
                     {
@@ -1126,7 +1127,7 @@ namespace Matchem.States
             {
                 case GameStatus.InProgress:
                     {
-                        if (GameType == GameMode.Timer)
+                        if (GameType == GameMode.TimeAttack)
                         {
                             if (TimeLeft <= 0)
                             {
@@ -1279,12 +1280,9 @@ namespace Matchem.States
                 GameObjectManager.Instance.BroadcastMessage(MessageType.Draw, null);
             }
 
-            RenderState rs = game.GraphicsDevice.RenderState;
-
-            rs.AlphaBlendEnable = false;
-            rs.DepthBufferEnable = true;
-            rs.DepthBufferWriteEnable = true;
-            rs.CullMode = CullMode.CullCounterClockwiseFace;
+            game.GraphicsDevice.BlendState = BlendState.Opaque;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            game.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
             Renderer r = Renderer.Instance;
 
@@ -1345,7 +1343,7 @@ namespace Matchem.States
                 {
                     for (Int32 index_column = 0; index_column < Grids[CurrentGridIndex].X; ++index_column)
                     {
-                        r.DrawSprite(Node2D.Layer.Background, ref CellInfos[index_row * MaxColumn + index_column].DrawRegion, StageData.Sprites[(int)ThemeSprite.RevealTile], ref white, DrawGroup.Transparent);
+                        r.DrawSprite(Node2D.Layer.Background, ref CellInfos[index_row * MaxColumn + index_column].DrawRegion, StageData.Sprites[(int)ThemeSprite.Slot], ref white, DrawGroup.Transparent);
                     }
                 }
             }
@@ -1451,7 +1449,7 @@ namespace Matchem.States
             time_pos.Y += 68;
 
             #region Time Left Numbers
-            if (GameType == GameMode.Timer)
+            if (GameType == GameMode.TimeAttack)
             {
                 Renderer.Instance.DrawText(Node2D.Layer.Middle, ref time_pos, ScoreFont, ref YellowColour, Settings.Strings.Time, Settings.GamePlayScreen.StandardSize, 0f, ref zero);
 
@@ -1737,7 +1735,7 @@ namespace Matchem.States
 
             Microsoft.Xna.Framework.GamerServices.GamerPresenceMode mode = Microsoft.Xna.Framework.GamerServices.GamerPresenceMode.PlayingMinigame;
 
-            if (((MatchemGame)game).optionsManager.Options.GameMode == GameMode.Timer)
+            if (((MatchemGame)game).optionsManager.Options.GameMode == GameMode.TimeAttack)
                 mode = Microsoft.Xna.Framework.GamerServices.GamerPresenceMode.TimeAttack;
 
             flashColor = Color.White;
@@ -2299,7 +2297,7 @@ namespace Matchem.States
                                 }
 
                                 // Sounds
-                                if (GameState.GetLoadingState() >= LoadingState.GameResourceAssets)
+                                if (GameState.GetLoadingState() >= ContentLoadingState.MatchingSoundLoaded)
                                 {
                                     ((MatchemGame)game).SoundManager.Play(FXClip.Coin, false, soundVolume);
 
@@ -2319,7 +2317,7 @@ namespace Matchem.States
 
                                     int AddBonus = (NumConsecutiveMatches - 3) + 1;
 
-                                    if (GameType == GameMode.Timer)
+                                    if (GameType == GameMode.TimeAttack)
                                     {
                                         TimeLeft += LastAlertTime * AddBonus;
                                     }
@@ -2365,7 +2363,7 @@ namespace Matchem.States
                                     FadeTimeLeft = FadeTimeSpeed;
                                     FadingStr = drawComboStr;
 
-                                    if (GameState.GetLoadingState() >= LoadingState.LoseScreenAssets)
+                                    if (GameState.GetLoadingState() >= ContentLoadingState.UnmatchingSoundLoaded)
                                     {
                                         ((MatchemGame)game).SoundManager.Play(FXClip.MultiplierFail, false, VoiceVolumeFraction);
 
@@ -2593,7 +2591,7 @@ namespace Matchem.States
             TrueScore = TotalScore;
 
             Int32 CheckTimeRemaining = 0;
-            if (GameType == GameMode.Timer)
+            if (GameType == GameMode.TimeAttack)
             {
                 CheckTimeRemaining = ((Int32)MathHelper.Max(0, TimeLeft / 1000));
                 CheckTimeRemaining *= 250;
@@ -2633,7 +2631,7 @@ namespace Matchem.States
 
             Boolean IsThisBeater = false;
 
-            if (GameType == GameMode.Timer)
+            if (GameType == GameMode.TimeAttack)
             {
                 if (TimeLeft > 0)
                 {

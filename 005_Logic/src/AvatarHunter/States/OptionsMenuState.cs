@@ -4,7 +4,9 @@ using ControllerLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.GamerServices;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 
 namespace Matchem.States
 {
@@ -507,7 +509,7 @@ namespace Matchem.States
 			UpdateFlame();
 
 			//update rich presence
-			GamerPresenceHelper.ChangePresenceMode(Matchem.RichPresenceStrings.PRESENCE_State_OptionsMenu);
+			GamerPresenceHelper.ChangePresenceMode(GamerPresenceMode.AtMenu);
 		}
 
 		/// <summary>
@@ -519,7 +521,7 @@ namespace Matchem.States
 			//GotFocus() gets called within Initialize
 
 			MatchemGame castedGame = (MatchemGame)game;
-			while ((int)castedGame.GetLoadingState() < (int)Matchem.LoadingState.LoadState.Intialize)
+			while ((int)castedGame.GetLoadingState() < (int)ContentLoadingState.OptionLoaded)
 			{
 			}
 

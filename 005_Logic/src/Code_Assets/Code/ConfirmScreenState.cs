@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Input;
 
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using ControllerLib;
 
 using MatchemRuntimeData;
@@ -65,7 +66,7 @@ namespace Matchem.States
             Font = game.Content.Load<SpriteFont>(@"fonts/MenuItem");
             MatchemGame MyGame = (MatchemGame)game;
 
-            SpriteAYS = game.Content.Load<Texture2D>(@"Sprites/TEXT/Areyousure");
+            SpriteAYS = game.Content.Load<Texture2D>(@"sprites/TEXT/Areyousure");
 
             Vector2 origin = Vector2.Zero;
             origin.X = SpriteAYS.Width;
@@ -74,12 +75,12 @@ namespace Matchem.States
             TitlePos = Matchem.Settings.InGameMenuScreen.PausePositionCenter - origin / 2;
 
             MenuItems = new MenuItem[(int)Sprite.Count];
-            MenuItems[(int)Sprite.Yes] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/Yes"), RenderLib.Node2D.Layer.Foreground, null);
+            MenuItems[(int)Sprite.Yes] = new MenuItem(game.Content.Load<Texture2D>(@"sprites/TEXT/Yes"), RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[(int)Sprite.Yes].Initialize(0);
             MenuItems[(int)Sprite.Yes].ScaleXMultiplier = 1.5f;
             MenuItems[(int)Sprite.Yes].ScaleYMultiplier = .75f;
 
-            MenuItems[(int)Sprite.No] = new MenuItem(game.Content.Load<Texture2D>(@"Sprites/TEXT/No"), RenderLib.Node2D.Layer.Foreground, null);
+            MenuItems[(int)Sprite.No] = new MenuItem(game.Content.Load<Texture2D>(@"sprites/TEXT/No"), RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[(int)Sprite.No].Initialize(1);
             MenuItems[(int)Sprite.No].ScaleXMultiplier = 1.5f;
             MenuItems[(int)Sprite.No].ScaleYMultiplier = .75f;
@@ -108,7 +109,7 @@ namespace Matchem.States
                 ElapsedTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (ElapsedTime > .3f)
                 {
-                    ((MatchemGame)game).SoundManager.Play(MatchemRuntimeData.FXClip.MenuEnter, false, vol);
+                    ((MatchemGame)game).SoundManager.Play(FXClip.MenuEnter, false, vol);
                     switch (CurrentMenuItem)
                     {
                         case 0:

@@ -11,6 +11,7 @@ using AssetLib;
 
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using ControllerLib;
 using ComponentLib;
 using SystemLib;

@@ -7,7 +7,6 @@ using System.IO;
 using Microsoft.Xna.Framework.Storage;
 
 using Matchem.Logic;
-using Matchem.PuzzleElements;
 using RenderLib;
 using AssetLib;
 

@@ -33,9 +33,9 @@ namespace Matchem.States
         Microsoft.Xna.Framework.Graphics.Texture2D backdrop;
         Microsoft.Xna.Framework.Vector2 PauseMenuPos;
         Microsoft.Xna.Framework.Vector2 backdropPos;
-        Microsoft.Xna.Framework.Graphics.Color cYellow = Color.Yellow;
-        Microsoft.Xna.Framework.Graphics.Color white = Color.White;
-        Microsoft.Xna.Framework.Graphics.Color BGMaskColor = Color.TransparentBlack;
+        Color cYellow = Color.Yellow;
+        Color white = Color.White;
+        Color BGMaskColor = Color.Transparent;
         byte MaxBGMaskAlpha = 128, BGMaskTransitionSpeed = 4;
 
         bool bSubMenuOpen = false;        
@@ -55,8 +55,8 @@ namespace Matchem.States
             : base(game)
         {
             Font = game.Content.Load<SpriteFont>(@"fonts\MenuItem");
-            SpritePauseMenu = game.Content.Load<Texture2D>(@"Sprites\TEXT\Pausemenu");
-            backdrop = game.Content.Load<Texture2D>(@"Sprites\Backdrop");
+            SpritePauseMenu = game.Content.Load<Texture2D>(@"sprites\TEXT\Pausemenu");
+            backdrop = game.Content.Load<Texture2D>(@"sprites\Backdrop");
             for (int i = 0; i < (int)Sprite.Count; ++i)
             {
                 Sprites[i] = game.Content.Load<Texture2D>(SpriteNames[i]);

@@ -81,7 +81,7 @@ namespace Matchem.States
             @"sprites\StageSelect\ThumbnailFlame6",
             @"sprites\StageSelect\CompletionStar",
             @"sprites\PaidContents",
-            @"sprites\Text\Limited"
+            @"sprites\TEXT\Limited"
         };
 
         Texture2D[] Sprites = new Texture2D[(int)Sprite.Count] ;
@@ -95,7 +95,7 @@ namespace Matchem.States
         Vector2 StarPosition = new Vector2(500, 310);
 
         Color yellow = Color.Yellow;
-        Color new_thumb_colour = Color.TransparentWhite;
+        Color new_thumb_colour = new Color(255, 255, 255, 0);
         Color old_thumb_colour = Color.White;
 
         bool dec_stage_index = false;
@@ -117,7 +117,7 @@ namespace Matchem.States
             movement_time = max_movement_time;
             OldThumbPos = ThumbPosition;
             NewThumbPos = ThumbPosition;
-            new_thumb_colour = Color.TransparentWhite;
+            new_thumb_colour = new Color(255, 255, 255, 0);
             old_thumb_colour = Color.White;
 
             currentStageIndex = nextStageIndex;
@@ -436,7 +436,7 @@ namespace Matchem.States
         {
             MatchemGame matchemGame = (MatchemGame)game;
 
-            while (matchemGame.GetLoadingState() < MatchemLoadingState.MAIN_MENU_BACKGROUND)
+            while (matchemGame.GetLoadingState() < ContentLoadingState.MainMenuLoaded)
             {
             }     
         }

@@ -193,12 +193,12 @@ namespace Matchem.States
 		{
             MatchemGame matchemGame = (MatchemGame)game;
 			MenuItems = new MenuItem[MENU_ITEMS];
-            MenuItems[(int)GameMode.StandardMode] = new MenuItem((Texture2D)Sprites[(int)Sprite.TimeAttack],
+            MenuItems[(int)GameMode.TimeAttack] = new MenuItem((Texture2D)Sprites[(int)Sprite.TimeAttack],
                 Layer.Foreground, matchemGame.StateStageSelection);
-            MenuItems[(int)GameMode.StandardMode].Initialize((int)GameMode.StandardMode);
-            MenuItems[(int)GameMode.ChallengeMode] = new MenuItem((Texture2D)Sprites[(int)Sprite.Challenge],
+            MenuItems[(int)GameMode.TimeAttack].Initialize((int)GameMode.TimeAttack);
+            MenuItems[(int)GameMode.Challenge] = new MenuItem((Texture2D)Sprites[(int)Sprite.Challenge],
                 Layer.Foreground, matchemGame.StateStageSelection);
-            MenuItems[(int)GameMode.ChallengeMode].Initialize((int)GameMode.ChallengeMode);
+            MenuItems[(int)GameMode.Challenge].Initialize((int)GameMode.Challenge);
 			
 			//menu entries get focus in the gotfocus method
 			GotFocus();

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Net;
 using GameplayLib;
 using ControllerLib;
 using RenderLib;
@@ -27,7 +26,7 @@ namespace Matchem
 
         public StageManager(GameServiceContainer service)
         {
-            contentManager = new ContentManager(service, @"content\stages");
+            contentManager = new ContentManager(service, @"Content\stages");
         }
 
         public Stage<Texture2D, SoundEffect> getStageData(string stageName)

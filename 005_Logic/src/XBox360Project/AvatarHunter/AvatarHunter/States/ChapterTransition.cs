@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using GameplayLib;
 using ControllerLib;
 using RenderLib;
+using RenderLib.Node2D;
 using AssetLib;
 
 using ComponentLib;
@@ -130,7 +131,7 @@ namespace Matchem.States
             }
 
             // paint the curtain
-            Renderer.Instance.DrawSprite(Layer.Foreground, ref CurtainPosition, CurtainSprite, ref NoTint);
+            Renderer.Instance.DrawSprite(Layer.Foreground, ref CurtainPosition, CurtainSprite, ref NoTint, DrawGroup.Transparent);
 
         }
 

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using GameplayLib;
 using ControllerLib;
 using RenderLib;
+using RenderLib.Node2D;
 using ComponentLib;
 using MatchemRuntimeData;
 
@@ -223,7 +224,7 @@ namespace Matchem.States
             }
 
 
-            myRenderer.DrawSprite(Layer.Foreground, ref CreditsPosition, CreditHeading, ref yellow);
+            myRenderer.DrawSprite(Layer.Foreground, ref CreditsPosition, CreditHeading, ref yellow, DrawGroup.Transparent);
 
             CreditItem[] previousCreditItemsInCreditFlip = null;
             CreditItem[] currentCreditItemsInCreditFlip = null;
@@ -266,7 +267,7 @@ namespace Matchem.States
             {
                 Color color = creditItems[i].Color;
                 color.A = alpha;
-                myRenderer.DrawSprite(Layer.Foreground, ref creditItems[i].DestRect, null, creditItems[i].TextImage, ref color, creditItems[i].Rotation, ref PositionZero);
+                myRenderer.DrawSprite(Layer.Foreground, ref creditItems[i].DestRect, null, creditItems[i].TextImage, ref color, creditItems[i].Rotation, ref PositionZero, DrawGroup.Transparent);
             }
         }
 
@@ -279,7 +280,7 @@ namespace Matchem.States
 
             delayUntilChampionPlaying = 900000; //15 Minutes
 
-            (this as IGameState).GotFocus();
+            GotFocus();
         }
 
         public override void Deinitialize()

@@ -1,6 +1,7 @@
 using System;
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using ComponentLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -9,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ControllerLib;
 using Matchem;
-using Matchem.Physics;
 using Matchem.Settings;
 using Matchem.Logic;
 
@@ -70,7 +70,7 @@ namespace Matchem.States
         {
             Font = game.Content.Load<SpriteFont>("fonts\\font");
             
-            UnderLine = game.Content.Load<Texture2D>("Sprites\\Underline");
+            UnderLine = game.Content.Load<Texture2D>("sprites\\Underline");
             FontSize = Font.MeasureString(LostStateScreen.NotHighScoreMessage);
         }
 
@@ -179,7 +179,7 @@ namespace Matchem.States
                         }
                         else
                         {
-                            if (((MatchemGame)game).GetLoadingState() >= MatchemGame.LoadingState.GameStateLoaded)
+                            if (((MatchemGame)game).GetLoadingState() >= ContentLoadingState.GameLoaded)
                             {
                                 ((MatchemGame)game).SoundManager.Play(FXClip.EvilLaugh, false, ((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f);
                             }

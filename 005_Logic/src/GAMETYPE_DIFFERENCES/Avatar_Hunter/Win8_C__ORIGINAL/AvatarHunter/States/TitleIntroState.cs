@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using GameplayLib;
 using RenderLib;
+using Node2D = RenderLib.Node2D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
@@ -101,7 +102,7 @@ namespace Matchem.States
         // Spotlight listing
         private Vector2 SpotLightMoveRange = Settings.Global.ScreenDimension;
         private Color PresentsColor = new Color(Matchem.Settings.TitleIntroScreen.PresentsColour, 0);
-        private Color SpriteLogoColor = Color.TransparentWhite;
+        private Color SpriteLogoColor = new Color(255, 255, 255, 0);
 
         public TitleIntroState(Game game)
             : base(game)
@@ -118,7 +119,7 @@ namespace Matchem.States
 
             this.TitleFont = game.Content.Load<SpriteFont>("fonts\\Title");
 
-            this.SpritePresents = game.Content.Load<Texture2D>("Sprites\\TEXT\\Presents");
+            this.SpritePresents = game.Content.Load<Texture2D>("sprites\\TEXT\\Presents");
             Vector2 textSize = new Vector2();
             textSize.X = this.SpritePresents.Width;
             textSize.Y = this.SpritePresents.Height;

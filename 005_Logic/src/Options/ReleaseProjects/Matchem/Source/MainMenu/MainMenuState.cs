@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Matchem.Settings;
-using Matchem.Texture;
-using Matchem.DefaultStates;
 using GameplayLib;
 using RenderLib;
 using RenderLib.FXSystem;
@@ -46,6 +44,13 @@ namespace Matchem.States
 		    TitleGlow,
 		    Count
 		}
+
+		internal enum Items
+		{
+		    StartGame,
+		    GameOptions,
+		    ExitGame
+		}
 		Random generator = new System.Random();
         float ratspeed = 8;
 		int ratMoveTime = 10;
@@ -71,7 +76,7 @@ namespace Matchem.States
 		Vector2 MatchemPosition;
 		Vector2 zero = Vector2.Zero;
         Color notint = Color.White;
-        Color fade = Color.TransparentWhite;
+        Color fade = new Color(255, 255, 255, 0);
         Rectangle rect = new Rectangle(0,0, (int)Global.ScreenDimension.X, (int)Global.ScreenDimension.Y);
         Rectangle left_rect = new Rectangle(0,0, 80, (int)Global.ScreenDimension.Y);
         Vector2 FireplaceButtonPos;
@@ -100,9 +105,9 @@ namespace Matchem.States
             
 			Font = game.Content.Load<SpriteFont>("fonts\\MenuItem");
 			TitleFont = game.Content.Load<SpriteFont>("fonts\\Title");
-            FireplaceText = game.Content.Load<Texture2D>("Sprites\\TEXT\\Fireplace");
-            FireplaceButton = game.Content.Load<Texture2D>("Sprites\\xboxControllerBack");
-            SecretRat = game.Content.Load<Texture2D>("Sprites\\rat");
+            FireplaceText = game.Content.Load<Texture2D>("sprites\\TEXT\\Fireplace");
+            FireplaceButton = game.Content.Load<Texture2D>("sprites\\xboxControllerBack");
+            SecretRat = game.Content.Load<Texture2D>("sprites\\rat");
 			for(int i=0; i<(int)Sprite.Count; i++) Sprites[i] = game.Content.Load<Texture2D>(SpriteNames[i]);
 			MatchemPosition = MainMenuScreen.MatchemPositionCenter;
             MatchemPosition.X -= Sprites[(int)Sprite.AvatarHunter].Width/2;
@@ -145,7 +150,7 @@ namespace Matchem.States
 		{
 			GotFocus();
             MatchemGame matchem_game = (MatchemGame)game;
-            while (matchem_game.GetLoadingState() < LoadingState.FirstScreen)
+            while (matchem_game.GetLoadingState() < ContentLoadingState.MainMenuLoaded)
             {
                 // loop
             }
