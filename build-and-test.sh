@@ -3,4 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 source ./setup.sh
-xvfb-run -a -s "-screen 0 1280x720x24" dotnet test tests/Matchem.Tests.csproj
+# Mesa's software renderer (llvmpipe) has crashed in its rasterizer threads under the long game
+# tests on Arm64: rasterize on the drawing thread
+export LP_NUM_THREADS=0
+xvfb-run -a -s "-screen 0 1280x720x24" dotnet test tests/Matchem.Tests.csproj --filter "Needs!=MatchemGame"
+# the tests that play the one MatchemGame they share, in a process of their own
+xvfb-run -a -s "-screen 0 1280x720x24" dotnet test tests/Matchem.Tests.csproj --no-build --filter "Needs=MatchemGame"

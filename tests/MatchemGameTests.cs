@@ -1,26 +1,18 @@
-using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Matchem.Tests
 {
+    [Trait("Needs", "MatchemGame")]
     public class MatchemGameTests
     {
         [Fact]
         public void TheTitleGivesWayToTheSplashAndStartReachesTheMainMenuWithSavedDataManagers()
         {
-            MatchemGame game = TestGame.StartMatchem();
-            Assert.Same(game.StateTitleIntro, TestGame.TopState(game));
+            MatchemGame game = RunningGame.Game;
+
+            Assert.Equal(new GameplayLib.GameState[] { game.StateTitleIntro, game.StateSplashScreen, game.StateMainMenu },
+                RunningGame.StartScreens.GetRange(0, 3));
             Assert.Equal(ContentLoadingState.AllLoaded, game.GetLoadingState());
-
-            TestGame.RunUntil(game, () => TestGame.TopState(game) == game.StateSplashScreen);
-            game.RunOneFrame();
-            Assert.Same(game.StateSplashScreen, TestGame.TopState(game));
-
-            TestGame.PadOf(game).SetButton(Buttons.Start, true);
-            game.RunOneFrame();
-            TestGame.PadOf(game).SetButton(Buttons.Start, false);
-            TestGame.RunUntil(game, () => TestGame.TopState(game) == game.StateMainMenu);
-
             Assert.NotNull(game.optionsManager.Storage);
             Assert.NotNull(game.HighScoreManager.Storage);
         }

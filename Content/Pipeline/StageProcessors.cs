@@ -80,6 +80,23 @@ namespace MatchemPipeline
         }
     }
 
+    /// <summary>Writes the theme sprites as the Texture2D[] the game reads.</summary>
+    [ContentTypeWriter]
+    public class SpritesWriter : ContentTypeWriter<Texture2DContent[]>
+    {
+        protected override void Write(ContentWriter output, Texture2DContent[] value)
+        {
+            output.Write(value.Length);
+            foreach (Texture2DContent sprite in value)
+                output.WriteObject(sprite);
+        }
+
+        public override string GetRuntimeReader(TargetPlatform targetPlatform)
+        {
+            return "Microsoft.Xna.Framework.Content.ArrayReader`1[[Microsoft.Xna.Framework.Graphics.Texture2D, MonoGame.Framework]]";
+        }
+    }
+
     static class Build
     {
         public static Texture2DContent Texture(string file, ContentProcessorContext context)

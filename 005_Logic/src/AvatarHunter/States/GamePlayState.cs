@@ -1931,6 +1931,7 @@ namespace Matchem.States
             for (Int32 i = 0; i < AvatarDescriptionsCache.Length; ++i)
                 TempAvatarShuffler[i] = RandomNumberGenerator.Next();
 
+            Array.Sort((Int32[])TempAvatarShuffler.Clone(), AvatarRendererCache, 0, AvatarRendererCache.Length);
             Array.Sort(TempAvatarShuffler, AvatarDescriptionsCache, 0, AvatarDescriptionsCache.Length);
 
             // Create an ordered cell position
@@ -1956,7 +1957,7 @@ namespace Matchem.States
                 for (Int32 NumIdenticalCell = 0; NumIdenticalCell < MaxSelectableCells; ++NumIdenticalCell)
                 {
 
-                    Int32 ChosenCellIndex = RandomNumberGenerator.Next(CellIndexAvailable.Count - 1);
+                    Int32 ChosenCellIndex = RandomNumberGenerator.Next(CellIndexAvailable.Count);
                     Int32 CellPosition = CellIndexAvailable[ChosenCellIndex];
 
                     // Generate visuals

@@ -103,7 +103,7 @@ namespace Matchem.States
                 ScorePos.Y = MathHelper.Lerp(Settings.LostStateScreen.TextOrigin.Y + 10.5f * MeasuredScore.Y * TextScale, oScorePos.Y, t);
                 ScoreScale = MathHelper.Lerp(0.8f, 0.6f, t) ;
 
-                if (game_mode == GameMode.Challenge)
+                if (game_mode == GameMode.TimeAttack)
                 {
                     RemainPos.X = MathHelper.Lerp(Settings.Global.CenterWidth, oRemainPos.X, t);
                 }
@@ -127,7 +127,7 @@ namespace Matchem.States
                 if (t < 0)
                     t = 0;
 
-                if (game_mode == GameMode.Challenge)
+                if (game_mode == GameMode.TimeAttack)
                 {
                     
                     int time_show = (int)(((MatchemGame)game).StateGamePlay.TimeLeft * t);
@@ -353,7 +353,7 @@ namespace Matchem.States
 
             Vector2 time_or_tries = position;
             time_or_tries.Y += 55;
-            if (game_mode == GameMode.Challenge)
+            if (game_mode == GameMode.TimeAttack)
             {
                 time_or_tries.Y += 25;
                 ((MatchemGame)game).StateGamePlay.DrawTimeLeft(((MatchemGame)game).StateGamePlay.LastMin, ((MatchemGame)game).StateGamePlay.LastSec, ref RemainPos, ref white, ref rotation);

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameplayLib;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using Xunit;
+
+namespace Matchem.Tests
+{
+    /// <summary>
+    /// The one MatchemGame the game tests share (they run in a test process of their own, see
+    /// build-and-test.sh: Mesa's software renderer does not survive several drawing games in one
+    /// process). It is started as a player starts it: title, splash, Start on the pad, main menu.
+    /// </summary>
+    static class RunningGame
+    {
+        static MatchemGame game;
+
+        /// <summary>The screens on top, in the order they came while the game started.</summary>
+        public static readonly List<GameState> StartScreens = new List<GameState>();
+
+        public static MatchemGame Game
+        {
+            get
+            {
+                if (game == null)
+                    Start();
+                return game;
+            }
+        }
+
+        static void Start()
+        {
+            StorageDevice.RootFolder = Path.Combine(Path.GetTempPath(), "matchem-tests", Guid.NewGuid().ToString());
+            game = new MatchemGame();
+            // a small back buffer without multisampling: a software renderer draws it quickly
+            GraphicsDeviceManager graphics = (GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager));
+            graphics.PreferMultiSampling = false;
+            graphics.PreferredBackBufferWidth = 320;
+            graphics.PreferredBackBufferHeight = 180;
+            game.RunOneFrame();     // Initialize: the systems, the content, the first screens
+            Frame();
+            RunUntil(() => Top == game.StateSplashScreen);
+            Frame();
+            Press(Buttons.Start);
+            RunUntil(() => Top == game.StateMainMenu);
+        }
+
+        public static GameStateManager States
+        {
+            get { return (GameStateManager)Game.Services.GetService(typeof(IGameStateManager)); }
+        }
+
+        public static GameState Top
+        {
+            get { return States.Peek(); }
+        }
+
+        public static void Frame()
+        {
+            game.RunOneFrame();
+            if (StartScreens.LastOrDefault() != Top)
+                StartScreens.Add(Top);
+        }
+
+        /// <summary>Runs frames until done holds (or fails after max_frames).</summary>
+        public static void RunUntil(Func<bool> done, int max_frames = 1200)
+        {
+            for (int i = 0; i < max_frames && !done(); ++i)
+                Frame();
+            Assert.True(done());
+        }
+
+        public static void RunFrames(int frames)
+        {
+            for (int i = 0; i < frames; ++i)
+                Frame();
+        }
+
+        /// <summary>Presses and releases a button of the controller stand-in, a frame each.</summary>
+        public static void Press(Buttons button)
+        {
+            Stubs.VirtualGamePad pad = game.Components.OfType<Stubs.VirtualGamePad>().Single();
+            pad.SetButton(button, true);
+            Frame();
+            pad.SetButton(button, false);
+            Frame();
+        }
+
+        /// <summary>Leaves whatever screens are up and shows the given ones, as the game's own changes do.</summary>
+        public static void ShowOnly(params GameState[] screens)
+        {
+            States.PopStatesImmediate(States.GetNumStates());
+            foreach (GameState screen in screens)
+                States.ChangeStateImmediate(screen);
+        }
+    }
+}
