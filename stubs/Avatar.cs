@@ -89,7 +89,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public const int BoneCount = 71;
 
         readonly AvatarDescription description;
-        BasicEffect effect;
+        static BasicEffect effect;      // one for all avatars: renderers come and go with each game
 
         public AvatarRenderer(AvatarDescription avatar_description)
         {
@@ -106,7 +106,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
             GraphicsDevice device = GamerServicesComponent.Game.GraphicsDevice;
-            if (effect == null)
+            if (effect == null || effect.GraphicsDevice != device)
                 effect = new BasicEffect(device);
 
             float w = 0.3f, h = description.Height;

@@ -92,8 +92,9 @@ namespace Stubs
                 SDL_JoystickSetVirtualButton(joystick, i, (byte)(buttons.Contains(SdlButtons[i]) ? 1 : 0));
             SDL_JoystickSetVirtualAxis(joystick, 0, (short)(stick.X * short.MaxValue));
             SDL_JoystickSetVirtualAxis(joystick, 1, (short)(-stick.Y * short.MaxValue));   // SDL's Y points down
-            SDL_JoystickSetVirtualAxis(joystick, 4, buttons.Contains(Buttons.LeftTrigger) ? short.MaxValue : (short)0);
-            SDL_JoystickSetVirtualAxis(joystick, 5, buttons.Contains(Buttons.RightTrigger) ? short.MaxValue : (short)0);
+            // a trigger's axis runs from released (the axis' minimum) to fully pulled (its maximum)
+            SDL_JoystickSetVirtualAxis(joystick, 4, buttons.Contains(Buttons.LeftTrigger) ? short.MaxValue : short.MinValue);
+            SDL_JoystickSetVirtualAxis(joystick, 5, buttons.Contains(Buttons.RightTrigger) ? short.MaxValue : short.MinValue);
             SDL_JoystickUpdate();
         }
     }

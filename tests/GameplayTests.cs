@@ -17,7 +17,7 @@ namespace Matchem.Tests
 
         T Field<T>(string name)
         {
-            return (T)typeof(GamePlayState).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Play);
+            return RunningGame.Field<T>(Play, name);
         }
 
         CellInfo[] Cells { get { return Field<CellInfo[]>("CellInfos"); } }
@@ -74,6 +74,16 @@ namespace Matchem.Tests
         }
 
         [Fact]
+        public void APaidStagePlaysAsAThirtySecondDemoInTrialMode()
+        {
+            Assert.False(game.StateStageSelection.StageDescriptions[2].FreeContent);
+            StartGame(GameMode.TimeAttack, 2);
+            Assert.InRange(Play.TimeLeft, 25000, 30000);
+            StartGame(GameMode.TimeAttack, 0);
+            Assert.InRange(Play.TimeLeft, 175000, 180000);
+        }
+
+        [Fact]
         public void AMatchingPairStaysOpenAndScoresWithTheFirstTryBonus()
         {
             StartGame(GameMode.TimeAttack, 0);
@@ -127,7 +137,7 @@ namespace Matchem.Tests
         }
 
         [Fact]
-        public void RunningOutOfTimeEndsInTheResultsAndRecordsOnlyABetterScore()
+        public void RunningOutOfTimeEndsInTheResultsRecordsTheScoreAndReturnsToTheStageSelection()
         {
             StartGame(GameMode.TimeAttack, 0);
             int first = GridCells()[0];
@@ -142,6 +152,10 @@ namespace Matchem.Tests
             Assert.Equal(Play.TrueScore, best.Scores[(int)GameMode.TimeAttack].Score);
             Assert.Equal("Player 1", best.Scores[(int)GameMode.TimeAttack].GamerTag);
             Assert.True(game.StateLost.NewRecord);
+
+            Press(Buttons.A);   // skips the tally
+            Press(Buttons.A);
+            RunningGame.RunUntil(() => RunningGame.Top == game.StateStageSelection);
 
             Assert.False(game.HighScoreManager.Add(stage, GameMode.TimeAttack, Play.TrueScore - 1, "Other", false));
             Assert.True(game.HighScoreManager.Add(stage, GameMode.Challenge, 1, "Other", false));

@@ -36,6 +36,7 @@ namespace Matchem.Tests
         {
             StorageDevice.RootFolder = Path.Combine(Path.GetTempPath(), "matchem-tests", Guid.NewGuid().ToString());
             game = new MatchemGame();
+            game.IsFixedTimeStep = false;   // one update a frame: a slow frame does not repeat a held button
             // a small back buffer without multisampling: a software renderer draws it quickly
             GraphicsDeviceManager graphics = (GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager));
             graphics.PreferMultiSampling = false;
@@ -71,7 +72,7 @@ namespace Matchem.Tests
         {
             for (int i = 0; i < max_frames && !done(); ++i)
                 Frame();
-            Assert.True(done());
+            Assert.True(done(), "on top: " + Top);
         }
 
         public static void RunFrames(int frames)
@@ -88,6 +89,12 @@ namespace Matchem.Tests
             Frame();
             pad.SetButton(button, false);
             Frame();
+        }
+
+        /// <summary>A screen's own field, read as the screen keeps it.</summary>
+        public static T Field<T>(object screen, string name)
+        {
+            return (T)screen.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
         }
 
         /// <summary>Leaves whatever screens are up and shows the given ones, as the game's own changes do.</summary>

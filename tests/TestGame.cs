@@ -8,7 +8,8 @@ using Microsoft.Xna.Framework.Storage;
 using RenderLib;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// one thread runs every test: a GL context belongs to the thread that made it
+[assembly: CollectionBehavior(DisableTestParallelization = true, MaxParallelThreads = 1)]
 
 namespace Matchem.Tests
 {

@@ -1,0 +1,176 @@
+using System.IO;
+using Matchem.Logic;
+using Matchem.Settings;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Matchem.Tests
+{
+    /// <summary>The screens around the game, as MatchemGame runs them, driven by the stand-in pad.</summary>
+    [Trait("Needs", "MatchemGame")]
+    public class MenuTests
+    {
+        readonly MatchemGame game = RunningGame.Game;
+
+        GameplayLib.GameState Top { get { return RunningGame.Top; } }
+
+        void Press(Buttons button)
+        {
+            RunningGame.Press(button);
+        }
+
+        /// <summary>Presses A on the screen and waits for the screen it leads to.</summary>
+        void Choose(GameplayLib.GameState next)
+        {
+            Press(Buttons.A);
+            RunningGame.RunUntil(() => Top == next);
+        }
+
+        void Back(GameplayLib.GameState to)
+        {
+            Press(Buttons.B);
+            RunningGame.RunUntil(() => Top == to);
+        }
+
+        /// <summary>Moves a menu's cursor down to the item (the menus keep their cursor between visits).</summary>
+        void MoveTo(GameplayLib.GameState menu, int item)
+        {
+            for (int i = 0; i < 6 && RunningGame.Field<int>(menu, "CurrentMenuItem") != item; ++i)
+                Press(Buttons.DPadDown);
+            Assert.Equal(item, RunningGame.Field<int>(menu, "CurrentMenuItem"));
+        }
+
+        void ShowMainMenu()
+        {
+            RunningGame.ShowOnly(game.StateMainMenuBackground, game.StateMainMenu);
+            RunningGame.RunFrames(2);
+        }
+
+        [Fact]
+        public void TheMainMenuLeadsToTheModeSelectionAndToTheOptionsAndBack()
+        {
+            ShowMainMenu();
+            MoveTo(game.StateMainMenu, 0);
+            Choose(game.StateGameModeSelection);
+            Back(game.StateMainMenu);
+            MoveTo(game.StateMainMenu, 1);
+            Choose(game.StateOptionsMenu);
+            Back(game.StateMainMenu);
+        }
+
+        [Fact]
+        public void ChallengeStaysLockedInTrialModeAndTheChosenModeIsKept()
+        {
+            ShowMainMenu();
+            game.optionsManager.Options.GameMode = GameMode.TimeAttack;
+            MoveTo(game.StateMainMenu, 0);
+            Choose(game.StateGameModeSelection);
+            MoveTo(game.StateGameModeSelection, 1);
+            Press(Buttons.A);
+            RunningGame.RunFrames(30);
+            Assert.Same(game.StateGameModeSelection, Top);
+            Assert.True(Guide.IsTrialMode);
+
+            Guide.IsTrialMode = false;  // as if bought
+            try
+            {
+                Choose(game.StateStageSelection);
+                Assert.Equal(GameMode.Challenge, game.optionsManager.Options.GameMode);
+                Assert.Equal(GameMode.Challenge, new OptionsManager(game.optionsManager.Storage).Options.GameMode);
+            }
+            finally
+            {
+                Guide.IsTrialMode = true;
+            }
+        }
+
+        [Fact]
+        public void TheStageSelectionBrowsesStartsTheChosenStageAndGoesBack()
+        {
+            RunningGame.ShowOnly(game.StateMainMenuBackground, game.StateMainMenu, game.StateGameModeSelection, game.StateStageSelection);
+            Press(Buttons.DPadRight);          // the next stage slides in
+            RunningGame.RunUntil(() => RunningGame.Field<int>(game.StateStageSelection, "currentStageIndex") == 1);
+            Back(game.StateGameModeSelection);
+
+            Choose(game.StateStageSelection);
+            Press(Buttons.A);
+            RunningGame.RunUntil(() => Top == game.StateGamePlay);
+            Assert.Same(game.StateStageSelection.StageDescriptions[1], game.StateGamePlay.CurrentStage);
+        }
+
+        [Fact]
+        public void TheOptionsStepWithinZeroToAHundredAndAreSavedOnLeaving()
+        {
+            ShowMainMenu();
+            MoveTo(game.StateMainMenu, 1);
+            Choose(game.StateOptionsMenu);
+            MoveTo(game.StateOptionsMenu, 0);
+            for (int i = 0; i < 12; ++i)
+                Press(Buttons.DPadRight);               // music volume
+            Assert.Equal(100, game.optionsManager.Options.MusicVolume);
+            MoveTo(game.StateOptionsMenu, 1);
+            for (int i = 0; i < 12; ++i)
+                Press(Buttons.DPadLeft);                // sound volume
+            Assert.Equal(0, game.optionsManager.Options.SoundVolume);
+            MoveTo(game.StateOptionsMenu, 3);
+            bool lightning = game.optionsManager.Options.LightningEffect;
+            Press(Buttons.DPadRight);
+            Assert.Equal(!lightning, game.optionsManager.Options.LightningEffect);
+            Back(game.StateMainMenu);
+
+            Options saved = new OptionsManager(game.optionsManager.Storage).Options;
+            Assert.Equal(100, saved.MusicVolume);
+            Assert.Equal(0, saved.SoundVolume);
+            Assert.Equal(!lightning, saved.LightningEffect);
+        }
+
+        [Fact]
+        public void TheCreditsOpenFromTheOptionsAndBReturns()
+        {
+            ShowMainMenu();
+            MoveTo(game.StateMainMenu, 1);
+            Choose(game.StateOptionsMenu);
+            MoveTo(game.StateOptionsMenu, 4);
+            Choose(game.StateCreditsScreen);
+            RunningGame.RunFrames(60);
+            Back(game.StateOptionsMenu);
+        }
+
+        void StartPlaying()
+        {
+            RunningGame.ShowOnly(game.StateMainMenuBackground, game.StateStageSelection);
+            game.StateGamePlay.CurrentStage = game.StateStageSelection.StageDescriptions[0];
+            RunningGame.States.ChangeState(game.StateActLoading, false);
+            RunningGame.RunUntil(() => Top == game.StateGamePlay);
+        }
+
+        [Fact]
+        public void StartPausesTheGameAndResumeReturnsToIt()
+        {
+            StartPlaying();
+            Press(Buttons.Start);
+            RunningGame.RunUntil(() => Top == game.StateInGameMenu);
+            int time = game.StateGamePlay.TimeLeft;
+            RunningGame.RunFrames(30);
+            Assert.Equal(time, game.StateGamePlay.TimeLeft);
+            Choose(game.StateGamePlay);
+        }
+
+        [Fact]
+        public void TheConfirmScreenDefaultsToNoAndQuitLeavesToTheStageSelection()
+        {
+            StartPlaying();
+            Press(Buttons.Start);
+            RunningGame.RunUntil(() => Top == game.StateInGameMenu);
+            MoveTo(game.StateInGameMenu, 3);            // Quit Game
+            Choose(game.StateConfirmScreen);
+            Assert.Equal(1, RunningGame.Field<int>(game.StateConfirmScreen, "CurrentMenuItem"));
+            Choose(game.StateInGameMenu);               // No
+
+            Choose(game.StateConfirmScreen);
+            Press(Buttons.DPadUp);                      // Yes
+            Choose(game.StateStageSelection);
+        }
+    }
+}
