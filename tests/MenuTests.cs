@@ -51,6 +51,13 @@ namespace Matchem.Tests
         public void TheMainMenuLeadsToTheModeSelectionAndToTheOptionsAndBack()
         {
             ShowMainMenu();
+            Press(Buttons.Back);                        // hides the menu to watch the fireplace
+            Assert.True(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
+            Press(Buttons.Back);
+            Assert.False(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
+            Press(Buttons.Y);                           // buy: the marketplace stand-in sells nothing
+            Assert.True(Guide.IsTrialMode);
+
             MoveTo(game.StateMainMenu, 0);
             Choose(game.StateGameModeSelection);
             Back(game.StateMainMenu);
@@ -70,7 +77,6 @@ namespace Matchem.Tests
             Press(Buttons.A);
             RunningGame.RunFrames(30);
             Assert.Same(game.StateGameModeSelection, Top);
-            Assert.True(Guide.IsTrialMode);
 
             Guide.IsTrialMode = false;  // as if bought
             try
