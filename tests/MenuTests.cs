@@ -152,7 +152,7 @@ namespace Matchem.Tests
         }
 
         [Fact]
-        public void StartPausesTheGameAndResumeReturnsToIt()
+        public void StartPausesTheGameWhoseMenuResumesOpensTheOptionsAndStartsANewGame()
         {
             StartPlaying();
             Press(Buttons.Start);
@@ -160,7 +160,22 @@ namespace Matchem.Tests
             int time = game.StateGamePlay.TimeLeft;
             RunningGame.RunFrames(30);
             Assert.Equal(time, game.StateGamePlay.TimeLeft);
-            Choose(game.StateGamePlay);
+            Choose(game.StateGamePlay);                 // Resume
+
+            Press(Buttons.Start);
+            RunningGame.RunUntil(() => Top == game.StateInGameMenu);
+            MoveTo(game.StateInGameMenu, 2);
+            Choose(game.StateOptionsMenu);
+            Back(game.StateInGameMenu);
+
+            game.StateGamePlay.TotalScore = 700;
+            MoveTo(game.StateInGameMenu, 1);            // New Game
+            Choose(game.StateConfirmScreen);
+            Press(Buttons.DPadUp);                      // Yes
+            Choose(game.StateChapterTransition);
+            RunningGame.RunUntil(() => Top == game.StateGamePlay);
+            Assert.Equal(0u, game.StateGamePlay.TotalScore);
+            Assert.Equal(0, game.StateGamePlay.ChapterCount);
         }
 
         [Fact]
