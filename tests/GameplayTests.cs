@@ -26,10 +26,7 @@ namespace Matchem.Tests
         void StartGame(GameMode mode, int stage)
         {
             game.optionsManager.Options.GameMode = mode;
-            RunningGame.ShowOnly(game.StateMainMenuBackground, game.StateStageSelection);
-            Play.CurrentStage = game.StateStageSelection.StageDescriptions[stage];
-            RunningGame.States.ChangeState(game.StateActLoading, false);
-            RunningGame.RunUntil(() => RunningGame.Top == Play);
+            RunningGame.StartStage(stage);
             RunningGame.RunUntil(() => !Field<bool>("ChapterIntro"), 400);
         }
 

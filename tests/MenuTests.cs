@@ -143,18 +143,10 @@ namespace Matchem.Tests
             Back(game.StateOptionsMenu);
         }
 
-        void StartPlaying()
-        {
-            RunningGame.ShowOnly(game.StateMainMenuBackground, game.StateStageSelection);
-            game.StateGamePlay.CurrentStage = game.StateStageSelection.StageDescriptions[0];
-            RunningGame.States.ChangeState(game.StateActLoading, false);
-            RunningGame.RunUntil(() => Top == game.StateGamePlay);
-        }
-
         [Fact]
         public void StartPausesTheGameWhoseMenuResumesOpensTheOptionsAndStartsANewGame()
         {
-            StartPlaying();
+            RunningGame.StartStage(0);
             Press(Buttons.Start);
             RunningGame.RunUntil(() => Top == game.StateInGameMenu);
             int time = game.StateGamePlay.TimeLeft;
@@ -181,7 +173,7 @@ namespace Matchem.Tests
         [Fact]
         public void TheConfirmScreenDefaultsToNoAndQuitLeavesToTheStageSelection()
         {
-            StartPlaying();
+            RunningGame.StartStage(0);
             Press(Buttons.Start);
             RunningGame.RunUntil(() => Top == game.StateInGameMenu);
             MoveTo(game.StateInGameMenu, 3);            // Quit Game

@@ -97,6 +97,15 @@ namespace Matchem.Tests
             return (T)screen.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
         }
 
+        /// <summary>Starts the stage from the stage selection, as its A button does, and waits for the game.</summary>
+        public static void StartStage(int stage)
+        {
+            ShowOnly(game.StateMainMenuBackground, game.StateStageSelection);
+            game.StateGamePlay.CurrentStage = game.StateStageSelection.StageDescriptions[stage];
+            States.ChangeState(game.StateActLoading, false);
+            RunUntil(() => Top == game.StateGamePlay);
+        }
+
         /// <summary>Leaves whatever screens are up and shows the given ones, as the game's own changes do.</summary>
         public static void ShowOnly(params GameState[] screens)
         {

@@ -135,7 +135,6 @@ namespace Matchem
             SoundManager.LoadUnmatchingSounds();
             loadingState = ContentLoadingState.UnmatchingSoundLoaded;
             SoundManager.LoadAmbientVoices();
-            loadingState = ContentLoadingState.AmbientVoiceLoaded;
             loadingState = ContentLoadingState.AllLoaded;
         }
 
