@@ -98,11 +98,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { SignedInGamer gamer; gamers.TryGetValue(index, out gamer); return gamer; }
         }
 
-        public int Count
-        {
-            get { return gamers.Count; }
-        }
-
         internal void Set(PlayerIndex index, SignedInGamer gamer)
         {
             if (gamer == null)

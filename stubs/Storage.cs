@@ -25,7 +25,7 @@ namespace Microsoft.Xna.Framework.Storage
         }
     }
 
-    public sealed class StorageContainer : IDisposable
+    public sealed class StorageContainer
     {
         internal StorageContainer(StorageDevice device, string path)
         {
@@ -35,10 +35,6 @@ namespace Microsoft.Xna.Framework.Storage
 
         public StorageDevice StorageDevice { get; private set; }
         public string Path { get; private set; }
-
-        public void Dispose()
-        {
-        }
     }
 
     public sealed class StorageDeviceEventArgs : EventArgs

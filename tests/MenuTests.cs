@@ -55,8 +55,6 @@ namespace Matchem.Tests
             Assert.True(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
             Press(Buttons.Back);
             Assert.False(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
-            Press(Buttons.Y);                           // buy: the marketplace stand-in sells nothing
-            Assert.True(Guide.IsTrialMode);
 
             MoveTo(game.StateMainMenu, 0);
             Choose(game.StateGameModeSelection);

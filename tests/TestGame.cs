@@ -1,10 +1,5 @@
-using System;
-using System.IO;
-using System.Linq;
-using GameplayLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using RenderLib;
 using Xunit;
 
@@ -39,10 +34,6 @@ namespace Matchem.Tests
                     Renderer.Create(game);
                     pad = new Stubs.VirtualGamePad(game);
                     game.RunOneFrame();
-                }
-                if (Renderer.Instance.GraphicsDevice != game.GraphicsDevice)
-                {
-                    // a MatchemGame test made its own Renderer since
                     Renderer.Instance.Init(1, game.GraphicsDevice);
                     Renderer.Instance.ClearColor = Color.Black;
                 }
@@ -57,41 +48,13 @@ namespace Matchem.Tests
 
         /// <summary>
         /// A game for a test's own services. It is kept for the whole run: a finalized Game would shut
-        /// SDL down under the others (MatchemGame's loading collects garbage).
+        /// SDL down under the others.
         /// </summary>
         public static Game Spare()
         {
             Game spare = new Game();
             spares.Add(spare);
             return spare;
-        }
-
-        /// <summary>Starts a fresh MatchemGame, its storage root in a new temporary folder, through its first frame.</summary>
-        public static MatchemGame StartMatchem()
-        {
-            StorageDevice.RootFolder = Path.Combine(Path.GetTempPath(), "matchem-tests", Guid.NewGuid().ToString());
-            MatchemGame game = new MatchemGame();
-            spares.Add(game);
-            game.RunOneFrame();
-            return game;
-        }
-
-        /// <summary>Runs the game's frames until done holds (or fails after max_frames).</summary>
-        public static void RunUntil(Game game, Func<bool> done, int max_frames = 1200)
-        {
-            for (int i = 0; i < max_frames && !done(); ++i)
-                game.RunOneFrame();
-            Assert.True(done());
-        }
-
-        public static Stubs.VirtualGamePad PadOf(Game game)
-        {
-            return game.Components.OfType<Stubs.VirtualGamePad>().Single();
-        }
-
-        public static GameState TopState(Game game)
-        {
-            return ((GameStateManager)game.Services.GetService(typeof(IGameStateManager))).Peek();
         }
 
         public static Texture2D Solid(Color color, int size = 2)
