@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using Matchem.Logic;
 using Matchem.Settings;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -15,15 +17,15 @@ namespace Matchem.Tests
 
         GameplayLib.GameState Top { get { return RunningGame.Top; } }
 
-        void Press(Buttons button)
+        void Press(params Buttons[] buttons)
         {
-            RunningGame.Press(button);
+            RunningGame.Press(buttons);
         }
 
-        /// <summary>Presses A on the screen and waits for the screen it leads to.</summary>
-        void Choose(GameplayLib.GameState next)
+        /// <summary>Presses A (with the other buttons given, in the same frame) on the screen and waits for the screen it leads to.</summary>
+        void Choose(GameplayLib.GameState next, params Buttons[] with)
         {
-            Press(Buttons.A);
+            Press(with.Append(Buttons.A).ToArray());
             RunningGame.RunUntil(() => Top == next);
         }
 
@@ -57,7 +59,7 @@ namespace Matchem.Tests
             Assert.False(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
 
             MoveTo(game.StateMainMenu, 0);
-            Choose(game.StateGameModeSelection);
+            Choose(game.StateGameModeSelection, Buttons.DPadDown);     // a direction with A does not move the chosen item
             Back(game.StateMainMenu);
             MoveTo(game.StateMainMenu, 1);
             Choose(game.StateOptionsMenu);
@@ -71,6 +73,9 @@ namespace Matchem.Tests
             game.optionsManager.Options.GameMode = GameMode.TimeAttack;
             MoveTo(game.StateMainMenu, 0);
             Choose(game.StateGameModeSelection);
+            Choose(game.StateStageSelection, Buttons.DPadDown);         // Time Attack, not the Challenge below it
+            Assert.Equal(GameMode.TimeAttack, game.optionsManager.Options.GameMode);
+            Back(game.StateGameModeSelection);
             MoveTo(game.StateGameModeSelection, 1);
             Press(Buttons.A);
             RunningGame.RunFrames(30);
@@ -136,7 +141,7 @@ namespace Matchem.Tests
             MoveTo(game.StateMainMenu, 1);
             Choose(game.StateOptionsMenu);
             MoveTo(game.StateOptionsMenu, 4);
-            Choose(game.StateCreditsScreen);
+            Choose(game.StateCreditsScreen, Buttons.DPadDown);
             RunningGame.RunFrames(60);
             Back(game.StateOptionsMenu);
         }
@@ -160,9 +165,9 @@ namespace Matchem.Tests
 
             game.StateGamePlay.TotalScore = 700;
             MoveTo(game.StateInGameMenu, 1);            // New Game
-            Choose(game.StateConfirmScreen);
+            Choose(game.StateConfirmScreen, Buttons.DPadDown);
             Press(Buttons.DPadUp);                      // Yes
-            Choose(game.StateChapterTransition);
+            Choose(game.StateChapterTransition, Buttons.DPadDown);
             RunningGame.RunUntil(() => Top == game.StateGamePlay);
             Assert.Equal(0u, game.StateGamePlay.TotalScore);
             Assert.Equal(0, game.StateGamePlay.ChapterCount);
@@ -174,14 +179,23 @@ namespace Matchem.Tests
             RunningGame.StartStage(0);
             Press(Buttons.Start);
             RunningGame.RunUntil(() => Top == game.StateInGameMenu);
-            MoveTo(game.StateInGameMenu, 3);            // Quit Game
-            Choose(game.StateConfirmScreen);
-            Assert.Equal(1, RunningGame.Field<int>(game.StateConfirmScreen, "CurrentMenuItem"));
-            Choose(game.StateInGameMenu);               // No
+            // a second player signed in: one press still moves the cursor by one item
+            ControllerLib.ControllerManager.Instance.RegisterController(PlayerIndex.Two);
+            try
+            {
+                MoveTo(game.StateInGameMenu, 3);            // Quit Game
+                Choose(game.StateConfirmScreen);
+                Assert.Equal(1, RunningGame.Field<int>(game.StateConfirmScreen, "CurrentMenuItem"));
+                Choose(game.StateInGameMenu);               // No
 
-            Choose(game.StateConfirmScreen);
-            Press(Buttons.DPadUp);                      // Yes
-            Choose(game.StateStageSelection);
+                Choose(game.StateConfirmScreen);
+                Press(Buttons.DPadUp);                      // Yes
+                Choose(game.StateStageSelection);
+            }
+            finally
+            {
+                ControllerLib.ControllerManager.Instance.DeregisterController(PlayerIndex.Two);
+            }
         }
     }
 }

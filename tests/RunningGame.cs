@@ -81,13 +81,15 @@ namespace Matchem.Tests
                 Frame();
         }
 
-        /// <summary>Presses and releases a button of the controller stand-in, a frame each.</summary>
-        public static void Press(Buttons button)
+        /// <summary>Presses and releases buttons of the controller stand-in together, a frame each.</summary>
+        public static void Press(params Buttons[] buttons)
         {
             Stubs.VirtualGamePad pad = game.Components.OfType<Stubs.VirtualGamePad>().Single();
-            pad.SetButton(button, true);
+            foreach (Buttons button in buttons)
+                pad.SetButton(button, true);
             Frame();
-            pad.SetButton(button, false);
+            foreach (Buttons button in buttons)
+                pad.SetButton(button, false);
             Frame();
         }
 

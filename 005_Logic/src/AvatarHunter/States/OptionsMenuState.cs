@@ -356,7 +356,7 @@ namespace Matchem.States
 				}
 
 				/// Player pressed the direction Up, or Down
-				if (bUpButtonEdge != bUpButtonState)
+				if (bUpButtonEdge != bUpButtonState && !FreezeState)
 				{
 					MenuItems[CurrentMenuItem].ResetScale();
 					if (bUpButtonEdge)

@@ -174,9 +174,10 @@ namespace Matchem.States
                     UpPressed |= ControlInput.GetAction((int)GameAction.Up, playerIndex);
                     UpPressed |= ControlInput.GetAnalogLeftState((int)GameAction.Up, playerIndex);
                     DownPressed |= ControlInput.GetAnalogLeftState((int)GameAction.Down, playerIndex);
+                }
 
                     // Handle input.
-                    if (UpPressed != DownPressed)
+                    if (UpPressed != DownPressed && !FreezeState)
                     {
                         MenuItems[CurrentMenuItem].ResetScale();
                         if (UpPressed)
@@ -196,7 +197,6 @@ namespace Matchem.States
                         MenuItems[CurrentMenuItem].Selected = true;
                         MyGame.SoundManager.Play(FXClip.MenuSelect, false, vol);
                     }
-                }
             }
 
         }

@@ -181,8 +181,9 @@ namespace Matchem.States
 
                         bMoveCursorUp |= cm.GetAction((int)GameAction.Up, pIndex);
                         bMoveCursorDown |= cm.GetAction((int)GameAction.Down, pIndex);
+                    }
 
-                        if (bMoveCursorUp != bMoveCursorDown)
+                        if (bMoveCursorUp != bMoveCursorDown && !FreezeState)
                         {
                             MenuItems[CurrentMenuItem].ResetScale();
                             if (bMoveCursorUp)
@@ -199,7 +200,6 @@ namespace Matchem.States
                             MenuItems[CurrentMenuItem].Selected = true;
                             ((MatchemGame)game).SoundManager.Play(FXClip.MenuSelect, false, soundVol);
                         }
-                    }
                 }
 
         }

@@ -159,7 +159,7 @@ namespace Matchem.States
 					left |= cm.GetAction((int)GameAction.Up, playerIndex);
 		            right |= cm.GetAction((int)GameAction.Down, playerIndex);
 			    }
-				if(left != right) {
+				if(left != right && !FreezeState) {
 					MenuItems[CurrentMenuItem].ResetScale();
 					if (left == true)
 					{

@@ -301,7 +301,7 @@ namespace Matchem.States
 						}
 					}
 			    }
-				if(left != right) {
+				if(left != right && !FreezeState) {
 					MenuItems[CurrentMenuItem].ResetScale();
 					if (left == true)
 					{
