@@ -56,6 +56,8 @@ namespace Matchem.Tests
             Assert.Equal(Priority.Higher, chase.Priority);
             Assert.Equal(new Color(0x10, 0x20, 0x30, 0xFF), ((ICmpLight)manager.QueryInterface(Hash("lamp"), InterfaceID.Light)).Colour);
             Assert.Null(manager.QueryInterface(Hash("lamp"), InterfaceID.AI));
+            // a renderable without a model name is made and stays modelless
+            Assert.Null(((ICmpRenderable)manager.QueryInterface(Hash("lamp"), InterfaceID.Renderable)).ModelName);
         }
 
         [Fact]
@@ -89,6 +91,11 @@ namespace Matchem.Tests
             Assert.Equal(new Vector3(9, 0, 0), Entity("hunter").Position);
             // coward: chase (Highest = 0) loses to runaway, which moves it away
             Assert.Equal(new Vector3(0, 10, 5), Entity("coward").Position);
+
+            // a chaser on its target stays where it is
+            Entity("hunter").Position = Entity("player").Position;
+            manager.BroadcastMessage(MessageType.Update, HalfSecond);
+            Assert.Equal(Vector3.Zero, ((CmpAIChase)manager.QueryInterface(Hash("hunter"), InterfaceID.AI)).MoveVector);
         }
 
         [Fact]
@@ -112,6 +119,24 @@ namespace Matchem.Tests
             manager.PostMessage(Hash("faraway"), MessageType.Update, HalfSecond);
             Assert.False(((ICmpRenderable)manager.QueryInterface(Hash("coin"), InterfaceID.Renderable)).Visible);
             Assert.True(((ICmpRenderable)manager.QueryInterface(Hash("faraway"), InterfaceID.Renderable)).Visible);
+        }
+
+        [Fact]
+        public void AnAvatarPlaysAOneOffAnimationEachTimeThenStandsAgain()
+        {
+            GameObjectManager manager = Load("objects.xml");
+            GiveAvatar("player");
+            CmpRenderableAvatar avatar = (CmpRenderableAvatar)manager.QueryInterface(Hash("player"), InterfaceID.Renderable);
+
+            for (int play = 0; play < 2; ++play)
+            {
+                avatar.ChangeAnimation(AvatarAnimationPreset.Wave, false);
+                manager.PostMessage(Hash("player"), MessageType.Update, HalfSecond);
+                Assert.False(RunningGame.Field<bool>(avatar, "LoopAnimation"));    // still waving
+                for (int i = 0; i < 4; ++i)     // the wave lasts two seconds
+                    manager.PostMessage(Hash("player"), MessageType.Update, HalfSecond);
+                Assert.True(RunningGame.Field<bool>(avatar, "LoopAnimation"));     // standing again
+            }
         }
 
         [Fact]

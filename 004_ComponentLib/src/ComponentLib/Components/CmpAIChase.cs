@@ -114,7 +114,8 @@ namespace ComponentLib.Components
 
             float elapsedgametime = gametime.ElapsedGameTime.Milliseconds / 1000.0f;
 
-            Direction.Normalize();
+            if (Distance > 0)
+                Direction.Normalize();
             MoveVector = Direction * Math.Min(SpeedLimit * elapsedgametime, Distance);
         }
 

@@ -179,6 +179,7 @@ namespace ComponentLib.Components
                 LoopAnimation = false;
                 PreviousAvatarAnimation = AvatarAnimationCollection[AvatarAnimationPreset.Stand1.ToString()];
                 CurrentAvatarAnimation = AvatarAnimationCollection[avatar_animation_preset.ToString()];
+                CurrentAvatarAnimation.CurrentPosition = TimeSpan.Zero;
             }
         }
 

@@ -136,7 +136,8 @@ namespace ComponentLib.Components
             {
                 case (MessageType.ObjectCreated):
                     {
-                        LoadModel();
+                        if (mModelName != null)
+                            LoadModel();
                         break;
                     }
                 case MessageType.Draw:
