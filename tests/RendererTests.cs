@@ -101,6 +101,12 @@ namespace Matchem.Tests
             Color[] pixels = TestGame.RenderToPixels(W, H);
             Assert.Contains(pixels, p => p != Color.Black);
 
+            // seen from above, the burst spreads forward and back too, not only sideways
+            renderer.ViewMatrix = Matrix.CreateLookAt(new Vector3(0, 10, 0), Vector3.Zero, Vector3.Forward);
+            emitter.Render();
+            pixels = TestGame.RenderToPixels(W, H);
+            Assert.Contains(new ArraySegment<Color>(pixels, 0, (H / 2 - 8) * W), p => p != Color.Black);
+
             emitter.Update(new GameTime(TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2)));
             Assert.False(emitter.AreParticlesActive());
         }
@@ -127,6 +133,37 @@ namespace Matchem.Tests
             target.GetData(pixels);
             Assert.Contains(new ArraySegment<Color>(pixels, H / 2 * W - W, 2 * W), p => p != Color.Black);   // the 3D line
             Assert.Contains(new ArraySegment<Color>(pixels, 4 * W, W), p => p == Color.Lime);                 // the 2D line
+        }
+
+        [Fact]
+        public void DebugRendererDrawsEachSphereWithItsOwnResolutionAndReleasesItsBuffers()
+        {
+            TestGame.Game.ToString();
+            Renderer renderer = Renderer.Instance;
+            renderer.ViewMatrix = Matrix.CreateLookAt(new Vector3(0, 0, 10), Vector3.Zero, Vector3.Up);
+            renderer.ProjectionMatrix = Matrix.CreateOrthographic(2.5f, 2.5f, -100, 100);
+            DebugRenderer.Create();
+            DebugRenderer.Instance.Init();
+
+            RenderTarget2D target = new RenderTarget2D(TestGame.Device, W, H, false, SurfaceFormat.Color, DepthFormat.Depth24);
+            TestGame.Device.SetRenderTarget(target);
+            TestGame.Device.Clear(Color.Black);
+            // 16 steps of 2 pi / 16 add up to a little more than 2 pi; the smaller sphere comes last
+            BoundingSphere sphere = new BoundingSphere(Vector3.Zero, 1), far = new BoundingSphere(new Vector3(100, 0, 0), 1);
+            DebugRenderer.Instance.DebugDrawBS(ref sphere, 16);
+            DebugRenderer.Instance.DebugDrawBS(ref far, 4);
+            List<VertexBuffer> buffers = new List<VertexBuffer>(RunningGame.Field<List<VertexBuffer>>(DebugRenderer.Instance, "mBSVertexBufferList"));
+            DebugRenderer.Instance.DebugDraw();
+            TestGame.Device.SetRenderTarget(null);
+
+            Color[] pixels = new Color[W * H];
+            target.GetData(pixels);
+            // seen from the front the rings are a circle and its two axes: the upright one is drawn,
+            // and nothing lies between the axes and the circle
+            Assert.Contains(new ArraySegment<Color>(pixels, H / 4 * W + W / 2 - 3, 7), p => p != Color.Black);
+            for (int y = H / 2 - 15; y < H / 2 - 4; ++y)
+                Assert.All(new ArraySegment<Color>(pixels, y * W + W / 2 + 4, 11), p => Assert.Equal(Color.Black, p));
+            Assert.All(buffers, buffer => Assert.True(buffer.IsDisposed));
         }
     }
 }

@@ -93,7 +93,7 @@ namespace RenderLib.FXSystem
 
                 float horizontal = MathHelper.Lerp(FxSettings.MinHorizontalVelocity, FxSettings.MaxHorizontalVelocity, (float)Random.NextDouble());
                 float angle = (float)(Random.NextDouble() * MathHelper.TwoPi);
-                Vector3 velocity = new Vector3((float)Math.Cos(angle) * horizontal, (float)Math.Sin(angle) * horizontal, 0);
+                Vector3 velocity = new Vector3((float)Math.Cos(angle) * horizontal, 0, (float)Math.Sin(angle) * horizontal);
                 velocity.Y += MathHelper.Lerp(FxSettings.MinVerticalVelocity, FxSettings.MaxVerticalVelocity, (float)Random.NextDouble());
 
                 Particles[FirstFree].PositionAndTime = new Vector4(position, CurrentTime);

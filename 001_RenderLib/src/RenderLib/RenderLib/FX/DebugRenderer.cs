@@ -109,12 +109,12 @@ namespace RenderLib
             VertexPositionColor[] sphere_vertices = new VertexPositionColor[(mSphereResolution + 1) * 3];
             int index = 0;
             float stepSize = (float)(MathHelper.TwoPi / mSphereResolution);
-            for (float step = 0; step <= MathHelper.TwoPi; step += stepSize)
+            for (float step = 0; step <= MathHelper.TwoPi + stepSize / 2; step += stepSize)
                 sphere_vertices[index++] = new VertexPositionColor(new Vector3((float)Math.Cos(step), (float)Math.Sin(step), 0f), mBSColour);
-            for (float step = 0; step <= MathHelper.TwoPi; step += stepSize)
+            for (float step = 0; step <= MathHelper.TwoPi + stepSize / 2; step += stepSize)
                 sphere_vertices[index++] = new VertexPositionColor(new Vector3((float)Math.Cos(step), 0f, (float)Math.Sin(step)), mBSColour);
 
-            for (float step = 0; step <= MathHelper.TwoPi; step += stepSize)
+            for (float step = 0; step <= MathHelper.TwoPi + stepSize / 2; step += stepSize)
                 sphere_vertices[index++] = new VertexPositionColor(new Vector3(0f, (float)Math.Cos(step), (float)Math.Sin(step)), mBSColour);
 
             VertexBuffer sphere_buffer = new VertexBuffer(Renderer.Instance.GraphicsDevice, typeof(VertexPositionColor), sphere_vertices.Length, BufferUsage.None);
@@ -233,6 +233,7 @@ namespace RenderLib
             SpriteBatch spriteBatch = renderer.SpriteBatch;
 
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied);
+            List<Texture2D> lineTextures = new List<Texture2D>();
 
             for (int i = 0; i < lv2LineStartList.Count; i++)
             {
@@ -244,6 +245,7 @@ namespace RenderLib
                 Color[] lineTextureColor = new Color[1];
                 lineTextureColor[0] = lcLineColorList[i];
                 lineTexture.SetData<Color>(lineTextureColor);
+                lineTextures.Add(lineTexture);
 
                 spriteBatch.Draw(lineTexture,
                                  lv2LineStartList[i] + 0.5f * (lv2LineEndList[i] - lv2LineStartList[i]),
@@ -257,6 +259,8 @@ namespace RenderLib
             }
 
             spriteBatch.End();
+            foreach (Texture2D lineTexture in lineTextures)
+                lineTexture.Dispose();
         }
 
         public void SubmitBoundingSpheresToGPU()
@@ -274,6 +278,7 @@ namespace RenderLib
                 for (int i = 0; i < mBSVertexBufferList.Count; i++)
                 {
                     renderer.GraphicsDevice.SetVertexBuffer(mBSVertexBufferList[i]);
+                    int sphereResolution = mBSVertexBufferList[i].VertexCount / 3 - 1;
                     mBasicEffect.World = Matrix.CreateScale(mBoundingSphereList[i].Radius) * Matrix.CreateTranslation(mBoundingSphereList[i].Center);
 
 
@@ -281,9 +286,9 @@ namespace RenderLib
                     {
                         EffectPass pass = mBasicEffect.CurrentTechnique.Passes[j];
                         pass.Apply();
-                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, 0, mSphereResolution);
-                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, mSphereResolution + 1, mSphereResolution);
-                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, (mSphereResolution + 1) * 2, mSphereResolution);
+                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, 0, sphereResolution);
+                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, sphereResolution + 1, sphereResolution);
+                        renderer.GraphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, (sphereResolution + 1) * 2, sphereResolution);
                     }
 
                 }
@@ -372,6 +377,8 @@ namespace RenderLib
 
             if (mBSVertexBufferList != null)
             {
+                foreach (VertexBuffer sphere_buffer in mBSVertexBufferList)
+                    sphere_buffer.Dispose();
                 mBSVertexBufferList.Clear();
             }
 
