@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using SystemLib.Debug;
 using SystemLib.DataStructure;
 
 namespace RenderLib

@@ -15,7 +15,3 @@ namespace SystemLib
         public const int GameState = 0;
     }
 }
-
-namespace SystemLib.Debug
-{
-}
