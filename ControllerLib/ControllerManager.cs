@@ -198,9 +198,9 @@ namespace ControllerLib
                     for (int m = 0; m < GamePadMap.Buttons.Length; ++m)
                     {
                         GamePadMapButton gp_button = GamePadMap.Buttons[m];
-                        Buttons hw_input = (Buttons)gp_button.HardwareInput;
+                        Buttons hw_input = gp_button.HardwareInput;
 
-                        bool trigger_isdown = gp_button.Trigger == (ButtonState)ButtonState.Pressed;
+                        bool trigger_isdown = gp_button.Trigger == ButtonState.Pressed;
 
                         bool trigger = trigger_isdown ?
                             state.IsButtonDown(hw_input)
@@ -210,8 +210,8 @@ namespace ControllerLib
                         if (trigger)
                         {
                             bool last_trigger = trigger_isdown ?
-                                mLastGamePadState[(int)index].IsButtonDown(hw_input)
-                                : mLastGamePadState[(int)index].IsButtonUp(hw_input);
+                                mLastGamePadState[pidx].IsButtonDown(hw_input)
+                                : mLastGamePadState[pidx].IsButtonUp(hw_input);
 
                             if (!last_trigger ||
                                 gp_button.RepeatInterval <= (total_game_sec - ButtonTriggerStates[pidx, gp_button.GameAction].LastTriggeredSecond))
@@ -237,8 +237,6 @@ namespace ControllerLib
                             GamePadMapLeftAnalog gp_analog = GamePadMap.AnalogLeft[m];
                             if (gp_analog.Direction != AnalogDirection.No_State_Triggers)
                             {
-                                AnalogInput hw_input = gp_analog.HardwareInput;
-
                                 if (gp_analog.Direction == AnalogDirection.Up && lpos.Y > gp_analog.Sensitivity)
                                 {
                                     AnalogLeftValues[pidx].TriggerStates[gp_analog.GameAction] = true;
@@ -278,8 +276,6 @@ namespace ControllerLib
                             GamePadMapRightAnalog gp_analog = GamePadMap.AnalogRight[m];
                             if (gp_analog.Direction != AnalogDirection.No_State_Triggers)
                             {
-                                AnalogInput hw_input = gp_analog.HardwareInput;
-
                                 if (gp_analog.Direction == AnalogDirection.Up && pos.Y > gp_analog.Sensitivity)
                                 {
                                     AnalogRightValues[pidx].TriggerStates[gp_analog.GameAction] = true;
@@ -310,7 +306,7 @@ namespace ControllerLib
                     #endregion Handle Analogs
                 }
 
-                mLastGamePadState[(int)index] = state;
+                mLastGamePadState[pidx] = state;
             }
         }
 
