@@ -35,10 +35,10 @@ namespace GameplayLib
         private Vector3 nonRotPos;
         private Vector3 origPos;
         private Vector3 origTarPos;
-        public float sXrot { get { return sumXrot; }}
-        public float sYrot { get { return sumYrot; } }
-        public Vector3 oPos { get { return origPos; } }
-        public Vector3 oTarPos { get { return origTarPos; } }
+        public float SumXRotation { get { return sumXrot; }}
+        public float SumYRotation { get { return sumYrot; } }
+        public Vector3 OriginalPosition { get { return origPos; } }
+        public Vector3 OriginalTargetPosition { get { return origTarPos; } }
 
 
         private ProjectionType ProjectionType;
