@@ -25,7 +25,7 @@ namespace RenderLib
         private List<float> lfLineThickList;
         private List<float> lfLayerList;
 
-        public int numTLVertics;
+        public int numTLVertices;
         public int numTLPrim;
         public VertexPositionColor[] TLPointList;
         public short[] TLIndices;
@@ -183,7 +183,7 @@ namespace RenderLib
 
         public void Submit3DTriangleListToGPU()
         {
-            if (mBasicEffect != null && numTLVertics != 0 && numTLPrim != 0)
+            if (mBasicEffect != null && numTLVertices != 0 && numTLPrim != 0)
             {
                 Renderer renderer = Renderer.Instance;
 
@@ -209,9 +209,9 @@ namespace RenderLib
                     EffectPass pass = mBasicEffect.CurrentTechnique.Passes[i];
                     pass.Apply();
                     renderer.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList,
-                        TLPointList,                                               // vertextPPCData
+                        TLPointList,                                               // vertexData
                         0,                                                        // vertexOffset
-                        numTLVertics,                                                     // numVertices
+                        numTLVertices,                                                     // numVertices
                         TLIndices,                                                 // indexData
                         0,                                                        // indexOffset
                         numTLPrim);                                        // primitiveCount
@@ -317,7 +317,7 @@ namespace RenderLib
 
                         renderer.GraphicsDevice.DrawUserIndexedPrimitives(
                             PrimitiveType.LineList,                                      // primitiveType
-                            mLineVertexBufferList[i],                                         // vertextPPCData
+                            mLineVertexBufferList[i],                                         // vertexData
                             0,                                                           // vertexOffset
                             mLineVertexBufferList[i].Length,                                        // numVertices
                             mLineIndexBufferList[i],                                         // indexData
@@ -351,7 +351,7 @@ namespace RenderLib
 
                         renderer.GraphicsDevice.DrawUserIndexedPrimitives(
                             PrimitiveType.LineList,                                      // primitiveType
-                            mBBVertexBufferList[i],                                         // vertextPPCData
+                            mBBVertexBufferList[i],                                         // vertexData
                             0,                                                           // vertexOffset
                             mBBVertexBufferList[i].Length,                                        // numVertices
                             mBBIndexBufferList[i],                                         // indexData
@@ -433,7 +433,7 @@ namespace RenderLib
             }
 
             numTLPrim = 0;
-            numTLVertics = 0;
+            numTLVertices = 0;
         }
 
         public BoundingBox CreateModelBB(ref Model model, ref Matrix world_matrix, bool transformed)
@@ -454,9 +454,6 @@ namespace RenderLib
                     ModelMeshPart modelMeshPart = modelMesh.MeshParts[j];
                     int stride = modelMeshPart.VertexBuffer.VertexDeclaration.VertexStride;
                     int totalVertices = modelMeshPart.NumVertices;
-#pragma warning disable 168,219
-                    VertexDeclaration tempvertDec = modelMeshPart.VertexBuffer.VertexDeclaration;
-#pragma warning restore 168,219
                     byte[] pBufferData = new byte[stride * totalVertices];
                     modelMeshPart.VertexBuffer.GetData(modelMeshPart.VertexOffset * stride, pBufferData, 0, pBufferData.Length);
                     int idx = 0;

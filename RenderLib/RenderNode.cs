@@ -4,19 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-namespace RenderLib.Node2D
-{
-    /// <summary>
-    /// The 2D layers, back to front: each starts at its own depth (Settings.Node2DStartDepth).
-    /// </summary>
-    public enum Layer
-    {
-        Background,
-        Middle,
-        Foreground
-    }
-}
-
 namespace RenderLib
 {
     /// <summary>

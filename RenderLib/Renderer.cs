@@ -42,7 +42,7 @@ namespace RenderLib
             get { return mRenderTargetInfos; }
         }
 
-        private RenderTarget2D mDefaulRenderTarget = null;
+        private RenderTarget2D mDefaultRenderTarget = null;
         private DepthFormat mDefaultDepthStencilBuffer = DepthFormat.None;
         internal SpriteBatch SpriteBatch = null;
         private EffectParameterInfoManager mEffectParameterInfoManager = null;
@@ -90,7 +90,7 @@ namespace RenderLib
         {
             GraphicsDevice = graphics_device;
             
-            mDefaulRenderTarget = GraphicsDevice.GetRenderTargets().Length > 0 ? (RenderTarget2D)GraphicsDevice.GetRenderTargets()[0].RenderTarget : null;
+            mDefaultRenderTarget = GraphicsDevice.GetRenderTargets().Length > 0 ? (RenderTarget2D)GraphicsDevice.GetRenderTargets()[0].RenderTarget : null;
             mDefaultDepthStencilBuffer = GraphicsDevice.PresentationParameters.DepthStencilFormat;
 
             int backbuffer_width = GraphicsDevice.PresentationParameters.BackBufferWidth;

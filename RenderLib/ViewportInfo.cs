@@ -54,7 +54,7 @@ namespace RenderLib
         internal void AddLightNode(LightType type, ref BoundingSphere boundingSphere, ref Color colour, ref Vector4 param)
         {
             bool setOneDirectionalLight = type == LightType.Directional;
-            int queueIndex = setOneDirectionalLight ? (int)0 : NumLightNodes;
+            int queueIndex = setOneDirectionalLight ? 0 : NumLightNodes;
 
             LightNodeQueue[queueIndex].Type = type;
             LightNodeQueue[queueIndex].BoundingSphere = boundingSphere;

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 
 namespace RenderLib.FXSystem
 {
-    public partial class FXMesh : FXInertSystem
+    public class FXMesh : FXInertSystem
     {
     }
 }
