@@ -177,7 +177,7 @@ namespace ComponentLib.ComponentSystem
 		{
 			// add this ComponentType to the variable number of 
 			// ComponentTypes that implement this IntefaceID
-			for (int index = 0; index < 4; ++index)
+			for (int index = 0; index < mDatabase.MaxComponentTypesPerInterfaceID; ++index)
 			{
 				ComponentType val = mDatabase.InterfaceIDToComponentTypes[(int)interface_id, index];
 				if (ComponentType.Invalid == val)
@@ -221,7 +221,7 @@ namespace ComponentLib.ComponentSystem
 			// 4) If the Component is non-NULL, break from the loop
 			//    otherwise continue iterating until no more valid ComponentTypes are found
 			IComponent c = null;
-			for (int component_type_index = 0; component_type_index < 4; ++component_type_index)
+			for (int component_type_index = 0; component_type_index < mDatabase.MaxComponentTypesPerInterfaceID; ++component_type_index)
 			{
 				ComponentType component_type = mDatabase.InterfaceIDToComponentTypes[(int)interface_id, component_type_index];
 
@@ -271,10 +271,10 @@ namespace ComponentLib.ComponentSystem
 			return ret;
 		}
 
-		public void RenameObject(string tObjectName,string nObjectName)
+		public void RenameObject(string oldObjectName,string newObjectName)
 		{
-			int oldhash = tObjectName.GetHashCode();
-			int newhash = nObjectName.GetHashCode();
+			int oldhash = oldObjectName.GetHashCode();
+			int newhash = newObjectName.GetHashCode();
 
 			HashStringRegistry.Instance.Unregister(oldhash);
 			// harvest all these enumerators
@@ -299,9 +299,9 @@ namespace ComponentLib.ComponentSystem
 						// let them know. This allows them to keep the target active.
 						if (i == (int)InterfaceID.AI)
 						{
-							if (((ICmpAI)tlist[a].Value).TargetName == tObjectName)
+							if (((ICmpAI)tlist[a].Value).TargetName == oldObjectName)
 							{
-								((ICmpAI)tlist[a].Value).TargetName = nObjectName;
+								((ICmpAI)tlist[a].Value).TargetName = newObjectName;
 							}
 						}
 					}
@@ -314,7 +314,7 @@ namespace ComponentLib.ComponentSystem
 				}
 				templist.Clear();
 			}
-			HashStringRegistry.Instance.Register(nObjectName);
+			HashStringRegistry.Instance.Register(newObjectName);
 		}
 
 		public void DeleteObject(string ObjectName)

@@ -108,7 +108,7 @@ namespace ComponentLib.Components
             Vector3 Direction = Vector3.Subtract(target.Position, entity.Position);
             float Distance = Direction.Length();
             
-            this.Priority = (Priority)Math.Min((int)this.Priority * (int)Distance, 5);
+            this.Priority = (Priority)Math.Min((int)this.Priority * (int)Distance, (int)Priority.Lowest);
 
             GameTime gametime = (GameTime)msg_param;
 

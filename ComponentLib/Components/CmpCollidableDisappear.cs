@@ -47,7 +47,7 @@ namespace ComponentLib.Components
             go.SubscribeToMessage(mType, MessageType.Update);
         }
         /// <summary>
-        /// <see cref="Components.CmpCollidablePushBack.HandleMessage"/>
+        /// <see cref="Components.CmpCollidablePushback.HandleMessage"/>
         /// </summary>
         public override MessageResult HandleMessage(MessageType msg,
                                                     object msg_param)

@@ -156,7 +156,6 @@ namespace ComponentLib.Components
         }
         public void Update()
         {
-            ControllerManager CM = ControllerManager.Instance;
             Vector3 PositionVector = Vector3.Zero;
             ICmpEntity et = Entity;
             et.Position = PositionVector;
