@@ -241,7 +241,7 @@ namespace ComponentLib.ComponentSystem
 			int index = (int)component_type;
 			if (mComponentsByComponentTypeEnumerators[index] == null)
 			{
-				mComponentsByComponentTypeEnumerators[index] = (IDictionaryEnumerator)mDatabase.ComponentTypeToComponents[index].GetEnumerator();
+				mComponentsByComponentTypeEnumerators[index] = mDatabase.ComponentTypeToComponents[index].GetEnumerator();
 			}
 			mComponentsByComponentTypeEnumerators[(int)component_type].Reset();
 			return mComponentsByComponentTypeEnumerators[(int)component_type];
@@ -263,7 +263,7 @@ namespace ComponentLib.ComponentSystem
 				int index = (int)cmp_types[i];
 				if (mComponentsByComponentTypeEnumerators[index] == null)
 				{
-					mComponentsByComponentTypeEnumerators[index] = (IDictionaryEnumerator)mDatabase.ComponentTypeToComponents[index].GetEnumerator();
+					mComponentsByComponentTypeEnumerators[index] = mDatabase.ComponentTypeToComponents[index].GetEnumerator();
 				}
 				mComponentsByComponentTypeEnumerators[(int)cmp_types[i]].Reset();
 				ret.Add(mComponentsByComponentTypeEnumerators[(int)cmp_types[i]]);
