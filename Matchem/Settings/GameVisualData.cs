@@ -36,12 +36,12 @@ namespace Matchem.Settings
         internal static readonly Rectangle RightBorderRect          = new Rectangle((int)Global.ScreenDimension.X - 28, (int)Global.ScreenDimension.Y / 2, (int)Global.ScreenDimension.Y, 56);
         internal static readonly Rectangle BottomBorderRect         = new Rectangle((int)Global.ScreenDimension.X / 2, (int)Global.ScreenDimension.Y - 28, (int)Global.ScreenDimension.X, 56);
         internal static readonly Rectangle TrailingTopBorderRect    = new Rectangle(-(int)Global.ScreenDimension.X, 0, (int)Global.ScreenDimension.X, 56);
-        internal static readonly Rectangle TrailingLeftBorderRect   = new Rectangle(28, (int)((float)Global.ScreenDimension.Y * 1.5f), (int)Global.ScreenDimension.Y, 56);
+        internal static readonly Rectangle TrailingLeftBorderRect   = new Rectangle(28, (int)(Global.ScreenDimension.Y * 1.5f), (int)Global.ScreenDimension.Y, 56);
         internal static readonly Rectangle TrailingRightBorderRect  = new Rectangle((int)Global.ScreenDimension.X - 28, -(int)Global.ScreenDimension.Y / 2, (int)Global.ScreenDimension.Y, 56);
-        internal static readonly Rectangle TrailingBottomBorderRect = new Rectangle((int)((float)Global.ScreenDimension.X * 1.5f), (int)Global.ScreenDimension.Y - 28, (int)Global.ScreenDimension.X, 56);
+        internal static readonly Rectangle TrailingBottomBorderRect = new Rectangle((int)(Global.ScreenDimension.X * 1.5f), (int)Global.ScreenDimension.Y - 28, (int)Global.ScreenDimension.X, 56);
         internal static readonly int         TopBorderThreshold      = (int)Global.ScreenDimension.X;
         internal static readonly int        LeftBorderThreshold     = -(int)Global.ScreenDimension.Y / 2;
-        internal static readonly int        RightBorderThreshold    = (int)((float)Global.ScreenDimension.Y * 1.5f);
+        internal static readonly int        RightBorderThreshold    = (int)(Global.ScreenDimension.Y * 1.5f);
         internal static readonly int        BottomBorderThreshold   = -(int)Global.ScreenDimension.X / 2;
         internal static readonly Vector2    BorderOrigin            = new Vector2(640, 28);
         

@@ -46,7 +46,7 @@ namespace Matchem.States
                 TextureLocation.Y = StartPosition.Y - newTexture.Height / 2;
 
                 creditItems[i].Rotation = 0.0f;
-                creditItems[i].DestRect = new Rectangle((int)TextureLocation.X, (int)TextureLocation.Y, (int)newTexture.Width, (int)newTexture.Height);
+                creditItems[i].DestRect = new Rectangle((int)TextureLocation.X, (int)TextureLocation.Y, newTexture.Width, newTexture.Height);
 
                 if (screenName.Equals("Thanks") && i > 1)
                 {

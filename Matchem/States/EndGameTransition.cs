@@ -95,13 +95,13 @@ namespace Matchem.States
             //Calculate the alpha
             float transitiontime = TransitionTime[(int)TransitionState];
 
-            byte Alpha =  transitiontime == 0 ? (byte)0 :  (byte)Math.Min((float)255,ElapsedTime*(255/ transitiontime));
+            byte Alpha =  transitiontime == 0 ? (byte)0 :  (byte)Math.Min(255, ElapsedTime*(255/ transitiontime));
             byte inverseAlpha = (byte)(255 - Alpha);
 
             if (TransitionState == Transition.End)
             {
-                BGMaskColor.A = (byte)0;
-                TeddyMaskColor.A = (byte)0;
+                BGMaskColor.A = 0;
+                TeddyMaskColor.A = 0;
             }
             else if (TransitionState == Transition.FadeIn)
             {

@@ -193,10 +193,10 @@ namespace Matchem.States
 		{
             MatchemGame matchemGame = (MatchemGame)game;
 			MenuItems = new MenuItem[MENU_ITEMS];
-            MenuItems[(int)GameMode.TimeAttack] = new MenuItem((Texture2D)Sprites[(int)Sprite.TimeAttack],
+            MenuItems[(int)GameMode.TimeAttack] = new MenuItem(Sprites[(int)Sprite.TimeAttack],
                 Layer.Foreground, matchemGame.StateStageSelection);
             MenuItems[(int)GameMode.TimeAttack].Initialize((int)GameMode.TimeAttack);
-            MenuItems[(int)GameMode.Challenge] = new MenuItem((Texture2D)Sprites[(int)Sprite.Challenge],
+            MenuItems[(int)GameMode.Challenge] = new MenuItem(Sprites[(int)Sprite.Challenge],
                 Layer.Foreground, matchemGame.StateStageSelection);
             MenuItems[(int)GameMode.Challenge].Initialize((int)GameMode.Challenge);
 			

@@ -360,8 +360,8 @@ namespace Matchem.States
         private Vector2 GameAreaLeftTop = Settings.GamePlayScreen.GameAreaLeftTop;
         private System.Random RandomNumberGenerator = new Random();
 
-        private static readonly CmpRenderableAvatar[] AvatarVisuals = new CmpRenderableAvatar[(Int32)(MaxRow * MaxColumn)];
-        private static readonly CmpEntity[] AvatarEntities = new CmpEntity[(Int32)(MaxRow * MaxColumn)];
+        private static readonly CmpRenderableAvatar[] AvatarVisuals = new CmpRenderableAvatar[MaxRow * MaxColumn];
+        private static readonly CmpEntity[] AvatarEntities = new CmpEntity[MaxRow * MaxColumn];
 
         #region Misc
         private Vector2 zero = Vector2.Zero;
@@ -454,7 +454,7 @@ namespace Matchem.States
         {
             Flash = Renderer.Instance.WhiteImage;
 
-            CurtainAnimationSpeedPerFrame = ((Int32)((Int32)Settings.GamePlayScreen.CurtainAnimationSpeed / ((int)Curtain.CurtainOpen - (int)Curtain.CurtainClosed)));
+            CurtainAnimationSpeedPerFrame = Settings.GamePlayScreen.CurtainAnimationSpeed / ((int)Curtain.CurtainOpen - (int)Curtain.CurtainClosed);
             TeddyPosition = Settings.GamePlayScreen.TeddyPosition;
             StandPosition = Settings.GamePlayScreen.StandPosition;
 
@@ -470,7 +470,7 @@ namespace Matchem.States
                 {
                     int index = i * MaxColumn + j;
                     AvatarVisuals[index] = (CmpRenderableAvatar)manager.QueryInterface(registry.Register("avatar_" + i + j), InterfaceID.Renderable);
-                    AvatarEntities[index] = (CmpEntity)((IComponent)AvatarVisuals[index]).Entity;
+                    AvatarEntities[index] = (CmpEntity)AvatarVisuals[index].Entity;
                 }
             }
         }
@@ -550,12 +550,12 @@ namespace Matchem.States
             {
                 Clouds[i].Sprite = CloudSprites[RandomNumberGenerator.Next(CloudNames.Length)].Sprite;
                 Clouds[i].bFlipped = (RandomNumberGenerator.Next(2) == 0);
-                Clouds[i].Speed = (float)(RandomNumberGenerator.Next(1, 3) * .01f);
+                Clouds[i].Speed = RandomNumberGenerator.Next(1, 3) * .01f;
 
                 if (Clouds[i].bFlipped)
                     Clouds[i].Speed *= -1;
 
-                float zoomMod = (float)RandomNumberGenerator.Next(70, 100) / 100.0f;
+                float zoomMod = RandomNumberGenerator.Next(70, 100) / 100.0f;
 
                 Clouds[i].Position.X = 110 * i;
                 Clouds[i].Position.Y = 15 * RandomNumberGenerator.Next(10);
@@ -645,7 +645,7 @@ namespace Matchem.States
                 GameObjectManager manager = GameObjectManager.Instance;
 
                 //Update All Entities and IUpdatable Components
-                manager.BroadcastMessage(MessageType.Update, (Object)gameTime);
+                manager.BroadcastMessage(MessageType.Update, gameTime);
 
                 // Animate the all the cells
                 for (Int32 index_row = 0; index_row < Grids[CurrentGridIndex].Y; ++index_row)
@@ -760,8 +760,8 @@ namespace Matchem.States
 
                 if (GameStatus == GameStatus.InProgress)
                 {
-                    TimeLeft -= (Int32)gameTime.ElapsedGameTime.Milliseconds;
-                    TimeLeft = (Int32)Math.Max(TimeLeft, 0);
+                    TimeLeft -= gameTime.ElapsedGameTime.Milliseconds;
+                    TimeLeft = Math.Max(TimeLeft, 0);
                 }
 
                 CalculateTimeStrings(TimeLeft);
@@ -1619,7 +1619,7 @@ namespace Matchem.States
             NextLightStrike = RandomNumberGenerator.Next(LIGHTNING_STRIKE_LOW, LIGHTNING_STRIKE_HIGH) * 1000;
 
             //Choose a random spot on the X axis
-            StrikeLocations.X = (float)RandomNumberGenerator.Next(LIGHTNING_POSITIONX_LOW, LIGHTNING_POSITIONX_HIGH);
+            StrikeLocations.X = RandomNumberGenerator.Next(LIGHTNING_POSITIONX_LOW, LIGHTNING_POSITIONX_HIGH);
 
             //Choose count of lightning strikes, just for random effects
             StrikeCount = RandomNumberGenerator.Next(1, 4);
@@ -1655,8 +1655,8 @@ namespace Matchem.States
                     // Update the Indicator rectangle so that it will appear to move
                     // between the two cells.
 
-                    SpriteIndicatorRect.X = (Int32)MathHelper.Lerp((Single)CellInfos[CurrentCell].DrawRegion.X, (Single)CellInfos[PreviousCell].DrawRegion.X, (Single)(cell_indicator_anim / 100f));
-                    SpriteIndicatorRect.Y = (Int32)MathHelper.Lerp((Single)CellInfos[CurrentCell].DrawRegion.Y, (Single)CellInfos[PreviousCell].DrawRegion.Y, (Single)(cell_indicator_anim / 100f));
+                    SpriteIndicatorRect.X = (Int32)MathHelper.Lerp(CellInfos[CurrentCell].DrawRegion.X, CellInfos[PreviousCell].DrawRegion.X, (Single)(cell_indicator_anim / 100f));
+                    SpriteIndicatorRect.Y = (Int32)MathHelper.Lerp(CellInfos[CurrentCell].DrawRegion.Y, CellInfos[PreviousCell].DrawRegion.Y, (Single)(cell_indicator_anim / 100f));
                 }
             }
             else
@@ -2061,15 +2061,15 @@ namespace Matchem.States
 
                     // Initialize Avatar
 
-                    ((ICmpRenderable)AvatarVisuals[loc_array]).Visible = true;
+                    AvatarVisuals[loc_array].Visible = true;
                     AvatarVisuals[loc_array].ResetAnimations();
 
-                    Vector3 Position = ((ICmpEntity)AvatarEntities[loc_array]).Position;
+                    Vector3 Position = AvatarEntities[loc_array].Position;
                     Position.X = CellInfos[loc_array].DrawRegion.Center.X;
                     Position.Y =
                         Global.ScreenDimension.Y - CellInfos[loc_array].DrawRegion.Bottom
                         + CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarHoverPerecentFromCellBottom / 100;
-                    ((ICmpEntity)AvatarEntities[loc_array]).Position = Position;
+                    AvatarEntities[loc_array].Position = Position;
 
                     Position = Vector3.One;
 
@@ -2077,13 +2077,13 @@ namespace Matchem.States
                         ref Position,
                         CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarSizePerecentInCell / 100f,
                         out Position);
-                    ((ICmpEntity)AvatarEntities[loc_array]).Scale = (Position * .7f);
+                    AvatarEntities[loc_array].Scale = (Position * .7f);
                 }
 
                 // Hide unused cells
                 for (Int32 Column = columns; Column < MaxColumn; ++Column)
                 {
-                    ((ICmpRenderable)AvatarVisuals[row * MaxColumn + Column]).Visible = false;
+                    AvatarVisuals[row * MaxColumn + Column].Visible = false;
                 }
                 RandomizeClouds();
             }
@@ -2092,7 +2092,7 @@ namespace Matchem.States
             {
                 for (Int32 Column = 0; Column < MaxColumn; ++Column)
                 {
-                    ((ICmpRenderable)AvatarVisuals[Row * MaxColumn + Column]).Visible = false;
+                    AvatarVisuals[Row * MaxColumn + Column].Visible = false;
                 }
             }
 
@@ -2337,8 +2337,8 @@ namespace Matchem.States
                                 }
 
                                 // add particle effects
-                                Vector3 p1 = ((IComponent)AvatarVisuals[SelectedCells[0]]).Entity.Position;
-                                Vector3 p2 = ((IComponent)AvatarVisuals[SelectedCells[1]]).Entity.Position;
+                                Vector3 p1 = AvatarVisuals[SelectedCells[0]].Entity.Position;
+                                Vector3 p2 = AvatarVisuals[SelectedCells[1]].Entity.Position;
 
                                 int[] incrementList = {
 						                                    0, 
@@ -2594,7 +2594,7 @@ namespace Matchem.States
             Int32 CheckTimeRemaining = 0;
             if (GameType == GameMode.TimeAttack)
             {
-                CheckTimeRemaining = ((Int32)MathHelper.Max(0, TimeLeft / 1000));
+                CheckTimeRemaining = MathHelper.Max(0, TimeLeft / 1000);
                 CheckTimeRemaining *= 250;
             }
             else

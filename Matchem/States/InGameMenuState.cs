@@ -242,7 +242,7 @@ namespace Matchem.States
             GotFocus();
             ControllerLib.ControllerManager cm = ControllerLib.ControllerManager.Instance;
             cm.GamePadMap = GameControllerActions.GamePadMapMainMenu;
-            BGMaskColor.A = (byte)0;
+            BGMaskColor.A = 0;
             MenuItems = new MenuItem[MENU_ITEMS];
             MenuItems[0] = new MenuItem(Sprites[(int)Sprite.Resume], RenderLib.Node2D.Layer.Foreground, null);
             MenuItems[0].Initialize(0);

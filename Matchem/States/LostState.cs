@@ -345,7 +345,7 @@ namespace Matchem.States
             Vector2 rotation = Vector2.Zero;
             position.X += 110;
 
-            Renderer.Instance.DrawText(Node2D.Layer.Foreground, ref MultPos, sf, ref white, "X" + Settings.Strings.ONEDIGIT[(int)MathHelper.Max(1, ((MatchemGame)game).StateGamePlay.NumConsecutiveMatches)], MultScale, 0.0f, ref rotation);
+            Renderer.Instance.DrawText(Node2D.Layer.Foreground, ref MultPos, sf, ref white, "X" + Settings.Strings.ONEDIGIT[MathHelper.Max(1, ((MatchemGame)game).StateGamePlay.NumConsecutiveMatches)], MultScale, 0.0f, ref rotation);
             position.X -= 110;
             position.Y += 25;
             position.Y += 25;

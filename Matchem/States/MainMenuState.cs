@@ -157,13 +157,13 @@ namespace Matchem.States
             
             MenuItems = new MenuItem[MENU_ITEMS];
             
-            MenuItems[(int)Items.StartGame] = new MenuItem((Texture2D)Sprites[(int)Sprite.StartGame],
+            MenuItems[(int)Items.StartGame] = new MenuItem(Sprites[(int)Sprite.StartGame],
                 Layer.Foreground, matchem_game.StateGameModeSelection);
             MenuItems[(int)Items.StartGame].Initialize((int)Items.StartGame);
-            MenuItems[(int)Items.GameOptions] = new MenuItem((Texture2D)Sprites[(int)Sprite.Options],
+            MenuItems[(int)Items.GameOptions] = new MenuItem(Sprites[(int)Sprite.Options],
                 Layer.Foreground, matchem_game.StateOptionsMenu);
             MenuItems[(int)Items.GameOptions].Initialize((int)Items.GameOptions);
-            MenuItems[(int)Items.ExitGame] = new MenuItem((Texture2D)Sprites[(int)Sprite.ExitGame],
+            MenuItems[(int)Items.ExitGame] = new MenuItem(Sprites[(int)Sprite.ExitGame],
                 Layer.Foreground, null);
             MenuItems[(int)Items.ExitGame].Initialize((int)Items.ExitGame);
 			

@@ -612,13 +612,13 @@ namespace Matchem.States
 			MatchemGame castedGame = ((MatchemGame)game);
             if (castedGame.StateGamePlay != null && castedGame.StateGamePlay.HeartBeat != null)
             {
-                castedGame.StateGamePlay.HeartBeat.Volume = (float)((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f;
+                castedGame.StateGamePlay.HeartBeat.Volume = ((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f;
             }
 
             //main menu background state
             if (castedGame.StateMainMenuBackground != null && castedGame.StateMainMenuBackground.FireCracking != null)
             {
-                castedGame.StateMainMenuBackground.FireCracking.Volume = (float)((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f;
+                castedGame.StateMainMenuBackground.FireCracking.Volume = ((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f;
             }
 		}
 	}	

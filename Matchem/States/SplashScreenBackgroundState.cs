@@ -205,31 +205,23 @@ ref NoTint, RenderLib.DrawGroup.Transparent);
 
 
             //now do the border!
-   ref Rectangle t = ref TopBorderRect;
-   t.X += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            TopBorderRect.X += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
-   ref Rectangle tl = ref LeftBorderRect;
-   tl.Y -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            LeftBorderRect.Y -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
    
-   ref Rectangle tr = ref RightBorderRect;
-   tr.Y += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            RightBorderRect.Y += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
-   ref Rectangle b = ref BottomBorderRect;
-b.X -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            BottomBorderRect.X -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
 
 //now the trailing parts
-ref Rectangle tt = ref TrailingTopBorderRect;
-tt.X += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            TrailingTopBorderRect.X += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
-ref Rectangle ttl = ref TrailingLeftBorderRect;
-ttl.Y -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            TrailingLeftBorderRect.Y -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
-ref Rectangle ttr = ref TrailingRightBorderRect;
-ttr.Y += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            TrailingRightBorderRect.Y += (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
-ref Rectangle tb = ref TrailingBottomBorderRect;
-tb.X -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
+            TrailingBottomBorderRect.X -= (int)(gameTime.ElapsedGameTime.Milliseconds * BorderMovementSpeed);
 
 
 

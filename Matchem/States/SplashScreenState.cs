@@ -99,8 +99,8 @@ namespace Matchem.States
 
             SpritePress = game.Content.Load<Texture2D>("sprites\\TEXT\\Pressstart");
           
-            Vector2 recsize = new Vector2((float)(int)(SpritePress.Width / 1.5f),
-                (float)(int)(SpritePress.Height / 1.5f));
+            Vector2 recsize = new Vector2((int)(SpritePress.Width / 1.5f),
+                (int)(SpritePress.Height / 1.5f));
             PressPosition = Settings.SplashScreen.PressPositionCenter - (recsize / 2);
 
             PressRec = new Rectangle();

@@ -220,7 +220,7 @@ namespace Matchem.States
                 case Transition.PresentStay:
                     DrawSprite(Sprite.Curtain, ref curtainOffset, ref spriteTint);
 
-                    this.PresentsColor.A = (byte)255;
+                    this.PresentsColor.A = 255;
                     Renderer.Instance.DrawSprite(Node2D.Layer.Middle, ref this.PositionPresents, this.SpritePresents, ref this.PresentsColor, DrawGroup.Transparent);
                     break;
 
