@@ -93,9 +93,6 @@ namespace RenderLib
             mDefaultRenderTarget = GraphicsDevice.GetRenderTargets().Length > 0 ? (RenderTarget2D)GraphicsDevice.GetRenderTargets()[0].RenderTarget : null;
             mDefaultDepthStencilBuffer = GraphicsDevice.PresentationParameters.DepthStencilFormat;
 
-            int backbuffer_width = GraphicsDevice.PresentationParameters.BackBufferWidth;
-            int backbuffer_height = GraphicsDevice.PresentationParameters.BackBufferHeight;
-
             mRenderTargetInfos = new RenderTargetInfo[num_rendertargets];
             for (int i = 0; i < num_rendertargets; ++i)
             {
@@ -547,8 +544,6 @@ namespace RenderLib
 
             mEffectParameterGroups[effect] = eparam_coll;
             
-            EffectTechnique drawTechnique = effect.Techniques["Draw"];
-
             foreach (EffectParameter xep in effect.Parameters)
             {
                 if (xep.Semantic != null && xep.Semantic.Length > 0)
