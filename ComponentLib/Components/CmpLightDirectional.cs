@@ -66,8 +66,6 @@ namespace ComponentLib.Components
         }
         void SubmitLightNode()
         {
-            Renderer l_rm = Renderer.Instance;
-
             CmpEntity e = (CmpEntity)Entity;
 
             // Note that we are creating a normal Vector3 from a Position. This 
