@@ -64,7 +64,6 @@ namespace Matchem.States
         public ConfirmScreenState(Game game) : base(game)
         {
             Font = game.Content.Load<SpriteFont>(@"fonts/MenuItem");
-            MatchemGame MyGame = (MatchemGame)game;
 
             SpriteAYS = game.Content.Load<Texture2D>(@"sprites/TEXT/Areyousure");
 
@@ -207,7 +206,6 @@ namespace Matchem.States
         /// <param name="gameTime">The engine's game time class.</param>
         public override void Draw(GameTime gameTime)
         {
-            Color colour = Color.White;
             Color stateColour = Color.Yellow;
             Renderer Renderer = Renderer.Instance;
 

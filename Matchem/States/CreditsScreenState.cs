@@ -191,9 +191,6 @@ namespace Matchem.States
         }
         public override void Draw(GameTime gameTime)
         {
-            Vector2 PositionZero = Vector2.Zero;
-            Color White = Color.White;
-
             Renderer myRenderer = Renderer.Instance;
 
             timeElapsedSinceLastFlip += (float)gameTime.ElapsedGameTime.TotalSeconds;

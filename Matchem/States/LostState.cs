@@ -337,7 +337,6 @@ namespace Matchem.States
 
         public void drawScoreInfo(byte Alpha)
         {
-            Color Tint = Color.Yellow;
             Color SpriteColour = Color.White;
             SpriteColour.A = Alpha;
             

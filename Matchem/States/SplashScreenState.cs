@@ -233,8 +233,6 @@ namespace Matchem.States
 
         public override void Draw(GameTime gameTime)
         {    
-            float time = TransitionTime[(int)SplashScreenTransition]; 
-            byte alpha = (time > 0) ? (byte)((ElapsedTime * 255) / time) : (byte)0;
             Renderer renderer = Renderer.Instance;
 
             switch (SplashScreenTransition)
