@@ -16,7 +16,7 @@ namespace Matchem.Logic
 		/// <summary>
 		///		This array holds all scores of this level
 		/// </summary>
-		public ModeScore[] Scores = new ModeScore[3];
+		public ModeScore[] Scores = new ModeScore[(int)GameMode.Count];
 
     }
 }

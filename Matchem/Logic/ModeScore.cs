@@ -11,7 +11,7 @@ namespace Matchem.Logic
         public int Reserved2;
         public int Reserved3;
         public int Reserved4;
-        public int Reserved5; // Used for Gamerserrvice queue id/index
+        public int Reserved5; // Used for gamer services queue id/index
 
         public string ScoreString;
 

@@ -74,8 +74,8 @@ namespace Matchem.Settings
         static internal readonly Vector2 GameAreaLeftTop = new Vector2(Global.SafeZoneLeft, Global.SafeZoneTop);
         static internal readonly Vector2 GameAreaRightBottom = new Vector2(TeddyPosition.X, Global.SafeZoneBottom );
         static internal readonly Vector2 CellSpacing = new Vector2(5, 5);
-        static internal readonly int AvatarHoverPerecentFromCellBottom = 5;
-        static internal readonly float AvatarSizePerecentInCell = 80;
+        static internal readonly int AvatarHoverPercentFromCellBottom = 5;
+        static internal readonly float AvatarSizePercentInCell = 80;
         static internal readonly int CurtainAnimationSpeed = 350;
         static internal readonly int[] TeddyAnimationSpeed = { 150, 400}; // {From relaxed to mouth open, from mouth open to relaxed}
         static internal readonly Vector2 PotBottomCenter = new Vector2(1080, 300);

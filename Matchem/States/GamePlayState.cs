@@ -304,7 +304,7 @@ namespace Matchem.States
             public const Int32 StartAnim = 500;
             public Int32 PointReserve;
             public Int32 CountAmount;
-            public Int32 ElaspedTime;
+            public Int32 ElapsedTime;
             public Byte Fade;
             public Byte Color;
             public Boolean Restart;
@@ -592,9 +592,9 @@ namespace Matchem.States
             }
         }
 
-        private void DrawSprite(Sprite sprite, ref Rectangle drawRegision, ref Color tint, Node2D.Layer layer)
+        private void DrawSprite(Sprite sprite, ref Rectangle drawRegion, ref Color tint, Node2D.Layer layer)
         {
-            Renderer.Instance.DrawSprite(layer, ref drawRegision, Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
+            Renderer.Instance.DrawSprite(layer, ref drawRegion, Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
         }
 
         private void DrawSprite(Sprite sprite, ref Vector2 position, ref Color tint, Node2D.Layer layer)
@@ -602,9 +602,9 @@ namespace Matchem.States
             Renderer.Instance.DrawSprite(layer, ref position, Sprites[(int)sprite], ref tint, DrawGroup.Transparent);
         }
 
-        private void DrawThemeSprite(ThemeSprite sprite, ref Rectangle drawRegision, ref Color tint, Node2D.Layer layer)
+        private void DrawThemeSprite(ThemeSprite sprite, ref Rectangle drawRegion, ref Color tint, Node2D.Layer layer)
         {
-            Renderer.Instance.DrawSprite(layer, ref drawRegision, StageData.Sprites[(Int32)sprite], ref tint, DrawGroup.Transparent);
+            Renderer.Instance.DrawSprite(layer, ref drawRegion, StageData.Sprites[(Int32)sprite], ref tint, DrawGroup.Transparent);
         }
 
         private void DrawText(String text, SpriteFont font, ref Vector2 position, ref Color tint, Node2D.Layer layer)
@@ -981,27 +981,27 @@ namespace Matchem.States
 
                 if (ScoreCalc.Restart)
                 {
-                    ScoreCalc.ElaspedTime += gameTime.ElapsedGameTime.Milliseconds;
+                    ScoreCalc.ElapsedTime += gameTime.ElapsedGameTime.Milliseconds;
 
-                    if (ScoreCalc.ElaspedTime > 250)
+                    if (ScoreCalc.ElapsedTime > 250)
                         ScoreCalc.Color = (Byte)Math.Max(ScoreCalc.Color - 25, 0);
                     else
                         ScoreCalc.Color = (Byte)Math.Min(ScoreCalc.Color + 25, 255);
 
-                    if (ScoreCalc.ElaspedTime > 500)
+                    if (ScoreCalc.ElapsedTime > 500)
                     {
                         ScoreCalc.Restart = false;
-                        ScoreCalc.ElaspedTime = 0;
+                        ScoreCalc.ElapsedTime = 0;
                     }
                 }
                 else if (ScoreCalc.PointReserve > 0)
                 {
-                    ScoreCalc.ElaspedTime += gameTime.ElapsedGameTime.Milliseconds;
+                    ScoreCalc.ElapsedTime += gameTime.ElapsedGameTime.Milliseconds;
 
                     if (ScoreCalc.PointReserve < 100)
                         ScoreCalc.Fade = (Byte)Math.Max(ScoreCalc.Fade - (3 + Math.Max(NumConsecutiveMatches - 1, 0)), 0);
 
-                    if (ScoreCalc.ElaspedTime > ScoreCalculator.UpdateTrigger)
+                    if (ScoreCalc.ElapsedTime > ScoreCalculator.UpdateTrigger)
                     {
                         ScoreCalc.PointReserve -= ScoreCalc.CountAmount;
                         if (ScoreCalc.PointReserve < 0)
@@ -1012,7 +1012,7 @@ namespace Matchem.States
 
                         TotalScore += (UInt32)ScoreCalc.CountAmount;
 
-                        ScoreCalc.ElaspedTime = 0;
+                        ScoreCalc.ElapsedTime = 0;
 
                     }
                 }
@@ -1265,9 +1265,9 @@ namespace Matchem.States
             float FogMoveRatio = (float)Math.Cos(gameTime.TotalGameTime.TotalSeconds * FogMovementSpeed) * 0.5f + 0.5f;
             FogPosition.X = (int)(-FogMoveRatio * FogMoveRange);
 
-            float FogScaleRation = (float)Math.Cos(gameTime.TotalGameTime.TotalSeconds * FogGrowSpeed + 0.4f) * 0.5f + 0.5f;
-            FogPosition.Height = (int)((1- (.050f *FogScaleRation)) * Sprites[16].Height);
-            FogPosition.Y = Sprites[16].Height - FogPosition.Height;
+            float FogScaleRatio = (float)Math.Cos(gameTime.TotalGameTime.TotalSeconds * FogGrowSpeed + 0.4f) * 0.5f + 0.5f;
+            FogPosition.Height = (int)((1- (.050f *FogScaleRatio)) * Sprites[(int)Sprite.Fog].Height);
+            FogPosition.Y = Sprites[(int)Sprite.Fog].Height - FogPosition.Height;
             BushRotation = (float)(Math.Sin(gameTime.TotalGameTime.TotalSeconds * BushRotationSpeed) * BushRotationMax);
 
             Renderer.Instance.ViewMatrix = camera.ViewMatrix;
@@ -2068,14 +2068,14 @@ namespace Matchem.States
                     Position.X = CellInfos[loc_array].DrawRegion.Center.X;
                     Position.Y =
                         Global.ScreenDimension.Y - CellInfos[loc_array].DrawRegion.Bottom
-                        + CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarHoverPerecentFromCellBottom / 100;
+                        + CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarHoverPercentFromCellBottom / 100;
                     AvatarEntities[loc_array].Position = Position;
 
                     Position = Vector3.One;
 
                     Vector3.Multiply(
                         ref Position,
-                        CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarSizePerecentInCell / 100f,
+                        CellInfos[loc_array].DrawRegion.Height * GamePlayScreen.AvatarSizePercentInCell / 100f,
                         out Position);
                     AvatarEntities[loc_array].Scale = (Position * .7f);
                 }
@@ -2538,7 +2538,7 @@ namespace Matchem.States
         {
             ScoreCalc.Restart = true;
             ScoreCalc.FinishedCalc = false;
-            ScoreCalc.ElaspedTime = 0;
+            ScoreCalc.ElapsedTime = 0;
             ScoreCalc.CountAmount = (100 * Math.Max(NumConsecutiveMatches, 1)) / (40 + Math.Max(NumConsecutiveMatches, 1) * 2);
             ScoreCalc.Fade = 255;
             ScoreCalc.Color = 0;

@@ -20,7 +20,7 @@ namespace Matchem.States
     {
         private SpriteFont Font;
         private Vector2 FontSize;
-        private bool ScoreProcesssed;
+        private bool ScoreProcessed;
         private byte tranportAlpha;
         private byte DisplayAlpha;
         private GameMode game_mode;
@@ -184,7 +184,7 @@ namespace Matchem.States
                                 ((MatchemGame)game).SoundManager.Play(FXClip.EvilLaugh, false, ((MatchemGame)game).optionsManager.Options.SoundVolume / 100.0f);
                             }
                             gameStateManager.ChangeState(((MatchemGame)game).StateEndTransition, false);
-                            ScoreProcesssed = false;
+                            ScoreProcessed = false;
                         }
                     }
                 }
@@ -195,7 +195,7 @@ namespace Matchem.States
         public override void Draw(GameTime gameTime)
         {
             position = LostStateScreen.TextOrigin;
-            if (!ScoreProcesssed)
+            if (!ScoreProcessed)
             {
                 ProcessScoreAnimation(gameTime);
             }

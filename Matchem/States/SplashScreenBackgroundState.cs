@@ -43,7 +43,7 @@ namespace Matchem.States
         private Color[] TiltColors = new Color[(int)Sprite.Flame1 - (int)Sprite.BGTilt1] { Color.White, Color.White, Color.White };
         private float FlareAlphaAnimSpeed = -(200*0.51f);
         private Color FlareColour = Color.White;
-        private readonly byte FlareAlpahAnimMin = 200, FlareAlpahAnimMax = 255;
+        private readonly byte FlareAlphaAnimMin = 200, FlareAlphaAnimMax = 255;
 
         private Vector2 left_flare_pos = MainMenuScreen.Left_Flare_Pos;
         private Vector2 right_flare_pos = MainMenuScreen.Right_Flare_Pos;
@@ -163,15 +163,15 @@ namespace Matchem.States
 
             }
             a = FlareColour.A + (float)(FlareAlphaAnimSpeed * gameTime.ElapsedGameTime.TotalSeconds);
-            if (a > FlareAlpahAnimMax)
+            if (a > FlareAlphaAnimMax)
             {
                 FlareAlphaAnimSpeed = -Math.Abs(FlareAlphaAnimSpeed);
-                a = FlareAlpahAnimMax;
+                a = FlareAlphaAnimMax;
             }
-            else if (a < FlareAlpahAnimMin)
+            else if (a < FlareAlphaAnimMin)
             {
                 FlareAlphaAnimSpeed = Math.Abs(FlareAlphaAnimSpeed);
-                a = FlareAlpahAnimMin;
+                a = FlareAlphaAnimMin;
             }
             FlareColour.A = (byte)a;
 
