@@ -224,7 +224,7 @@ namespace Matchem.States
 				ToggleSprites[i] = game.Content.Load<Texture2D>(Toggles[i]);
 			}
 
-			MenuItems = new MenuItem[5];
+			MenuItems = new MenuItem[(int)MenuList.Count];
 
 			/// Position the options menu
             OptionsPosition = Matchem.Settings.OptionsMenuScreen.OptionsPositionCenter;

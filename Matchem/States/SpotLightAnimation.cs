@@ -14,13 +14,13 @@ namespace Matchem.States
             Instance = new SpotLightAnimation(16);
         }
 
-        private Curve[,] Spots = new Curve[2, 2]; // [GAME,MENU][X,Y]
+        private Curve[,] Spots = new Curve[(int)SpotLight.Count, 2]; // [GAME,MENU][X,Y]
 
         private SpotLightAnimation(int numControlPoint)
         {
             Random random = new Random();
 
-            for (int i = 0; i < 2; ++i)
+            for (int i = 0; i < (int)SpotLight.Count; ++i)
             {
                 Spots[i, 0]			 = new Curve();
                 Spots[i, 1]			 = new Curve();
