@@ -7,10 +7,9 @@ source ./setup.sh
 # tests on Arm64: rasterize on the drawing thread
 export LP_NUM_THREADS=0
 xvfb-run -a -s "-screen 0 1280x720x24" dotnet test tests/Matchem.Tests.csproj --filter "Needs!=MatchemGame"
-# the tests that play the one MatchemGame they share, in a process of their own. llvmpipe still
-# crashes that process now and then (a segfault in its compiled shader code while the frame is
-# presented, about one run in six on Arm64): a run whose test host crashed, and only such a run, is
-# run once more
+# the tests that play the one MatchemGame they share, in a process of their own. Should llvmpipe
+# crash that process (a segfault in its compiled shader code, seen with multisampling on Arm64), a
+# run whose test host crashed, and only such a run, is run once more
 log=$(mktemp)
 for attempt in 1 2; do
     status=0

@@ -64,8 +64,8 @@ namespace RenderLib
         {
             GraphicsDeviceManager graphicsDeviceManager = new GraphicsDeviceManager(game);
             graphicsDeviceManager.PreferMultiSampling = true;
-            // 4x, as on the Xbox 360 (MonoGame would ask for 32 samples, which GL drivers may refuse)
-            graphicsDeviceManager.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
+            // at most 4x, as on the Xbox 360 (MonoGame would ask for 32 samples, which GL drivers may refuse)
+            graphicsDeviceManager.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = Math.Min(e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount, 4);
 
             graphicsDeviceManager.PreferredBackBufferWidth = 1280;
             graphicsDeviceManager.PreferredBackBufferHeight = 720;

@@ -89,6 +89,7 @@ namespace Matchem.Tests
             Open(second);
             Press(Buttons.DPadDown);    // a pair is judged once the cursor leaves it
             RunFrames(120);
+            RunningGame.RunUntil(() => Play.TotalScore >= 600u);    // the score counts up over time
 
             Assert.Equal(CellState.Winner, Cells[first].State);
             Assert.Equal(CellState.Winner, Cells[second].State);
