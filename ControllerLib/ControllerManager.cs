@@ -57,12 +57,20 @@ namespace ControllerLib
 
         public static void Create(Game game, int gameaction_count)
         {
+            Clean();
             instance = new ControllerManager(game);
             instance.Init(gameaction_count);
         }
 
         public static void Clean()
         {
+            if (instance != null)
+            {
+                SignedInGamer.SignedIn -= instance.PlayerSignIn;
+                SignedInGamer.SignedOut -= instance.PlayerSignOut;
+                instance.Game.Components.Remove(instance);
+                instance.Game.Services.RemoveService(typeof(IControllerManager));
+            }
             instance = null;
         }
 
@@ -137,6 +145,13 @@ namespace ControllerLib
             {
                 success = true;
                 ActivePlayerIndices.Remove(player_index);
+
+                for (int j = 0; j < gameActionCount; ++j)
+                {
+                    ButtonTriggerStates[(int)player_index, j].Triggered = false;
+                    AnalogLeftValues[(int)player_index].TriggerStates[j] = false;
+                    AnalogRightValues[(int)player_index].TriggerStates[j] = false;
+                }
             }
 
             return success;

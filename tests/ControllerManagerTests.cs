@@ -92,8 +92,26 @@ namespace Matchem.Tests
         {
             SignedInGamer gamer = SignedInGamer.SignIn(PlayerIndex.One, "Player");
             manager.RegisterController(PlayerIndex.One);
+            pad.SetButton(Buttons.A, true);
+            Frame(1);
             gamer.SignOut();
             Assert.DoesNotContain(PlayerIndex.One, manager.ActivePlayerIndices);
+            Assert.False(Fired(GameAction.Select));     // its press goes with it
+        }
+
+        [Fact]
+        public void CreatingTheManagerAgainReplacesTheOldOneOnTheGame()
+        {
+            Game game = TestGame.Spare();
+            ControllerManager.Create(game, (int)GameAction.Count);
+            ControllerManager old = ControllerManager.Instance;
+            old.RegisterController(PlayerIndex.One);
+            ControllerManager.Create(game, (int)GameAction.Count);
+
+            Assert.DoesNotContain(old, game.Components);
+            Assert.Same(ControllerManager.Instance, game.Services.GetService(typeof(IControllerManager)));
+            SignedInGamer.SignIn(PlayerIndex.One, "Player").SignOut();
+            Assert.Contains(PlayerIndex.One, old.ActivePlayerIndices);     // the old one hears no more sign-outs
         }
     }
 }
