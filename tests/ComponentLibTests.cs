@@ -61,6 +61,18 @@ namespace Matchem.Tests
         }
 
         [Fact]
+        public void AMapWithAnUnknownComponentTypeFailsAndLeavesItsFileFree()
+        {
+            string map = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(map, "<XnaContent><Item><Key>rock</Key><Value><Item Type=\"Cmp:CmpRolling\" /></Value></Item></XnaContent>");
+            GameObjectManager.Create();
+
+            Assert.ThrowsAny<ArgumentException>(() => GameObjectManager.Instance.LoadObjectsFromFile(map));
+            File.Open(map, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();     // the map's reader is closed
+            File.Delete(map);
+        }
+
+        [Fact]
         public void MessagesReachOnlySubscribedComponentsOfTheAddressedObject()
         {
             GameObjectManager manager = Load("objects.xml");
@@ -176,6 +188,9 @@ namespace Matchem.Tests
             }
             Assert.Equal(Vector3.Zero, Entity("first").Position);
             Assert.Equal(Vector3.One, Entity("second").Position);
+            Func<string, MessageResult> update = name => ((IComponent)manager.QueryInterface(Hash(name), InterfaceID.Controllable)).HandleMessage(MessageType.Update, HalfSecond);
+            Assert.Equal(MessageResult.OK, update("first"));
+            Assert.Equal(MessageResult.Ignored, update("second"));
         }
     }
 }

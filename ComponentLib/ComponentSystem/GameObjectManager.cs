@@ -107,7 +107,7 @@ namespace ComponentLib.ComponentSystem
 			settings.IgnoreComments = true;
 			settings.IgnoreWhitespace = true;
 
-			XmlReader reader = XmlReader.Create(filename, settings);
+			using XmlReader reader = XmlReader.Create(filename, settings);
 
 			if (reader == null)
 			{

@@ -118,7 +118,7 @@ namespace ComponentLib.Components
                 default:
                     return MessageResult.Ignored;
             }
-            return MessageResult.Ignored;
+            return MessageResult.OK;
         }
         #endregion
 
