@@ -41,6 +41,14 @@ namespace Matchem.Tests
             {
                 Options.MinorVersion--;
             }
+
+            // a damaged file gives the defaults, and the next save replaces it
+            File.WriteAllBytes(Path.Combine(container.Path, "options"), new byte[] { 1 });
+            OptionsManager damaged = new OptionsManager(container);
+            Assert.Equal(50, damaged.Options.MusicVolume);
+            damaged.Options.MusicVolume = 30;
+            damaged.Save();
+            Assert.Equal(30, new OptionsManager(container).Options.MusicVolume);
         }
 
         [Fact]
@@ -57,6 +65,11 @@ namespace Matchem.Tests
             using (BinaryWriter file = new BinaryWriter(File.Open(Path.Combine(container.Path, "highscores"), FileMode.Open)))
                 file.Write(1);      // the major version of an older file
             Assert.Null(new HighScoreManager(container, 3).GetHighScoreData("Graveyard", GameMode.Challenge));
+
+            // a damaged file is replaced by the next score
+            File.WriteAllBytes(Path.Combine(container.Path, "highscores"), new byte[] { 1 });
+            Assert.True(new HighScoreManager(container, 3).Add("Graveyard", GameMode.Challenge, 5, "Player 1", false));
+            Assert.Equal(5u, new HighScoreManager(container, 3).GetHighScoreData("Graveyard", GameMode.Challenge).Scores[(int)GameMode.Challenge].Score);
         }
     }
 }

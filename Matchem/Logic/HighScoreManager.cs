@@ -45,7 +45,7 @@ namespace Matchem.Logic
             {
                 try
                 {
-                    Stream stream = File.Open(HighScoreFileName, FileMode.Create);
+                    using Stream stream = File.Open(HighScoreFileName, FileMode.Create);
                     BinaryWriter _out = new BinaryWriter(stream);
 
                     _out.Write(MajorFileVersion);
@@ -92,7 +92,7 @@ namespace Matchem.Logic
                 {
                     if (File.Exists(HighScoreFileName))
                     {
-                        Stream stream = File.Open(HighScoreFileName, FileMode.Open);
+                        using Stream stream = File.Open(HighScoreFileName, FileMode.Open);
                         BinaryReader _in = new BinaryReader(stream);
 
                         int major = _in.ReadInt32();

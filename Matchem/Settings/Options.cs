@@ -62,7 +62,7 @@ namespace Matchem.Settings
                 {
                     if (File.Exists(FULLPATH))
                     {
-                        Stream stream = File.Open(FULLPATH, FileMode.Open);
+                        using Stream stream = File.Open(FULLPATH, FileMode.Open);
                         BinaryReader _in = new BinaryReader(stream);
 
                             int major		= _in.ReadInt32();
@@ -103,7 +103,7 @@ namespace Matchem.Settings
             {
                 try
                 {
-                    Stream stream = File.Open(FULLPATH, FileMode.Create);
+                    using Stream stream = File.Open(FULLPATH, FileMode.Create);
                     BinaryWriter _out = new BinaryWriter(stream);
 
                     _out.Write(Options.MajorVersion);
