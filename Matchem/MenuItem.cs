@@ -198,7 +198,7 @@ namespace Matchem
         {
             DestRect.X += X;
             DestRect.Y += Y;
-            ExternalAdjustment = new Vector2(X, Y);
+            ExternalAdjustment += new Vector2(X, Y);
         }
     }
 }

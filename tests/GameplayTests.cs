@@ -81,6 +81,19 @@ namespace Matchem.Tests
         }
 
         [Fact]
+        public void AnAvatarSpeaksAgainEightToTwelveSecondsAfterItsVoiceEnds()
+        {
+            StartGame(GameMode.TimeAttack, 0);
+            for (int voice = 0; voice < 10; ++voice)
+            {
+                // the game's first wait, then the wait after each voice (both count down together)
+                Assert.InRange(Field<int>("AvatarVoiceDelayUntilNext") - Field<int>("VoicePlayTimeLeft"), 8000, 12000);
+                typeof(GamePlayState).GetField("AvatarVoiceDelayUntilNext", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Play, 0);
+                RunFrames(1);
+            }
+        }
+
+        [Fact]
         public void AMatchingPairStaysOpenAndScoresWithTheFirstTryBonus()
         {
             StartGame(GameMode.TimeAttack, 0);

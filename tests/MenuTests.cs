@@ -57,6 +57,9 @@ namespace Matchem.Tests
             Assert.True(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
             Press(Buttons.Back);
             Assert.False(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
+            Press(Buttons.Back);
+            Press(Buttons.DPadDown);                    // a direction shows it again too
+            Assert.False(RunningGame.Field<bool>(game.StateMainMenu, "skipDraw"));
 
             MoveTo(game.StateMainMenu, 0);
             Choose(game.StateGameModeSelection, Buttons.DPadDown);     // a direction with A does not move the chosen item
@@ -64,6 +67,33 @@ namespace Matchem.Tests
             MoveTo(game.StateMainMenu, 1);
             Choose(game.StateOptionsMenu);
             Back(game.StateMainMenu);
+        }
+
+        [Fact]
+        public void BothShouldersLetARatRunAsFastWithOnePadAsWithTwo()
+        {
+            ShowMainMenu();
+            System.Array rats = RunningGame.Field<System.Array>(game.StateMainMenu, "SecretRats");
+            Press(Buttons.LeftShoulder, Buttons.RightShoulder);
+            int rat = Enumerable.Range(0, rats.Length).Single(i => RunningGame.Field<bool>(rats.GetValue(i), "inUse", true));
+            System.Func<float> x = () => RunningGame.Field<Vector2>(rats.GetValue(rat), "rPos", true).X;
+            GameTime frame = new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(100));
+
+            float before = x();
+            game.StateMainMenu.Update(frame);
+            float onePad = before - x();
+            ControllerLib.ControllerManager.Instance.RegisterController(PlayerIndex.Two);
+            try
+            {
+                before = x();
+                game.StateMainMenu.Update(frame);
+                Assert.True(onePad > 0);
+                Assert.Equal(onePad, before - x(), 3);
+            }
+            finally
+            {
+                ControllerLib.ControllerManager.Instance.DeregisterController(PlayerIndex.Two);
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using GameplayLib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
+using RenderLib;
 using Xunit;
 
 namespace Matchem.Tests
@@ -93,10 +94,19 @@ namespace Matchem.Tests
             Frame();
         }
 
-        /// <summary>A screen's own field, read as the screen keeps it.</summary>
-        public static T Field<T>(object screen, string name)
+        /// <summary>A screen's own field (or a public one of its structs), read as the screen keeps it.</summary>
+        public static T Field<T>(object screen, string name, bool isPublic = false)
         {
-            return (T)screen.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+            return (T)screen.GetType().GetField(name, (isPublic ? System.Reflection.BindingFlags.Public : System.Reflection.BindingFlags.NonPublic) | System.Reflection.BindingFlags.Instance).GetValue(screen);
+        }
+
+        /// <summary>The sprites a screen's Draw queues for the Renderer.</summary>
+        public static List<SpriteNodeContext> DrawnSprites(GameState screen)
+        {
+            List<RenderNode> queue = Renderer.Instance.RenderTargetInfos[0].ViewportInfos[0].RenderNodeQueues[(int)DrawGroup.Transparent];
+            int first = queue.Count;
+            screen.Draw(new GameTime());
+            return queue.Skip(first).Select(node => node.Context).OfType<SpriteNodeContext>().ToList();
         }
 
         /// <summary>Starts the stage from the stage selection, as its A button does, and waits for the game.</summary>

@@ -753,7 +753,7 @@ namespace Matchem.States
                         Int32 Amount = (Int32)SoundManager.AvatarAmbientLast - (Int32)SoundManager.AvatarAmbientFirst;
                         FXClip snd = (FXClip)((int)SoundManager.AvatarAmbientFirst + RandomNumberGenerator.Next(Amount + 1));
                         VoicePlayTimeLeft = ((MatchemGame)game).SoundManager.GetDuration(snd);
-                        AvatarVoiceDelayUntilNext = VoicePlayTimeLeft + AvatarVoiceMinimumDelay + RandomNumberGenerator.Next(AvatarVoiceMinimumDelay);
+                        AvatarVoiceDelayUntilNext = VoicePlayTimeLeft + AvatarVoiceMinimumDelay + RandomNumberGenerator.Next(AvatarVoiceMaximumDelay - AvatarVoiceMinimumDelay);
                         ((MatchemGame)game).SoundManager.Play(snd, false, VoiceVolumeFraction);
                     }
                 }
@@ -1769,7 +1769,7 @@ namespace Matchem.States
 
         public void StartNewGame()
         {
-            AvatarVoiceDelayUntilNext = AvatarVoiceMinimumDelay + RandomNumberGenerator.Next(AvatarVoiceMaximumDelay);
+            AvatarVoiceDelayUntilNext = AvatarVoiceMinimumDelay + RandomNumberGenerator.Next(AvatarVoiceMaximumDelay - AvatarVoiceMinimumDelay);
             VoicePlayTimeLeft = 0;
 
             gameEndingDelayLeft = gameEndingDelayMilli;

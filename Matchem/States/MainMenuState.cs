@@ -198,7 +198,7 @@ namespace Matchem.States
 	                        || cm.GetAction((int)GameAction.Fireplace, playerIndex)
 	                        || cm.GetAction((int)GameAction.Left, playerIndex)
 	                        || cm.GetAction((int)GameAction.Select, playerIndex)
-	                        || cm.GetAction((int)GameAction.Left, playerIndex)
+	                        || cm.GetAction((int)GameAction.Down, playerIndex)
 	                        || cm.GetAction((int)GameAction.Right, playerIndex)
 	                        || cm.GetAction((int)GameAction.Up, playerIndex))
 	                {
@@ -285,6 +285,7 @@ namespace Matchem.States
 							}
 						}
 					}
+			    }
 					for(int r =0; r<SecretRats.Length; r++){
 						if(SecretRats[r].inUse){
 							SecretRats[r].rLastFlip+= gameTime.ElapsedGameTime.Milliseconds;
@@ -300,7 +301,6 @@ namespace Matchem.States
 							}
 						}
 					}
-			    }
 				if(left != right && !FreezeState) {
 					MenuItems[CurrentMenuItem].ResetScale();
 					if (left == true)

@@ -233,6 +233,8 @@ namespace Matchem.States
 
         public override void Draw(GameTime gameTime)
         {    
+            float time = TransitionTime[(int)SplashScreenTransition]; 
+            byte alpha = (time > 0) ? (byte)((ElapsedTime * 255) / time) : (byte)0;
             Renderer renderer = Renderer.Instance;
 
             switch (SplashScreenTransition)
@@ -275,6 +277,15 @@ namespace Matchem.States
 
                     renderer.DrawSprite(Node2D.Layer.Foreground, ref PressRec,
                             SpritePress, ref PressColour, DrawGroup.Transparent);
+                }
+                break;
+
+                case Transition.FadeOut:
+                {
+                    fadeout = PressColour;
+                    fadeout.A = (byte)(PressColour.A * (255 - alpha) / 255);
+                    renderer.DrawSprite(Node2D.Layer.Foreground, ref PressRec,
+                            SpritePress, ref fadeout, DrawGroup.Transparent);
                 }
                 break;
             }

@@ -193,7 +193,7 @@ namespace Matchem.States
             Color spriteTint = Color.White;
 
             float fadeTime = TransitionTime[(int)this.transition];
-            byte fadedAlpha = (byte)(fadeTime > 0.0f ? this.ElapsedTime * 255.0f / fadeTime : 0);
+            byte fadedAlpha = (byte)(fadeTime > 0.0f ? Math.Min(this.ElapsedTime * 255.0f / fadeTime, 255.0f) : 0);
             byte fadeOutAlpha = (byte)Math.Max(255 - fadedAlpha, 0);
             switch (this.transition)
             {
