@@ -75,8 +75,8 @@ namespace Matchem.Tests
             ShowMainMenu();
             System.Array rats = RunningGame.Field<System.Array>(game.StateMainMenu, "SecretRats");
             Press(Buttons.LeftShoulder, Buttons.RightShoulder);
-            int rat = Enumerable.Range(0, rats.Length).Single(i => RunningGame.Field<bool>(rats.GetValue(i), "inUse", true));
-            System.Func<float> x = () => RunningGame.Field<Vector2>(rats.GetValue(rat), "rPos", true).X;
+            int rat = Enumerable.Range(0, rats.Length).Single(i => RunningGame.Field<bool>(rats.GetValue(i), "inUse"));
+            System.Func<float> x = () => RunningGame.Field<Vector2>(rats.GetValue(rat), "rPos").X;
             GameTime frame = new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(100));
 
             float before = x();

@@ -94,10 +94,10 @@ namespace Matchem.Tests
             Frame();
         }
 
-        /// <summary>A screen's own field (or a public one of its structs), read as the screen keeps it.</summary>
-        public static T Field<T>(object screen, string name, bool isPublic = false)
+        /// <summary>A screen's own field (or one of its structs'), read as the screen keeps it.</summary>
+        public static T Field<T>(object screen, string name)
         {
-            return (T)screen.GetType().GetField(name, (isPublic ? System.Reflection.BindingFlags.Public : System.Reflection.BindingFlags.NonPublic) | System.Reflection.BindingFlags.Instance).GetValue(screen);
+            return (T)screen.GetType().GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
         }
 
         /// <summary>The sprites a screen's Draw queues for the Renderer.</summary>
